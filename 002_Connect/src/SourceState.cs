@@ -1,0 +1,11 @@
+namespace Connect
+{
+    /// <summary>
+    /// Sources are created ACTIVE by the parameterized constructor.
+    /// </summary>
+    public enum SourceState
+    {
+        INACTIVE,
+        ACTIVE
+    }
+}

@@ -1,0 +1,48 @@
+using System.Windows;
+
+namespace RalvaRel.Dialogs
+{
+    /// <summary>
+    /// Interaction logic for StartTransferFailureDialog.xaml
+    /// </summary>
+    public partial class StartTransferFailureDialog : Window
+    {
+        private static readonly log4net.ILog m_Logger = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// Needs the failure information to build the text; a null argument throws before the
+        /// window is shown.
+        /// </summary>
+        public StartTransferFailureDialog(IBusinessLogic.Entities.TransferStartFailureInformation.CanNotStartTransferInformation cannotStartTransferInformation) : this()
+        {
+            if (cannotStartTransferInformation == null)
+            {
+                throw new System.ArgumentNullException("CannotStartTransferInformation is null");
+            }
+            UserMessage = cannotStartTransferInformation.GetUserMessage();
+        }
+
+        private StartTransferFailureDialog()
+        {
+            this.InitializeComponent();
+            // Binds the XAML to this window itself, so the message TextBlock reads UserMessage
+            // directly.
+            this.DataContext = this;
+        }
+
+        public string UserMessage
+        {
+            get;
+            private set;
+        }
+
+        private void Button_OkClick(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void Button_OpenInExplorerClick(object sender, RoutedEventArgs e)
+        {
+        }
+    } // StartTransferFailureDialog
+}
