@@ -671,8 +671,8 @@ namespace BrateNix
             m_SpecificSettings.Add(new Hashing());
             m_SpecificSettings.Add(new AutoDestinationEnabled());
             m_SpecificSettings.Add(new ProgressIndication());
-            m_SpecificSettings.Add(new Connect());
-            m_SpecificSettings.Add(new Onboarding());
+            m_SpecificSettings.Add(new Setting.Connect());
+            m_SpecificSettings.Add(new Setting.Onboarding());
             m_SpecificSettings.Add(new AlertOptOut());
             m_SpecificSettings.Add(new ExtraLogLocation());
             m_SpecificSettings.Add(new ForceUnderscores());
@@ -685,7 +685,7 @@ namespace BrateNix
             m_SpecificSettings.Add(new Recent());
             m_SpecificSettings.Add(new Filter());
             m_SpecificSettings.Add(new Rename());
-            m_SpecificSettings.Add(new License());
+            m_SpecificSettings.Add(new Setting.License());
             m_SpecificSettings.Add(new AlternativeUpdateLocation());
             m_SpecificSettings.Add(new DebugLoggingEnabled());
             m_SpecificSettings.Add(new Sidecar());
@@ -693,15 +693,18 @@ namespace BrateNix
             m_SpecificSettings.Add(new SessionVariable());
             m_SpecificSettings.Add(new IgnoreFolders());
             m_SpecificSettings.Add(new Label());
-            m_SpecificSettings.Add(new MediaEngine());
+            m_SpecificSettings.Add(new Setting.MediaEngine());
             m_SpecificSettings.Add(new Date());
             m_SpecificSettings.Add(new Scratch());
             m_SpecificSettings.Add(new Foolcat());
             m_SpecificSettings.Add(new CustomOrganizeElements());
             m_SpecificSettings.Add(new MHL());
             m_SpecificSettings.Add(new Iconik());
-            m_SpecificSettings.Add(new ExplorerExtension());
+            m_SpecificSettings.Add(new Setting.ExplorerExtension());
             m_SpecificSettings.Add(new HideDisks());
+            m_SpecificSettings.Add(new RDX());
+            m_SpecificSettings.Add(new MixPanel());
+            m_SpecificSettings.Add(new SourceReview());
         }
 
         #endregion

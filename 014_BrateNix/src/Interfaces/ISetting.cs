@@ -8,7 +8,7 @@ namespace BrateNix.Interfaces
     /// </summary>
     public interface ISetting
     {
-        LicenseState LicenseState { get; set; }
+        Resources.Types.LicenseState LicenseState { get; set; }
 
         IReadOnlyList<ISpecificSetting> BrateNix { get; }
 

@@ -64,10 +64,10 @@ namespace BrateNix.Setting {
             string newValue = Constants.MIXPANEL_DEV_TOKEN;
             // The release type is read fresh on every call, so changing it switches the token
             // straight away.
-            ReleaseTypeEnum releaseType = new ReleaseType().GetValue<ReleaseTypeEnum>();
+            Resources.Types.ReleaseTypeEnum releaseType = new ReleaseType().GetValue<Resources.Types.ReleaseTypeEnum>();
 
             // ALPHA, and any other release type value, keeps the development token.
-            if (releaseType == ReleaseTypeEnum.BETA ||releaseType == ReleaseTypeEnum.RELEASE) {
+            if (releaseType == Resources.Types.ReleaseTypeEnum.BETA ||releaseType == Resources.Types.ReleaseTypeEnum.RELEASE) {
                 newValue = Constants.MIXPANEL_TOKEN;
             }
 

@@ -1,4 +1,3 @@
-using BrateNix.Settings;
 using Resources.Types;
 using System;
 

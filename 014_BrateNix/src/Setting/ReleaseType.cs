@@ -17,6 +17,24 @@ namespace BrateNix.Setting
             throw new NotSupportedException(string.Format("This setting does not support ReleaseTypeEnum: {0}", m_ReleaseType));
         }
 
+        /// <summary>
+        /// The fixed release type, or its name when a string is asked.
+        /// </summary>
+        public override T GetValue<T>()
+        {
+            if (typeof(T) == typeof(string))
+            {
+                return (T)(object)m_ReleaseType.ToString();
+            }
+
+            if (typeof(T) != typeof(ReleaseTypeEnum))
+            {
+                ThrowNotSupportedException();
+            }
+
+            return (T)(object)m_ReleaseType;
+        }
+
         public override void SetValue<T>(T beta)
         {
             throw new NotImplementedException("This type can only be set hard coded");

@@ -1,0 +1,23 @@
+namespace LongPath
+{
+    /// <summary>
+    /// Path operations for paths of any length. .NET Framework 4.6.2 and later handle long paths in System.IO, so this forwards to it.
+    /// </summary>
+    public static class Path
+    {
+        public static string Combine(string path1, string path2)
+        {
+            return System.IO.Path.Combine(path1, path2);
+        }
+
+        public static string Combine(string path1, string path2, string path3)
+        {
+            return System.IO.Path.Combine(path1, path2, path3);
+        }
+
+        public static string GetDirectoryName(string path)
+        {
+            return System.IO.Path.GetDirectoryName(path);
+        }
+    }
+}
