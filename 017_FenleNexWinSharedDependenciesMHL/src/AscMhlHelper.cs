@@ -197,8 +197,8 @@ namespace FenleNex.Win.SharedDependencies.MHL
         internal static HashListType CreateManifestWithInfo(CreatorInfo creatorInfo, MhlProcess processType, string[] ignorePatterns)
         {
             // The creation date is local time here, and later names convert it to UTC. Authors
-            // must be non-null. The process type defaults to flatten for any value other than
-            // transfer or in-place.
+            // must be non-null. A copy is recorded as transfer; the process type defaults to
+            // flatten for any value other than copy, transfer or in-place.
             var manifest = new HashListType()
             {
                 creatorinfo = new CreatorInfoType()
@@ -222,7 +222,7 @@ namespace FenleNex.Win.SharedDependencies.MHL
                 },
                 processinfo = new ProcessInfoType()
                 {
-                    process = processType == MhlProcess.TRANSFER
+                    process = processType == MhlProcess.TRANSFER || processType == MhlProcess.COPY
                         ? ProcessType.transfer
                         : processType == MhlProcess.IN_PLACE
                             ? ProcessType.@in_place

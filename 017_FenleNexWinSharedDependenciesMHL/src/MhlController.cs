@@ -182,11 +182,13 @@ namespace FenleNex.Win.SharedDependencies.MHL
                     {
                         lock (_processThreadSync)
                         {
-                            // This blocks until AddItemToProcessQueue, FinalizeMhlProcessing or
-                            // Dispose pulses. After waking, the queue may still be empty (on
-                            // finalize or cancel), so the dequeue below uses TryDequeue and the
-                            // loop condition is checked again.
-                            Monitor.Wait(_processThreadSync);
+                            // Unless work, a finalize or a cancel came in meanwhile (checked under
+                            // the lock, so no pulse is lost), this blocks until
+                            // AddItemToProcessQueue, FinalizeMhlProcessing or Dispose pulses.
+                            // After waking, the queue may still be empty (on finalize or cancel),
+                            // so the dequeue below uses TryDequeue and the loop condition is
+                            // checked again.
+                            if (_processQueue.Count == 0 && !_finalized && !_cancellationTokenSource.IsCancellationRequested) Monitor.Wait(_processThreadSync);
                         }
                     }
 
@@ -289,7 +291,7 @@ namespace FenleNex.Win.SharedDependencies.MHL
                         // _rootScope. For example, root "D:\Card" and ascmhl "D:\Card\A001\ascmhl"
                         // give "\A001\ascmhl", then "\A001", then "A001". A history directly under
                         // the root yields an empty scope, which is never added.
-                        string scope = Path.GetDirectoryName(string.IsNullOrEmpty(_rootScope) ? ascmhl : ascmhl.Replace(_rootScope, string.Empty)).TrimStart('\\');
+                        string scope = Path.GetDirectoryName(string.IsNullOrEmpty(_rootScope) ? ascmhl : ascmhl.Replace(_rootScope, string.Empty)).TrimStart(Path.DirectorySeparatorChar);
                         if (!string.IsNullOrEmpty(scope))
                         {
                             scopeIsAdded = true;
@@ -380,9 +382,9 @@ namespace FenleNex.Win.SharedDependencies.MHL
                 var manifestDirectoryPath = Path.GetDirectoryName(path);
                 foreach (Hash fileHash in mediaHashList.Hashes)
                 {
-                    // Keys are absolute Windows paths built from the manifest folder. For example,
+                    // Keys are absolute paths built from the manifest folder. For example, on Windows
                     // "D:\Card\x.mhl" with "Clip/A.mov" gives "D:\Card\Clip\A.mov".
-                    string fileHashKey = manifestDirectoryPath.TrimEnd('\\') + "\\" + fileHash.FileIncludingDirectoryPath.Replace('/', '\\');
+                    string fileHashKey = manifestDirectoryPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + fileHash.FileIncludingDirectoryPath.Replace('/', Path.DirectorySeparatorChar);
                     //Check for more recent hashes
                     if (!FileHashes.ContainsKey(fileHashKey))
                     {
@@ -411,7 +413,7 @@ namespace FenleNex.Win.SharedDependencies.MHL
                 // Only file hashes are taken. Directory hashes in the same array are skipped.
                 foreach (HashType hash in hashListType.hashes.Where(hash => hash is HashType))
                 {
-                    string fileHashKey = manifestDirectoryPath.TrimEnd('\\') + "\\" + hash.path.Value.Replace('/', '\\');
+                    string fileHashKey = manifestDirectoryPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + hash.path.Value.Replace('/', Path.DirectorySeparatorChar);
                     //Check for more recent hashes
                     if (!FileHashes.ContainsKey(fileHashKey))
                     {
@@ -423,8 +425,8 @@ namespace FenleNex.Win.SharedDependencies.MHL
                         {
                             try
                             {
-                                // The comparison uses the xxh64 hash date only.
-                                if (date.ToUniversalTime() < hash.xxh64.hashdate.ToUniversalTime())
+                                // The comparison uses the newest hash date of the entry, whatever kinds it has.
+                                if (hash.GetHashDate(hashListType.creatorinfo.creationdate, out var hashDate) && date.ToUniversalTime() < hashDate.ToUniversalTime())
                                 {
                                     FileHashes.Remove(fileHashKey);
                                     FileHashes.Add(fileHashKey, hash);

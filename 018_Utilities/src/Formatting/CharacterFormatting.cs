@@ -20,6 +20,14 @@ namespace Utilities.Formatting
             return RemoveCharacters(text, m_ForbiddenFolderCharacters.Where(x => x != '*' && x != '?').ToArray(), trim);
         }
 
+        /// <summary>
+        /// Removes the forbidden folder characters, and trims the result when asked.
+        /// </summary>
+        public static string RemoveForbiddenFolderCharacters(string text, bool trim)
+        {
+            return RemoveCharacters(text, m_ForbiddenFolderCharacters, trim);
+        }
+
         private static string RemoveCharacters(string text, char[] forbidden, bool trim)
         {
             if (text == null)

@@ -19,5 +19,20 @@ namespace LongPath
         {
             return System.IO.Path.GetDirectoryName(path);
         }
+
+        public static string GetFileName(string path)
+        {
+            return System.IO.Path.GetFileName(path);
+        }
+
+        public static string GetFileNameWithoutExtension(string path)
+        {
+            return System.IO.Path.GetFileNameWithoutExtension(path);
+        }
+
+        public static string GetPathRoot(string path)
+        {
+            return System.IO.Path.GetPathRoot(path);
+        }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using BrateNix;
 
-namespace IBusinessLogic.Entities.Node
+namespace IBusinessLogic.Entities.Nodes
 {
     /// <summary>
     /// Date parts for naming output; the parameterless form reads the configured date and shifts it
@@ -47,7 +47,7 @@ namespace IBusinessLogic.Entities.Node
 
             if (time < timeOffset)
             {
-                Millisecond = 24;
+                Hour += 24;
             }
         }
 

@@ -88,7 +88,7 @@ namespace IBusinessLogic.Entities.Nodes
         /// <value>
         /// The location creation time.
         /// </value>
-        public Node.CustomDateTime CreationTime { get; }
+        public CustomDateTime CreationTime { get; }
 
         /// <summary>
         ///     Gets the identifier.

@@ -11,7 +11,6 @@ using BrateNix;
 using Utilities.Collection;
 using Utilities.FileSystem;
 using LongPath;
-using IBusinessLogic.Entities.Node;
 using IBusinessLogic.Entities.WorkFlow;
 using IBusinessLogic.Entities.Review;
 

@@ -3,7 +3,6 @@ using IBusinessLogic.Entities.WorkFlow;
 using log4net;
 using Connect;
 using RalvaRel.Utilities.Notification;
-using IBusinessLogic.Entities.Node;
 using System.Reflection;
 using System.IO;
 using BrateNix;
@@ -127,7 +126,7 @@ namespace IBusinessLogic.Entities.Nodes
             // later gets a toast.
             if (!SettingProvider.Instance.GetSetting("NotificationEnabled").GetValue<bool>()) return;
 
-            if (SettingProvider.Instance.OSVersion >= OperatingSystem.Windows_10) ProcessTransferFinishedNotification();
+            if (SettingProvider.Instance.OSVersion >= Utilities.OperatingSystem.OSVersion.Windows_10) ProcessTransferFinishedNotification();
         }
 
         private void ProcessTransferFinishedNotification()
@@ -208,22 +207,22 @@ namespace IBusinessLogic.Entities.Nodes
                     case NodeType.DISK:
                         // Order matters: a removable drive is reported as removable even if it is
                         // the Windows drive.
-                        if (Drive.StorageType == DriveType.Removable) return SourceType.REMOVABLE_DRIVE;
-                        if (Drive.IsWindowsDrive) return SourceType.WINDOWS_HARD_DRIVE;
-                        if (Drive.StorageType == DriveType.Network) return SourceType.NETWORK_DRIVE;
-                        return SourceType.HARD_DRIVE;
+                        if (Drive.StorageType == DriveType.Removable) return SourceType.REMOVABLE;
+                        if (Drive.IsWindowsDrive) return SourceType.STARTUP;
+                        if (Drive.StorageType == DriveType.Network) return SourceType.NETWORK;
+                        return SourceType.INTERNAL;
                     case NodeType.FILE:
                         return SourceType.FILE;
                     case NodeType.FOLDER:
                         return SourceType.FOLDER;
                     case NodeType.FILECOLLECTION:
-                        return SourceType.FILE_COLLECTION;
+                        return SourceType.FILECOLLECTION;
                     case NodeType.FOLDERCOLLECTION:
-                        return SourceType.FOLDER_COLLECTION;
+                        return SourceType.FOLDERCOLLECTION;
                     case NodeType.MIXEDCOLLECTION:
-                        return SourceType.MIXED_COLLECTION;
+                        return SourceType.MIXEDCOLLECTION;
                     default:
-                        return SourceType.OTHER;
+                        return SourceType.UNKNOWN;
                 }
             }
         }

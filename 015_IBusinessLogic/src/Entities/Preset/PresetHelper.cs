@@ -4,14 +4,12 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using log4net;
-using IBusinessLogic.Helpers.StringHelpers;
 using LongPath;
 using Newtonsoft.Json;
 using Utilities.Collection;
 using Utilities.FileSystem;
 using IBusinessLogic.Entities.Filter;
 using IBusinessLogic.Entities.Review;
-using Resources.Loc;
 using Resources.Types;
 using Utilities.FileSystem.FilterPattern;
 

@@ -36,6 +36,10 @@ namespace IBusinessLogic.Entities.Review
                         list.Add(jObject.ToObject<ReviewFieldBoolean>());
                     else if (type.Equals("int"))
                         list.Add(jObject.ToObject<ReviewFieldInteger>());
+                    else if (type.Equals("datetime"))
+                        list.Add(jObject.ToObject<ReviewFieldDateTime>());
+                    else if (type.Equals("hidden"))
+                        list.Add(jObject.ToObject<ReviewFieldHidden>());
                 }
 
                 return list;

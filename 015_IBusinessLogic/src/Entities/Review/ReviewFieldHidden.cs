@@ -8,6 +8,11 @@ namespace IBusinessLogic.Entities.Review
     /// </summary>
     public class ReviewFieldHidden : ReviewFieldBase
     {
+        public ReviewFieldHidden()
+        {
+            Type = "hidden";
+        }
+
         /// <summary>
         /// Default value for parameter
         /// </summary>

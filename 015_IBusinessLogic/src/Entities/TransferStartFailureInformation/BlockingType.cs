@@ -8,6 +8,7 @@ namespace IBusinessLogic.Entities.TransferStartFailureInformation
         NOTHING_TO_TRANSFER,
         SOURCE_NOT_AVAILABLE,
         DESTINATION_NOT_AVAILABLE,
-        WRITEPROTECTED
+        WRITEPROTECTED,
+        SOURCE_IS_EMPTY
     }
 }

@@ -1,11 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
-using IBusinessLogic.Entities.DeviceSlot;
 using IBusinessLogic.Entities.Nodes;
-using IBusinessLogic.Entities.Verification;
 using Localization;
 using Resources.Types;
-using Utilities.BoxExtensions;
 
 namespace IBusinessLogic.Entities.WorkFlow
 {

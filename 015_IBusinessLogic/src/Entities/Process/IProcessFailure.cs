@@ -1,0 +1,9 @@
+namespace IBusinessLogic.Entities.Process
+{
+    /// <summary>
+    /// Marks a result that failed.
+    /// </summary>
+    public interface IProcessFailure : IProcessResult
+    {
+    }
+}

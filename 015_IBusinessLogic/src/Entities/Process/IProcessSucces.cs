@@ -1,0 +1,9 @@
+namespace IBusinessLogic.Entities.Process
+{
+    /// <summary>
+    /// Marks a result that succeeded.
+    /// </summary>
+    public interface IProcessSucces
+    {
+    }
+}

@@ -1,0 +1,27 @@
+using System.Xml.Serialization;
+
+namespace FenleNex.Win.SharedDependencies.MHL.Legacy
+{
+    /// <summary>
+    /// Written as a name attribute with the value as text. The parameterless constructor lets
+    /// XmlSerializer create it.
+    /// </summary>
+    public class ClipInfoField
+    {
+        [XmlAttribute("name")]
+        public string Name { get; set; }
+
+        [XmlText]
+        public string Value { get; set; }
+
+        public ClipInfoField(string name, string value)
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public ClipInfoField()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Xml.Serialization;
+
+namespace FenleNex.Win.SharedDependencies.MHL
+{
+    [Serializable()]
+    [XmlTypeAttribute(Namespace = "urn:ASC:MHL:v2.0")]
+    public enum ProcessType
+    {
+        [XmlEnumAttribute("in-place")]
+        in_place,
+
+        transfer,
+
+        flatten,
+    }
+}

@@ -1,0 +1,17 @@
+namespace LongPath
+{
+    /// <summary>
+    /// A folder of any path length, forwarded to System.IO.DirectoryInfo.
+    /// </summary>
+    public class DirectoryInfo
+    {
+        private readonly System.IO.DirectoryInfo m_DirectoryInfo;
+
+        public DirectoryInfo(string path)
+        {
+            m_DirectoryInfo = new System.IO.DirectoryInfo(path);
+        }
+
+        public string FullName => m_DirectoryInfo.FullName;
+    }
+}

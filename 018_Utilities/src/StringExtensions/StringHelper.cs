@@ -1,0 +1,16 @@
+namespace Utilities.StringExtensions
+{
+    /// <summary>
+    /// String helpers shared by the parts.
+    /// </summary>
+    public static class StringHelper
+    {
+        /// <summary>
+        /// A copy of the string that shares no reference with it; null stays null.
+        /// </summary>
+        public static string SafeStringCopy(this string value)
+        {
+            return value == null ? null : new string(value.ToCharArray());
+        }
+    }
+}
