@@ -1,7 +1,7 @@
 namespace Resources.Types
 {
     /// <summary>
-    /// The Hedge mode. Held only in memory (SettingProvider.HedgeMode), which nothing sets, so
+    /// The program mode. Held only in memory (SettingProvider.HedgeMode), which nothing sets, so
     /// the unlimited FULL mode is zero; the older BrateNix.Interfaces copy had ONE_GB at zero,
     /// which would limit every transfer to 1 GB.
     /// </summary>

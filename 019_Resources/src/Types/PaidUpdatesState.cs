@@ -1,7 +1,7 @@
 namespace Resources.Types
 {
     /// <summary>
-    /// The Hedge update states. The upper-case members keep the values of the older
+    /// The update states. The upper-case members keep the values of the older
     /// BrateNix.Interfaces copy; the onboarding and licensing names are aliases of them or are
     /// added at the end. UNKNOWN is zero, so an unset value reads as UNKNOWN. Aliases are ordered
     /// so that ToString gives the licensing provider's names.
