@@ -20,12 +20,12 @@ namespace Connect
     /// All other endpoint URLs are built from this base, and cookies are saved and reloaded only
     /// for this URI.
     /// </summary>
-    private static string BASE_URL = "https://api.vendor.example/api/1.0/connect/";
-    private static string CLIENT_URL = BASE_URL + "clients";
-    private static string CLIENT_INFO_URL = CLIENT_URL + "/me";
-    private static string SUBSCRIPTIONS_URL = BASE_URL + "subscriptions";
-    private static string SOURCES_URL = BASE_URL + "sources";
-    private static string EVENTS_URL = BASE_URL + "events";
+    private static string BASE_URL => SettingProvider.Instance.API_HOME + "/connect/";
+    private static string CLIENT_URL => BASE_URL + "clients";
+    private static string CLIENT_INFO_URL => CLIENT_URL + "/me";
+    private static string SUBSCRIPTIONS_URL => BASE_URL + "subscriptions";
+    private static string SOURCES_URL => BASE_URL + "sources";
+    private static string EVENTS_URL => BASE_URL + "events";
 
     private static int m_ProgressInterval = 1;
     private static int m_MinUpdateInterval = 1;
