@@ -33,7 +33,7 @@ namespace Connect
 
     public static string NewClientName;
 
-    public static bool Enabled = false;
+    public static bool Enabled = SettingProvider.Instance.GetSetting("Connect").GetValue<bool>("Enabled");
     private static bool m_ConnectClientPending = false;
     private static ConnectClientProvider m_ConnectClient = null;
 
