@@ -509,7 +509,9 @@ namespace Connect
         var cookieContainer = new CookieContainer();
         foreach (var cookie in cookies)
         {
-          cookieContainer.Add(cookie);
+          // Rebuilt from its parts: the stored "Port":"" reads back as an explicit empty port
+          // list, which keeps the cookie from being sent.
+          cookieContainer.Add(new Cookie(cookie.Name, cookie.Value, cookie.Path, cookie.Domain) { Expires = cookie.Expires, Secure = cookie.Secure, HttpOnly = cookie.HttpOnly });
         }
         return cookieContainer;
       }
