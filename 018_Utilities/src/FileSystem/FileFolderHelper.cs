@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Utilities.FileSystem
@@ -11,6 +14,11 @@ namespace Utilities.FileSystem
     /// </summary>
     public static class FileFolderHelper
     {
+        private static readonly char[] m_Separators = { '\\', '/' };
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, EntryPoint = "GetLongPathNameW")]
+        private static extern uint NativeGetLongPathName(string shortPath, StringBuilder longPath, uint bufferLength);
+
         /// <summary>
         /// Creates the folder, with its missing parents, when it does not exist yet.
         /// </summary>
@@ -170,6 +178,57 @@ namespace Utilities.FileSystem
                 exceptionMessage = e.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// True when one of the ';'-separated patterns matches the location. A pattern is a run of
+        /// names separated by '\' or '/', with the wildcards '*' and '?', matched without regard to
+        /// case against consecutive names of the volume name (or the drive letter) followed by the
+        /// folders of the path below the drive: "UNTITLED\DCIM" matches the DCIM folder of a volume
+        /// named UNTITLED, "A*_*" a volume or any folder whose name fits.
+        /// </summary>
+        public static bool MatchesSearchPattern(string path, string driveLetter, string volumeName, string searchPattern)
+        {
+            string belowDrive = !string.IsNullOrEmpty(driveLetter) && path.StartsWith(driveLetter, StringComparison.OrdinalIgnoreCase)
+                ? path.Substring(driveLetter.Length)
+                : path.Substring(Path.GetPathRoot(path).Length);
+            string[] folders = belowDrive.Split(m_Separators, StringSplitOptions.RemoveEmptyEntries);
+
+            foreach (string[] parts in (searchPattern ?? string.Empty).Split(';')
+                .Select(pattern => pattern.Split(m_Separators, StringSplitOptions.RemoveEmptyEntries).Select(part => part.Trim()).ToArray())
+                .Where(parts => parts.Length > 0))
+            {
+                foreach (string first in new[] { volumeName, driveLetter?.TrimEnd(m_Separators) })
+                {
+                    string[] names = new[] { first }.Concat(folders).ToArray();
+                    for (int start = 0; start + parts.Length <= names.Length; start++)
+                    {
+                        if (parts.Select((part, i) => names[start + i] != null && Regex.IsMatch(names[start + i],
+                                "^" + Regex.Escape(part).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase)).All(match => match))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// The path with its short (8.3) names expanded to the long ones (Windows). Elsewhere, or
+        /// when the path cannot be expanded, the path is returned as given.
+        /// </summary>
+        public static string GetLongPathName(string path)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return path;
+            }
+
+            var buffer = new StringBuilder(32767);
+            uint length = NativeGetLongPathName(path, buffer, (uint)buffer.Capacity);
+            return length > 0 && length < buffer.Capacity ? buffer.ToString() : path;
         }
 
         /// <summary>

@@ -13,5 +13,14 @@ namespace LongPath
         }
 
         public string FullName => m_DirectoryInfo.FullName;
+
+        public string Name => m_DirectoryInfo.Name;
+
+        public DirectoryInfo Root => new DirectoryInfo(m_DirectoryInfo.Root.FullName);
+
+        /// <summary>
+        /// Null for a root folder.
+        /// </summary>
+        public DirectoryInfo Parent => m_DirectoryInfo.Parent == null ? null : new DirectoryInfo(m_DirectoryInfo.Parent.FullName);
     }
 }

@@ -13,5 +13,13 @@ namespace LongPath
         }
 
         public long Length => m_FileInfo.Length;
+
+        /// <summary>
+        /// Copies the file to a new file; an existing file is not overwritten.
+        /// </summary>
+        public FileInfo CopyTo(string destFileName)
+        {
+            return new FileInfo(m_FileInfo.CopyTo(destFileName).FullName);
+        }
     }
 }

@@ -5,6 +5,8 @@ namespace LongPath
     /// </summary>
     public static class Path
     {
+        public static readonly char DirectorySeparatorChar = System.IO.Path.DirectorySeparatorChar;
+
         public static string Combine(string path1, string path2)
         {
             return System.IO.Path.Combine(path1, path2);
@@ -33,6 +35,16 @@ namespace LongPath
         public static string GetPathRoot(string path)
         {
             return System.IO.Path.GetPathRoot(path);
+        }
+
+        public static string GetExtension(string path)
+        {
+            return System.IO.Path.GetExtension(path);
+        }
+
+        public static char[] GetInvalidFileNameChars()
+        {
+            return System.IO.Path.GetInvalidFileNameChars();
         }
     }
 }
