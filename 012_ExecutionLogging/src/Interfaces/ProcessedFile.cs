@@ -81,5 +81,16 @@ namespace ExecutionLogging.Interfaces
 
         public CopyFileFailureReason? FailureReason { get; private set; }
         public string ErrorMessage { get; private set; }
+
+        /// <summary>
+        /// The file was copied, but its copy or its source did not check out against the hashes.
+        /// </summary>
+        public bool IsCopyVerificationFailure => FailureReason.HasValue && (FailureReason.Value == CopyFileFailureReason.FailedVerification
+            || FailureReason.Value == CopyFileFailureReason.ChecksumMismatch || FailureReason.Value == CopyFileFailureReason.VerificationSourceInconsistent);
+
+        /// <summary>
+        /// The file failed before a copy was made (missing, filtered, skipped, a read or write error).
+        /// </summary>
+        public bool IsNotCopied => FailureReason.HasValue && !IsCopyVerificationFailure;
     }
 }

@@ -10,9 +10,7 @@ using FenleNex.Win.SharedDependencies.MHL;
 using FenleNex.Win.SharedDependencies.MHL.Interfaces;
 using Utilities.FileSystem;
 using Utilities.Formatting;
-using Utilities.Launcher;
 using Utilities.XML;
-using Utilities.Process;
 using Utilities.Collection;
 
 namespace ExecutionLogging.MHL

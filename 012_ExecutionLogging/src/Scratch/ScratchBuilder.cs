@@ -10,8 +10,6 @@ using System.Text.RegularExpressions;
 using IBusinessLogic.Entities.Scratch;
 using Utilities.FileSystem;
 using Utilities.Formatting;
-using Utilities.Launcher;
-using Utilities.Process;
 using Utilities.Collection;
 using Utilities.Dictionary;
 using System.Xml;
