@@ -85,7 +85,7 @@ namespace ExecutionLogging.MHL
                 CancellationTokenSource ct = null;
                 ct = new CancellationTokenSource();
 
-                var mhlController = new MhlController(ct, BrateNix.SettingProvider.Instance.HedgeXsdFolder);
+                var mhlController = new MhlController(ct, finaldestinationRootFolder, BrateNix.SettingProvider.Instance.HedgeXsdFolder);
                 // Only report.Files go into the hash list; hidden files are not passed here. The
                 // controller's error message becomes the return value, and null means no error was
                 // reported.
@@ -142,7 +142,8 @@ namespace ExecutionLogging.MHL
             };
 
             // For the main hash type, the verification-destination hash is stored. A plain
-            // xxHash64 value is endian-converted, so the xxh64 field always holds the BE form.
+            // xxHash64 value is endian-converted, so the xxh64 field always holds the BE form;
+            // the hashes it is compared with are converted alike.
             switch (m_HashType)
             {
                 case Resources.Types.HashTypeEnum.xxHash64BE:
@@ -150,6 +151,9 @@ namespace ExecutionLogging.MHL
                     break;
                 case Resources.Types.HashTypeEnum.xxHash64:
                     fileHashInfo.xxh64 = processedFile.HashValues.VerificationDestinationHash.ConvertEndianess();
+                    fileHashInfo.HistorySourceHash = fileHashInfo.HistorySourceHash.ConvertEndianess();
+                    fileHashInfo.CopySourceHash = fileHashInfo.CopySourceHash.ConvertEndianess();
+                    fileHashInfo.VerificationSourceHash = fileHashInfo.VerificationSourceHash.ConvertEndianess();
                     break;
                 case Resources.Types.HashTypeEnum.MD5:
                     fileHashInfo.md5 = processedFile.HashValues.VerificationDestinationHash;
@@ -323,7 +327,7 @@ namespace ExecutionLogging.MHL
             // Makes the path relative to the root with forward slashes, e.g. "D:\Dest\A\b.mov"
             // with root "D:\Dest" becomes "A/b.mov". Replace removes every occurrence of the root
             // text, not just a leading one.
-            var relativePathName = processedFile.FullPathName.Replace(finaldestinationRootFolder, string.Empty).TrimStart('\\').Replace('\\', '/');
+            var relativePathName = processedFile.FullPathName.Replace(finaldestinationRootFolder, string.Empty).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '/');
 
 
             // This format also leaves out files whose source or verify target did not exist. That
