@@ -71,31 +71,29 @@ namespace Tests
                 }
             }
             Registry.ClassesRoot.DeleteSubKeyTree("ARRIRAW", false);
-            SettingProvider.Instance.LicenseType = LicenseType.Free;
             Directory.Delete(m_Root, true);
         }
 
         #region Helpers
 
         /// <summary>
-        /// A licensed run (a Free licence always gets the legacy hash list) with these settings.
+        /// A run with these settings.
         /// </summary>
         private static void Settings(bool logEnabled, MHLType mhl = MHLType.ASCMHL)
         {
-            SettingProvider.Instance.LicenseType = LicenseType.Pro;
             SettingProvider.Instance.GetSetting("LogEnabled").SetValue(logEnabled);
             SettingProvider.Instance.GetSetting("MHL").SetValue(mhl);
         }
 
         /// <summary>
         /// The log of a transfer of the card folder to the backup folder, made as TransferJob makes
-        /// it: the hash list kind follows the licence and the MHL setting.
+        /// it: the hash list kind follows the MHL setting (TransferJob also gives a Free licence the legacy list).
         /// </summary>
         private ExecutionLog NewLog(HashTypeEnum hashType, LicenseState licenseState = LicenseState.LICENSED, HedgeMode hedgeMode = HedgeMode.FULL)
         {
             var source = new Node(m_Drive, NodeLocation.SOURCES, new[] { m_Source }) { WorkFlow = new WorkFlowCopy { Name = "Day", HashType = hashType } };
             var destination = new Node(m_Drive, NodeLocation.DESTINATIONS, new[] { m_Destination });
-            bool legacyMhl = SettingProvider.Instance.LicenseType == LicenseType.Free || SettingProvider.Instance.GetSetting("MHL").GetValue<MHLType>() == MHLType.Disabled;
+            bool legacyMhl = SettingProvider.Instance.GetSetting("MHL").GetValue<MHLType>() == MHLType.Disabled;
 
             var log = new ExecutionLog(licenseState, hedgeMode, new SourceNode(source), new DestinationNode(destination, 0), legacyMhl);
             log.Commence();
