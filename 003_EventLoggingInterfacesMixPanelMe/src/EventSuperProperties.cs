@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using Mixpanel;
 using Utilities.Hardware;
-using BrateNix.Interfaces;
+using Resources.Types;
 using BrateNix;
 
 namespace EventLogging.Interfaces.MixPanelMessages
