@@ -86,12 +86,12 @@ namespace ExecutionLogic.Process
                 case HashTypeEnum.SHA1:
                     return (hash) => { return hash.sha1.Value is null ? string.Empty : hash.sha1.Value; };
 
-                case HashTypeEnum.xxHash64BE:
-                    // xxHash64BE reverses the byte order of the stored value. An absent value
+                case HashTypeEnum.xxHash64:
+                    // xxHash64 reverses the byte order of the stored value. An absent value
                     // gives an empty string, which the conversion receives as it is.
                     return (hash) => { return HashFormatting.ConvertEndianess(hash.xxh64.Value is null ? string.Empty : hash.xxh64.Value); };
 
-                case HashTypeEnum.xxHash64:
+                case HashTypeEnum.xxHash64BE:
                     return (hash) => { return hash.xxh64.Value is null ? string.Empty : hash.xxh64.Value; };
 
                 case HashTypeEnum.None:
@@ -110,12 +110,12 @@ namespace ExecutionLogic.Process
                 case HashTypeEnum.SHA1:
                     return (hash) => { return hash.Sha1Hash; };
 
-                case HashTypeEnum.xxHash64BE:
-                    // In the legacy mapping the stored Xx64Hash is returned for xxHash64BE, while
-                    // xxHash64 prefers Xx64HashBE.
+                case HashTypeEnum.xxHash64:
+                    // In the legacy mapping the stored Xx64Hash is returned for xxHash64, while
+                    // xxHash64BE prefers Xx64HashBE.
                     return (hash) => { return hash.Xx64Hash; };
 
-                case HashTypeEnum.xxHash64:
+                case HashTypeEnum.xxHash64BE:
                     return (hash) =>
                     {
                         string xx64HashBE = hash.Xx64HashBE;
