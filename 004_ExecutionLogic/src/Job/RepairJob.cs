@@ -6,7 +6,6 @@ using IBusinessLogic.Entities.Nodes;
 using IBusinessLogic.Entities.Process;
 using log4net;
 using LongPath;
-using Resources.Localization;
 using Resources.Types;
 using System;
 using System.Collections.Concurrent;
@@ -20,9 +19,7 @@ using Tuple = System.Tuple;
 using Utilities.Formatting;
 using Utilities.ExtendedClasses;
 using EventLogging.Interfaces;
-using Utilities.Hashing;
 using EventLogging;
-using Utilities.Connecting;
 using ExecutionLogic.DataModels;
 
 namespace ExecutionLogic.Job

@@ -612,9 +612,9 @@ namespace ExecutionLogic.Job
             catch (Exception ex)
             {
                 m_Logger.Debug("Exception during indexing of " + (SourceNode.Paths.Length > 1 ? String.Format("{0} items in ", SourceNode.Paths.Length) : "") + SourceNode.CommonPath);
-                // Every transfer is finished with the inner exception, which is null when the
-                // thrown exception has none.
-                Transfers.ForEach(stj => stj.Finish(ex.InnerException));
+                // Every transfer is finished with the inner exception, or with the thrown one when
+                // it has none.
+                Transfers.ForEach(stj => stj.Finish(ex.InnerException ?? ex));
             }
 
             // The user hit cancel while indexing

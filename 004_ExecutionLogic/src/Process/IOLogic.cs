@@ -11,7 +11,6 @@ using IBusinessLogic.Entities.Filter;
 using IBusinessLogic.Entities.Hash;
 using IBusinessLogic.Entities.Nodes;
 using IBusinessLogic.Entities.Process;
-using IBusinessLogic.Entities.Verification;
 using IBusinessLogic.Entities.WorkFlow;
 using IBusinessLogic.Exceptions;
 using LongPath;
@@ -388,6 +387,43 @@ namespace ExecutionLogic.Process
             return Math.Abs(dateTime1.Ticks - dateTime2.Ticks) < 20000000;
         }
 
+        /// <summary>
+        /// Indexes every path of the source below its common folder: folders with all they hold, single files as they
+        /// are, each through the block list and the filter rules.
+        /// </summary>
+        public static ProcessListWithSize BuildFileAndFolderQueue(SourceNode sourceNode, CancellationToken token, MhlController mhlController)
+        {
+            ProcessListWithSize listWithSize = new ProcessListWithSize();
+            WorkFlowCopy workFlow = sourceNode.WorkFlow;
+            string rootDirectory = Directory.Exists(sourceNode.CommonPath) ? sourceNode.CommonPath : Path.GetDirectoryName(sourceNode.CommonPath);
+            long itemIndex = 0;
+            long fileCounter = 1;
+
+            foreach (string path in sourceNode.Paths)
+            {
+                if (Directory.Exists(path))
+                {
+                    IndexFolders(rootDirectory, path, true, workFlow, workFlow.RenamePattern, workFlow.SortIntoFoldersPattern, sourceNode.Drive.WriteProtected, token, listWithSize, mhlController, ref itemIndex, ref fileCounter, out _);
+                }
+                else if (path.PassesBlackListFilter(true, workFlow.BlackListFilter, false))
+                {
+                    var processFile = new ProcessFile(itemIndex++, rootDirectory, path, workFlow.RenamePattern, workFlow.SortIntoFoldersPattern, fileCounter, workFlow.IgnoreFoldersType == IgnoreFoldersType.FlattenFolders, workFlow.SortIntoFoldersIsUsed);
+                    if (FilterRuleHelper.Pass(workFlow.FilterRules, processFile.FileInformation))
+                    {
+                        listWithSize.TotalSizeToProcess += processFile.FileInformation.Size;
+                        listWithSize.ProcessList.Add(processFile);
+                        fileCounter++;
+                    }
+                    else
+                    {
+                        listWithSize.ProcessList.Add(new ProcessFilteredFile(processFile));
+                    }
+                }
+            }
+
+            return listWithSize;
+        }
+
         public static ProcessListWithSize IndexFolders(string rootDirectory, string directory, bool topLevel, WorkFlowCopy workFlow, string renamePattern, string sortIntoFoldersFormat, bool sourceIsWriteProtected, CancellationToken token, ProcessListWithSize listWithSize, MhlController mhlController, ref long itemIndex, ref long fileCounter, out bool containsFiles)
         {
             containsFiles = false;
@@ -692,7 +728,7 @@ namespace ExecutionLogic.Process
                                         copyWriteHash = hashResult.Hash;
                                     }
                                     resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, targetPath, copySuccess.BytesProcessed, CopyFileFailureReason.ChecksumMismatch, true, "Failed verification - Inconsistent Source read detected. (MHL checksum mismatch)", failureErrorNumber);
-                                    resultArray[index].HashValues = new HashValues()
+                                    ((CopyFileResultBase)resultArray[index]).HashValues = new HashValues()
                                     {
                                         CheckpointHash = checkpointHash,
                                         CopyReadHash = copyReadHash,
@@ -726,7 +762,7 @@ namespace ExecutionLogic.Process
                                     if (processWithResults.Item2[i] is FileProcessFailure backupFailure)
                                     {
                                         resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupFailure.Target, copySuccess.BytesProcessed, GetFailureReasonByException(backupFailure.Exception, false, out failureReasonMessage, out failureErrorNumber), false, failureReasonMessage, failureErrorNumber);
-                                        resultArray[index].HashValues = hashes;
+                                        ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                     }
                                     else if (processWithResults.Item2[i] is FileProcessSucces backupSuccess)
                                     {
@@ -741,30 +777,30 @@ namespace ExecutionLogic.Process
                                             // When the byte counts differ, the failure records the
                                             // smaller count as the bytes processed.
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, Math.Min(copySuccess.BytesProcessed, backupSuccess.BytesProcessed), CopyFileFailureReason.FailedVerification, false, "Verification Failed - Inconsistent Destination checksum detected.", -1);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                         else if (processWithResults.Item2[1] is HashProcessSucces && processWithResults.Item2[i + 1] is HashProcessSucces)
                                         {
                                             if (copyReadHash == copyWriteHash)
                                             {
                                                 resultArray[index] = new CopyFileResultSucces((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                             else
                                             {
                                                 resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, "Verification Failed - Inconsistent Destination checksum detected.", -1);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                         }
                                         else if ((processWithResults.Item2[i + 1] as HashProcessFailure).Exception != null)
                                         {
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, (processWithResults.Item2[i + 1] as HashProcessFailure).Message, -1);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                         else
                                         {
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, string.Empty, -1);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                     }
                                 }
@@ -893,7 +929,7 @@ namespace ExecutionLogic.Process
                                     }
 
                                     resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, targetPath, copySuccess.BytesProcessed, CopyFileFailureReason.ChecksumMismatch, true, "Failed verification - Inconsistent Source read detected. (MHL checksum mismatch)", failureErrorNumber);
-                                    resultArray[index].HashValues = new HashValues()
+                                    ((CopyFileResultBase)resultArray[index]).HashValues = new HashValues()
                                     {
                                         CheckpointHash = checkpointHash,
                                         CopyReadHash = firstIntegrityHash,
@@ -927,7 +963,7 @@ namespace ExecutionLogic.Process
                                             }
 
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, targetPath, copySuccess.BytesProcessed, CopyFileFailureReason.VerificationSourceInconsistent, true, "Failed verification - Inconsistent Source reads detected.", failureErrorNumber);
-                                            resultArray[index].HashValues = new HashValues()
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = new HashValues()
                                             {
                                                 CopyReadHash = firstIntegrityHash,
                                                 CopyWriteHash = secondIntegrityHash,
@@ -962,7 +998,7 @@ namespace ExecutionLogic.Process
                                     if (processWithResults.Item2[i] is FileProcessFailure backupFailure)
                                     {
                                         resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupFailure.Target, copySuccess.BytesProcessed, GetFailureReasonByException(backupFailure.Exception, false, out failureReasonMessage, out failureErrorNumber), false, failureReasonMessage, failureErrorNumber);
-                                        resultArray[index].HashValues = hashes;
+                                        ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                     }
                                     else if (processWithResults.Item2[i] is FileProcessSucces backupSuccess)
                                     {
@@ -973,30 +1009,30 @@ namespace ExecutionLogic.Process
                                         else if (copySuccess.BytesProcessed != backupSuccess.BytesProcessed)
                                         {
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, Math.Min(copySuccess.BytesProcessed, backupSuccess.BytesProcessed), CopyFileFailureReason.FailedVerification, false, "Verification Failed - Inconsistent Destination checksum detected.", -1);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                         else if (processWithResults.Item2[1] is HashProcessSucces && processWithResults.Item2[i + 1] is HashProcessSucces)
                                         {
                                             if (firstIntegrityHash == secondIntegrityHash)
                                             {
                                                 resultArray[index] = new CopyFileResultSucces((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                             else
                                             {
                                                 resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, "Verification Failed - Inconsistent Destination checksum detected.", -1);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                         }
                                         else if ((processWithResults.Item2[i + 1] as HashProcessFailure).Exception != null)
                                         {
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, (processWithResults.Item2[i + 1] as HashProcessFailure).Message, -1);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                         else
                                         {
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, string.Empty, -1);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                     }
                                 }
@@ -1114,7 +1150,7 @@ namespace ExecutionLogic.Process
                                     }
 
                                     resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, targetPath, copySuccess.BytesProcessed, CopyFileFailureReason.ChecksumMismatch, true, "Failed verification - Inconsistent Source read detected. (MHL checksum mismatch)", failureErrorNumber);
-                                    resultArray[index].HashValues = new HashValues()
+                                    ((CopyFileResultBase)resultArray[index]).HashValues = new HashValues()
                                     {
                                         CheckpointHash = checkpointHash,
                                         CopyReadHash = firstIntegrityHash,
@@ -1148,7 +1184,7 @@ namespace ExecutionLogic.Process
                                             }
 
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, targetPath, copySuccess.BytesProcessed, CopyFileFailureReason.VerificationSourceInconsistent, true, "Failed verification - Inconsistent Source reads detected.", failureErrorNumber);
-                                            resultArray[index].HashValues = new HashValues()
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = new HashValues()
                                             {
                                                 CopyReadHash = firstIntegrityHash,
                                                 VerificationSourceHash = thirdIntegrityHash,
@@ -1183,7 +1219,7 @@ namespace ExecutionLogic.Process
                                     if (processWithResults.Item2[i] is FileProcessFailure backupFailure)
                                     {
                                         resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupFailure.Target, copySuccess.BytesProcessed, GetFailureReasonByException(backupFailure.Exception, false, out failureReasonMessage, out failureErrorNumber), false, failureReasonMessage, failureErrorNumber);
-                                        resultArray[index].HashValues = hashes;
+                                        ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                     }
                                     else if (processWithResults.Item2[i] is FileProcessSucces backupSuccess)
                                     {
@@ -1194,24 +1230,24 @@ namespace ExecutionLogic.Process
                                         else if (copySuccess.BytesProcessed != backupSuccess.BytesProcessed)
                                         {
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, Math.Min(copySuccess.BytesProcessed, backupSuccess.BytesProcessed), CopyFileFailureReason.FailedVerification, false, "Verification Failed - Inconsistent Destination checksum detected.", -1);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                         else if (processWithResults.Item2[i + 1] is FileProcessFailure verFailure)
                                         {
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, backupSuccess.BytesProcessed, GetFailureReasonByException(verFailure.Exception, false, out failureReasonMessage, out failureErrorNumber), false, failureReasonMessage, failureErrorNumber);
-                                            resultArray[index].HashValues = hashes;
+                                            ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
                                         else if (processWithResults.Item2[i + 2] is HashProcessFailure failure)
                                         {
                                             if (failure.Exception != null)
                                             {
                                                 resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, failure.Message, -1);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                             else
                                             {
                                                 resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, string.Empty, -1);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                         }
                                         else
@@ -1237,12 +1273,12 @@ namespace ExecutionLogic.Process
                                             if (firstIntegrityHash == fourthIntegrityHash)
                                             {
                                                 resultArray[index] = new CopyFileResultSucces((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                             else
                                             {
                                                 resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed, CopyFileFailureReason.FailedVerification, false, "Verification Failed - Inconsistent Destination checksum detected.", -1);
-                                                resultArray[index].HashValues = hashes;
+                                                ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                             }
                                         }
                                     }

@@ -12,7 +12,7 @@ namespace IBusinessLogic.Alert
     {
         event AlertEventHandler AlertEvent;
 
-        void ShowAlert(object sender, string title, string description, Tuple<string, bool, Action>[] buttons = null);
+        void ShowAlert(object sender, string title, string description, params Tuple<string, bool, Action>[] buttons);
 
         void ShowAlertDialog(object sender, string title, string description, Tuple<string, bool, Action>[] buttons = null);
     }

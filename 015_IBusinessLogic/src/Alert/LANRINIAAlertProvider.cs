@@ -25,7 +25,7 @@ namespace IBusinessLogic.Alert
 
         public event AlertEventHandler AlertEvent;
 
-        public void ShowAlert(object sender, string title, string description, Tuple<string, bool, Action>[] buttons = null)
+        public void ShowAlert(object sender, string title, string description, params Tuple<string, bool, Action>[] buttons)
         {
             // With no subscriber the alert is silently dropped.
             AlertEvent?.Invoke(sender, title, description, false, buttons);

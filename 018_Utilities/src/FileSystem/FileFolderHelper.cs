@@ -181,6 +181,35 @@ namespace Utilities.FileSystem
         }
 
         /// <summary>
+        /// The folders directly in the folder, in the same form as GetFilesFromDirectory.
+        /// </summary>
+        public static bool GetDirectoriesFromDirectory(string directory, out string[] directories, out string[] invalidPaths, out string exceptionMessage, bool sort)
+        {
+            directories = new string[0];
+            invalidPaths = new string[0];
+            exceptionMessage = null;
+
+            try
+            {
+                string[] all = Directory.GetDirectories(directory);
+                invalidPaths = all.Where(folder => folder.IndexOfAny(Path.GetInvalidPathChars()) >= 0).ToArray();
+                directories = all.Except(invalidPaths).ToArray();
+
+                if (sort)
+                {
+                    Array.Sort(directories, StringComparer.OrdinalIgnoreCase);
+                }
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                exceptionMessage = e.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
         /// True when one of the ';'-separated patterns matches the location. A pattern is a run of
         /// names separated by '\' or '/', with the wildcards '*' and '?', matched without regard to
         /// case against consecutive names of the volume name (or the drive letter) followed by the

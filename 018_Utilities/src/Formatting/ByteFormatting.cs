@@ -14,7 +14,7 @@ namespace Utilities.Formatting
         /// keeps the number at 1 or more, cut (not rounded) to three significant digits:
         /// "532 bytes", "1.50 KB", "12.3 MB", "931 GB".
         /// </summary>
-        public static string FormatAsExplorerFileSize(long bytes)
+        public static string FormatAsExplorerFileSize(this long bytes)
         {
             if (bytes < 1024)
             {

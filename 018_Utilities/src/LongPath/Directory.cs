@@ -25,5 +25,30 @@ namespace LongPath
             {
             }
         }
+
+        public static void SetCreationTimeUtc(string path, DateTime creationTimeUtc)
+        {
+            System.IO.Directory.SetCreationTimeUtc(path, creationTimeUtc);
+        }
+
+        public static void SetLastWriteTimeUtc(string path, DateTime lastWriteTimeUtc)
+        {
+            System.IO.Directory.SetLastWriteTimeUtc(path, lastWriteTimeUtc);
+        }
+
+        public static void SetLastAccessTimeUtc(string path, DateTime lastAccessTimeUtc)
+        {
+            System.IO.Directory.SetLastAccessTimeUtc(path, lastAccessTimeUtc);
+        }
+
+        public static System.Security.AccessControl.DirectorySecurity GetAccessControl(string path)
+        {
+            return System.IO.Directory.GetAccessControl(path);
+        }
+
+        public static void SetAccessControl(string path, System.Security.AccessControl.DirectorySecurity directorySecurity)
+        {
+            System.IO.Directory.SetAccessControl(path, directorySecurity);
+        }
     }
 }

@@ -31,5 +31,30 @@ namespace LongPath
         {
             System.IO.File.SetAttributes(path, fileAttributes);
         }
+
+        public static void Move(string sourceFileName, string destFileName)
+        {
+            System.IO.File.Move(sourceFileName, destFileName);
+        }
+
+        public static void SetCreationTimeUtc(string path, System.DateTime creationTimeUtc)
+        {
+            System.IO.File.SetCreationTimeUtc(path, creationTimeUtc);
+        }
+
+        public static void SetLastWriteTimeUtc(string path, System.DateTime lastWriteTimeUtc)
+        {
+            System.IO.File.SetLastWriteTimeUtc(path, lastWriteTimeUtc);
+        }
+
+        public static void SetLastAccessTimeUtc(string path, System.DateTime lastAccessTimeUtc)
+        {
+            System.IO.File.SetLastAccessTimeUtc(path, lastAccessTimeUtc);
+        }
+
+        public static void SetAccessControl(string path, System.Security.AccessControl.FileSecurity fileSecurity)
+        {
+            System.IO.File.SetAccessControl(path, fileSecurity);
+        }
     }
 }

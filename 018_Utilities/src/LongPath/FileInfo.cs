@@ -14,6 +14,22 @@ namespace LongPath
 
         public long Length => m_FileInfo.Length;
 
+        public string FullName => m_FileInfo.FullName;
+
+        public bool Exists => m_FileInfo.Exists;
+
+        public System.DateTime LastWriteTimeUtc => m_FileInfo.LastWriteTimeUtc;
+
+        public System.Security.AccessControl.FileSecurity GetAccessControl(System.Security.AccessControl.AccessControlSections includeSections)
+        {
+            return m_FileInfo.GetAccessControl(includeSections);
+        }
+
+        public static implicit operator System.IO.FileInfo(FileInfo fileInfo)
+        {
+            return fileInfo.m_FileInfo;
+        }
+
         /// <summary>
         /// Copies the file to a new file; an existing file is not overwritten.
         /// </summary>

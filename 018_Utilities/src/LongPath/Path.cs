@@ -37,6 +37,11 @@ namespace LongPath
             return System.IO.Path.GetPathRoot(path);
         }
 
+        public static string ChangeExtension(string path, string extension)
+        {
+            return System.IO.Path.ChangeExtension(path, extension);
+        }
+
         public static string GetExtension(string path)
         {
             return System.IO.Path.GetExtension(path);

@@ -12,5 +12,13 @@ namespace Utilities.StringExtensions
         {
             return value == null ? null : new string(value.ToCharArray());
         }
+
+        /// <summary>
+        /// True when the string ends with one of the endings.
+        /// </summary>
+        public static bool EndsWithAny(this string value, System.StringComparison comparisonType, params string[] endings)
+        {
+            return System.Array.Exists(endings, ending => value.EndsWith(ending, comparisonType));
+        }
     }
 }

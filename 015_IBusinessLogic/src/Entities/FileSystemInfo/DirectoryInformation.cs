@@ -12,7 +12,7 @@ namespace IBusinessLogic.Entities.FileSystemInfo
         {
         }
 
-        public DirectoryInformation(System.IO.FileSystemInfo info, DirectorySecurity security) : base(info)
+        public DirectoryInformation(System.IO.FileSystemInfo info, DirectorySecurity security) : base(new DirectoryInfo(info.FullName))
         {
             Security = security;
         }

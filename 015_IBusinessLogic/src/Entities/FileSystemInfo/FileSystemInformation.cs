@@ -49,7 +49,7 @@ namespace IBusinessLogic.Entities.FileSystemInfo
 
         public bool Exists { get; }
 
-        public FileAttributes Attributes { get; }
+        public FileAttributes Attributes { get; set; }
 
         public bool Hidden => Attributes.HasFlag(FileAttributes.Hidden);
 
