@@ -1,0 +1,131 @@
+using BrateNix;
+using ExecutionLogging;
+using ExecutionLogic.Process;
+using IBusinessLogic.Entities.Job;
+using IBusinessLogic.Entities.Nodes;
+using IBusinessLogic.Entities.WorkFlow;
+using Microsoft.Win32;
+using Resources.Types;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    public class TransferTests : IDisposable
+    {
+        private readonly string m_Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "TransferTests-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string m_Source;
+        private readonly Drive m_Drive;
+        private readonly List<string> m_Events = new List<string>();
+
+        public TransferTests()
+        {
+            m_Source = Directory.CreateDirectory(Path.Combine(m_Root, "CARD", "A001")).FullName;
+            Directory.CreateDirectory(Path.Combine(m_Source, "CLIPS"));
+            File.WriteAllText(Path.Combine(m_Source, "C001.MOV"), "clip one");
+            File.WriteAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV"), Enumerable.Range(0, 3000000).Select(i => (byte)(i * 7)).ToArray());
+            m_Drive = new Drive(Path.GetPathRoot(m_Root), false);
+            Mixpanel.MixpanelClient.Tracked += Tracked;
+        }
+
+        public void Dispose()
+        {
+            Mixpanel.MixpanelClient.Tracked -= Tracked;
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Hedge", true))
+            {
+                foreach (string name in new[] { "CheckpointEnabled", "CheckpointMode", "HashingHashType", "SidecarMHL", "IconikEnabled", "LogEnabled", "MHL", "Queuing", "MixPanelIdentifier" })
+                {
+                    key?.DeleteValue(name, false);
+                }
+            }
+            SettingProvider.Instance.HedgeMode = HedgeMode.FULL;
+            foreach (string folder in new[] { ExecutionLog.TransferLogFolder, ExecutionLog.WarningLogFolder })
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+            Directory.Delete(m_Root, true);
+        }
+
+        private void Tracked(Mixpanel.MixpanelClient client, string name, object properties)
+        {
+            lock (m_Events)
+            {
+                m_Events.Add(name);
+            }
+        }
+
+        #region Helpers
+
+        private string Destination(string name)
+        {
+            return Directory.CreateDirectory(Path.Combine(m_Root, name)).FullName;
+        }
+
+        /// <summary>
+        /// The plan of the card folder to the destinations, as the engine builds it.
+        /// </summary>
+        private ExecutionLogic.Plan.Plan NewPlan(params string[] destinations)
+        {
+            var source = new Node(m_Drive, NodeLocation.SOURCES, new[] { m_Source }) { WorkFlow = new WorkFlowCopy { Name = "Day" } };
+            var destinationNodes = destinations.Select((destination, index) => new DestinationNode(new Node(m_Drive, NodeLocation.DESTINATIONS, new[] { destination }), index)).ToArray();
+            return new ExecutionLogic.Plan.Plan(new List<Tuple<SourceNode, DestinationNode[]>> { Tuple.Create(new SourceNode(source), destinationNodes) });
+        }
+
+        /// <summary>
+        /// Starts the plan's transfers as the engine does and waits until each has ended.
+        /// </summary>
+        private static List<ITransfer> Run(ExecutionLogic.Plan.Plan plan, Action<ITransfer> whileRunning = null)
+        {
+            List<ITransfer> transfers = plan.Jobs.Cast<ITransfer>().ToList();
+            var ended = new ManualResetEventSlim();
+            transfers.ForEach(transfer => transfer.ExecutionEvent += (sender, eventArgs) =>
+            {
+                if (transfers.All(t => t.EndTime != null))
+                {
+                    ended.Set();
+                }
+            });
+            foreach (ITransferGroup group in transfers.Select(transfer => transfer.TransferGroup).Distinct())
+            {
+                group.Start();
+                ThreadPool.QueueUserWorkItem(group.Execute);
+            }
+            whileRunning?.Invoke(transfers[0]);
+            Assert.True(ended.Wait(TimeSpan.FromSeconds(60)), "the transfers did not end");
+            return transfers;
+        }
+
+        private static string TransferLog(ITransfer transfer)
+        {
+            return File.ReadAllText(Directory.GetFiles(ExecutionLog.TransferLogDayFolder).Single(log => File.ReadAllText(log).Contains(transfer.FinalDestinationRoot)));
+        }
+
+        #endregion
+
+        [Fact]
+        public void FolderTreeGoesToTwoDestinationsWithLogsAndHashLists()
+        {
+            List<ITransfer> transfers = Run(NewPlan(Destination("Backup1"), Destination("Backup2")));
+
+            foreach (ITransfer transfer in transfers)
+            {
+                Assert.Equal(JobStatus.Completed, transfer.Status);
+                Assert.Equal(Path.Combine(transfer.DestinationNode.Path, "A001"), transfer.FinalDestinationRoot);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "C001.MOV")), File.ReadAllBytes(Path.Combine(transfer.FinalDestinationRoot, "C001.MOV")));
+                Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV")));
+                Assert.Contains("Status: Completed", TransferLog(transfer));
+                // Without a licence the hash list is the legacy MHL file.
+                Assert.Contains("C002.MOV", File.ReadAllText(Directory.GetFiles(transfer.FinalDestinationRoot, "*.mhl").Single()));
+                Assert.True(transfer.TransferLogAvailable);
+            }
+            Assert.Equal(2, m_Events.Count(name => name == "CopyOperationCompleted"));
+        }
+    }
+}
