@@ -98,8 +98,36 @@ namespace Tests
                 ThreadPool.QueueUserWorkItem(group.Execute);
             }
             whileRunning?.Invoke(transfers[0]);
-            Assert.True(ended.Wait(TimeSpan.FromSeconds(60)), "the transfers did not end");
+            Assert.True(ended.Wait(TimeSpan.FromSeconds(20)), "the transfers did not end: " + string.Join("; ", transfers.Select(t => t.Status + " " + t.ProcessList.Count + "/" + t.ProcessResultsCount + " " + t.GetErrorDescription())));
             return transfers;
+        }
+
+        /// <summary>
+        /// Writes the ASC MHL of an earlier transfer into the card folder, with the card's hashes or the ones given.
+        /// </summary>
+        private void WriteAscMhl(Dictionary<string, string> hashes = null)
+        {
+            var card = new Node(m_Drive, NodeLocation.SOURCES, new[] { m_Source }) { WorkFlow = new WorkFlowCopy { Name = "Day", HashType = HashTypeEnum.xxHash64BE } };
+            var log = new ExecutionLog(LicenseState.LICENSED, HedgeMode.FULL, new SourceNode(card), new DestinationNode(new Node(m_Drive, NodeLocation.DESTINATIONS, new[] { m_Source }), 0), false);
+            log.Commence();
+            foreach (string file in Directory.GetFiles(m_Source, "*.MOV", SearchOption.AllDirectories))
+            {
+                string hash = hashes != null && hashes.ContainsKey(Path.GetFileName(file)) ? hashes[Path.GetFileName(file)] : Hash(file, HashTypeEnum.xxHash64BE);
+                var info = new FileInfo(file);
+                log.LogFileExecutionSuccess(file, false, info.CreationTimeUtc, info.LastWriteTimeUtc, file, info.Length, new IBusinessLogic.Entities.Hash.HashValues
+                {
+                    CopyReadHash = hash, CopyWriteHash = hash, VerificationSourceHash = hash, VerificationDestinationHash = hash
+                });
+            }
+            File.Delete(log.Finish(m_Source, new HashSet<string>(), false));
+        }
+
+        private static string Hash(string file, HashTypeEnum hashType)
+        {
+            using (var algorithm = IOLogic.GetHashAlgoritm(hashType))
+            {
+                return BitConverter.ToString(algorithm.ComputeHash(File.ReadAllBytes(file))).Replace("-", string.Empty);
+            }
         }
 
         private static string TransferLog(ITransfer transfer)
@@ -126,6 +154,38 @@ namespace Tests
                 Assert.True(transfer.TransferLogAvailable);
             }
             Assert.Equal(2, m_Events.Count(name => name == "CopyOperationCompleted"));
+        }
+    
+
+        [Fact]
+        public void CheckpointHashesTheSourceAgainstItsAscMhlAndWarnsOfModifiedFiles()
+        {
+            WriteAscMhl();
+            File.WriteAllText(Path.Combine(m_Source, "C001.MOV"), "clip one, changed since");
+            File.SetLastWriteTimeUtc(Path.Combine(m_Source, "C001.MOV"), DateTime.UtcNow.AddMinutes(5));
+            SettingProvider.Instance.GetSetting("Checkpoint").SetValue(true, "Enabled");
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1"))).Single();
+
+            Assert.Equal(JobStatus.CompletedWithWarnings, transfer.Status);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV")));
+            Assert.Equal("clip one, changed since", File.ReadAllText(Path.Combine(transfer.FinalDestinationRoot, "C001.MOV")));
+            string warningLog = File.ReadAllText(Directory.GetFiles(ExecutionLog.WarningLogDayFolder).Single());
+            Assert.Contains("C001.MOV", warningLog);
+            Assert.DoesNotContain("C002.MOV", warningLog);
+        }
+
+        [Fact]
+        public void CheckpointFailsAnUnchangedFileWhoseHashDiffersFromTheAscMhl()
+        {
+            WriteAscMhl(new Dictionary<string, string> { { "C002.MOV", "0123456789ABCDEF" } });
+            SettingProvider.Instance.GetSetting("Checkpoint").SetValue(true, "Enabled");
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1"))).Single();
+
+            Assert.Equal(JobStatus.Error, transfer.Status);
+            Assert.Equal(TransferJobFailureReason.VERIFICATIONFAILED, transfer.FailureReason);
+            Assert.Contains("Status: Failed (#2)" + Environment.NewLine + "Failed verification - Inconsistent Source read detected. (MHL checksum mismatch)", TransferLog(transfer));
         }
     }
 }

@@ -90,6 +90,18 @@ namespace FenleNex.Win.SharedDependencies.MHL
                 };
             }
 
+            if (!string.IsNullOrEmpty(file.xxh128))
+            {
+                hashType.xxh128 = new HashFormatType
+                {
+                    Value = file.xxh128,
+                    action = ActionAttributeType.original,
+                    actionSpecified = true,
+                    hashdate = file.HashDate.ToUniversalTime(),
+                    hashdateSpecified = true
+                };
+            }
+
             if (!string.IsNullOrEmpty(file.sha1))
             {
                 hashType.sha1 = new HashFormatType

@@ -25,5 +25,6 @@ namespace FenleNex.Win.SharedDependencies.MHL
         public string xxh64 { get; set; }
         public string md5 { get; set; }
         public string sha1 { get; set; }
+        public string xxh128 { get; set; }
     }
 }

@@ -119,10 +119,10 @@ namespace ExecutionLogic.Logic
                     if (!m_BlockSynchronization.ProducerFailed)
                     {
                         byte[] hashBytes = haRead.Hash;
-                        if (m_HashType == HashTypeEnum.MD5)
+                        if (m_HashType == HashTypeEnum.xxHash64)
                         {
-                            // MD5 digest bytes are reversed before hex conversion, so stored MD5
-                            // strings must use the same order to compare equal.
+                            // xxHash64 digest bytes are reversed before hex conversion: the hash lists
+                            // keep xxHash64 in that order and xxHash64BE in the algorithm's own.
                             Array.Reverse(hashBytes);
                         }
                         string hash = BitConverter.ToString(hashBytes).Replace("-", string.Empty);

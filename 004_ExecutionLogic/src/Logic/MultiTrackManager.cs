@@ -199,9 +199,9 @@ namespace ExecutionLogic.Logic
                         new HashProcessor(index * k + 6, "MultiTrack Destination Verification HashProcessor",
                             ref m_MultiTrackProcessSynchronization, ref m_DestinationHashSyncs[index],
                         m_WriteCancelTokenSources[index].Token, m_FileCopyParameters.HashType, false);
-                    // Legacy checksum processors are created only for Copy. Other types leave
-                    // those slots unused even though k counts them.
-                    if (m_TransferType == TransferType.Copy)
+                    // Legacy checksum processors are created for both checkpoint types that come
+                    // here, as k counts them.
+                    if (m_TransferType.In(TransferType.Copy, TransferType.Transfer))
                     {
                         for (int i = 0; i < m_LegacyChecksums.Count; i++)
                         {

@@ -1434,6 +1434,8 @@ namespace ExecutionLogic.Process
                 case HashTypeEnum.xxHash64:
                 case HashTypeEnum.xxHash64BE:
                     return XXHash64.Create();
+                case HashTypeEnum.XXHASH_128BITS:
+                    return XXHash128.Create();
                 default:
                     return MD5.Create();
             }

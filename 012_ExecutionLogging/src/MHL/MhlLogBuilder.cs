@@ -188,6 +188,9 @@ namespace ExecutionLogging.MHL
                         case Resources.Types.HashTypeEnum.SHA1:
                             fileHashInfo.sha1 = processedFile.HashValues.LegacyChecksums[index];
                             break;
+                        case Resources.Types.HashTypeEnum.XXHASH_128BITS:
+                            fileHashInfo.xxh128 = processedFile.HashValues.LegacyChecksums[index];
+                            break;
                         case Resources.Types.HashTypeEnum.Unknown:
                             m_Logger.Debug("Hash Type is UNKNOWN, skipping writing of Hash to file");
                             break;
@@ -392,6 +395,7 @@ namespace ExecutionLogging.MHL
                     switch (m_LegacyChecksums[index])
                     {
                         case Resources.Types.HashTypeEnum.Unknown:
+                        case Resources.Types.HashTypeEnum.XXHASH_128BITS: // the legacy list has no field for it
                             m_Logger.Debug("Hash Type is UNKNOWN, skipping writing of Hash to file");
                             break;
                         case Resources.Types.HashTypeEnum.MD5:
