@@ -8,7 +8,13 @@ namespace MediaEngine.Interfaces
 		IDLE,
 		INITIALIZING,
 		INITIALIZED,
-		ERROR
+		ERROR,
+
+		// The names the application's views use.
+		NotInitialized = IDLE,
+		Initializing = INITIALIZING,
+		Initialized = INITIALIZED,
+		Failed = ERROR
 	}
 
 }

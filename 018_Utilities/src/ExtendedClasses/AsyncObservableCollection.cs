@@ -38,6 +38,49 @@ namespace Utilities.ExtendedClasses
             }
         }
 
+        /// <summary>
+        /// Replaces the whole content with the items and raises one Reset.
+        /// </summary>
+        public void ReplaceAll(IEnumerable<T> items)
+        {
+            CheckReentrancy();
+            lock (m_Lock)
+            {
+                Items.Clear();
+                foreach (T item in items)
+                {
+                    Items.Add(item);
+                }
+            }
+
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>
+        /// Replaces the entries from index on with the items, as far as the collection reaches, and
+        /// raises one Replace whose NewItems[0] is the items as handed in and OldItems[0] the list of
+        /// the entries they replaced.
+        /// </summary>
+        public void ReplaceRange(int index, IEnumerable<T> items)
+        {
+            CheckReentrancy();
+            List<T> replaced = new List<T>();
+            lock (m_Lock)
+            {
+                List<T> newItems = items.Take(Math.Max(0, Count - index)).ToList();
+                for (int i = 0; i < newItems.Count; i++)
+                {
+                    replaced.Add(Items[index + i]);
+                    Items[index + i] = newItems[i];
+                }
+            }
+
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, (object)items, (object)replaced, index));
+        }
+
         protected override void InsertItem(int index, T item)
         {
             lock (m_Lock)

@@ -183,7 +183,7 @@ namespace Utilities.FileSystem
         /// <summary>
         /// The folders directly in the folder, in the same form as GetFilesFromDirectory.
         /// </summary>
-        public static bool GetDirectoriesFromDirectory(string directory, out string[] directories, out string[] invalidPaths, out string exceptionMessage, bool sort)
+        public static bool GetDirectoriesFromDirectory(string directory, out string[] directories, out string[] invalidPaths, out string exceptionMessage, bool sort = true)
         {
             directories = new string[0];
             invalidPaths = new string[0];
@@ -207,6 +207,71 @@ namespace Utilities.FileSystem
                 exceptionMessage = e.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The folder itself or the nearest folder above it that is named name (without regard to
+        /// case), or null when there is none or no name is given.
+        /// </summary>
+        public static string FindFolder(string directory, string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return null;
+            }
+
+            for (DirectoryInfo folder = new DirectoryInfo(directory); folder != null; folder = folder.Parent)
+            {
+                if (folder.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return folder.FullName;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Deletes the files and folders in the folder, and the folder itself when asked. A missing
+        /// folder is left alone; an item that cannot be deleted (in use) is skipped.
+        /// </summary>
+        public static void ClearFolder(string path, bool deleteFolder)
+        {
+            if (!Directory.Exists(path))
+            {
+                return;
+            }
+
+            foreach (string item in Directory.GetFileSystemEntries(path))
+            {
+                try
+                {
+                    if (Directory.Exists(item))
+                    {
+                        Directory.Delete(item, true);
+                    }
+                    else
+                    {
+                        File.Delete(item);
+                    }
+                }
+                catch (Exception e) when (e is UnauthorizedAccessException || e is IOException)
+                {
+                }
+            }
+
+            if (deleteFolder && Directory.GetFileSystemEntries(path).Length == 0)
+            {
+                Directory.Delete(path);
+            }
+        }
+
+        /// <summary>
+        /// The path as a file URI: "C:\Clips\A 1.mov" gives "file:///C:/Clips/A%201.mov".
+        /// </summary>
+        public static string ConvertToFileUriString(this string path)
+        {
+            return new Uri(Path.GetFullPath(path)).AbsoluteUri;
         }
 
         /// <summary>

@@ -30,6 +30,8 @@ namespace LongPath
             return fileInfo.m_FileInfo;
         }
 
+        public System.DateTime CreationTimeUtc => m_FileInfo.CreationTimeUtc;
+
         /// <summary>
         /// Copies the file to a new file; an existing file is not overwritten.
         /// </summary>
