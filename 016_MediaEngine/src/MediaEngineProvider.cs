@@ -172,7 +172,7 @@ namespace MediaEngine
                 m_StatusUrl = string.Format(Constants.MEDIAENGINE_URL_STATUS, (m_Port + port));
 
                 m_MediaEngineProcess = new Process();
-                m_MediaEngineProcess.StartInfo.FileName = BrateNix.SettingProvider.Instance.ExecutablePath + @"\" + Constants.MEDIAENGINE_LOCATION;
+                m_MediaEngineProcess.StartInfo.FileName = Path.Combine(BrateNix.SettingProvider.Instance.ExecutablePath, Constants.MEDIAENGINE_LOCATION);
 
                 // Debug output is on if either the property or the setting asks for it; otherwise
                 // the placeholder gets an empty string.
@@ -418,7 +418,7 @@ namespace MediaEngine
                 await Task.Run(() => { InitializeMediaEngine(); });
             }
 
-            ITimeBase timeBase = new PercentageTimeBase(settings.NumberOfStills, settings.NumberOfStills);
+            ITimeBase timeBase = new PercentageTimeBase(settings.NumberOfStills, settings.Offset);
 
             // One placeholder per still: 3 clips at 4 stills each give 12 slots.
             stillsCollection.ReplaceAll(Enumerable.Range(0, fileNames.Count * settings.NumberOfStills).Select(ph => new PlaceHolder()));
@@ -433,9 +433,10 @@ namespace MediaEngine
                 if (stills != null)
                 {
                     // Clip blocks start at index times NumberOfStills, e.g. 0, 4 and 8 for 4
-                    // stills. The index advances only for clips that returned stills.
-                    stillsCollection.ReplaceRange(index++ * settings.NumberOfStills, stills.thumbnails);
+                    // stills. A clip without stills keeps the placeholders of its block.
+                    stillsCollection.ReplaceRange(index * settings.NumberOfStills, stills.thumbnails);
                 }
+                index++;
             }
         }
 
