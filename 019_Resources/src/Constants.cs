@@ -57,5 +57,19 @@ namespace Resources
         public const string META_fftTimeCodeStart = "timecode";
 
         #endregion
+
+        // Update feeds and their DSA keys: the setting AlternativeUpdateLocation points the program's feed
+        // at this machine.
+        public const string SPARKLE_APPCAST = "";
+        public const string SPARKLE_APPCAST_ALPHA = "";
+        public const string SPARKLE_APPCAST_BETA = "";
+        public const string SPARKLE_PUB_KEY = "";
+        public const string SPARKLE_LPME_APPCAST = "";
+        public const string MEDIAENGINE_SPARKLE_PUB_KEY = "";
+
+        // Licensing: the product id at the licensing library and the ids of the older licence system.
+        public const string LIMELM_GUID = "";
+        public const string DEVMATE_COMPANY_NAME = "";
+        public const string DEVMATE_BUNDLE_ID = "";
     }
 }

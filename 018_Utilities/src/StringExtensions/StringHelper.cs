@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Utilities.StringExtensions
 {
     /// <summary>
@@ -19,6 +22,14 @@ namespace Utilities.StringExtensions
         public static bool EndsWithAny(this string value, System.StringComparison comparisonType, params string[] endings)
         {
             return System.Array.Exists(endings, ending => value.EndsWith(ending, comparisonType));
+        }
+
+        /// <summary>
+        /// True when any of the strings is null or empty.
+        /// </summary>
+        public static bool AnyIsNullOrEmpty(this IEnumerable<string> values)
+        {
+            return values.Any(string.IsNullOrEmpty);
         }
     }
 }
