@@ -1,0 +1,89 @@
+using BrateNix;
+using Microsoft.Win32;
+using Resources.Types;
+using Sparkle;
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using UpdateServer;
+using Xunit;
+
+namespace Tests
+{
+    public class UpdateAndLicenseTests
+    {
+        private const string HedgeKey = @"HKEY_CURRENT_USER\Software\Hedge";
+
+        private static readonly string[] m_Values = { "AlternativeUpdateLocation", "LicenseApiServer", "LicenseEmail", "LicenseProgressState" };
+
+        /// <summary>
+        /// Points the update feed and the licence API at the addresses (or at nothing) and starts the
+        /// program's update side afresh, as a restart does: the feed is read from the settings again.
+        /// </summary>
+        private static void Start(string feed, string apiServer)
+        {
+            CleanUp();
+            if (feed != null)
+            {
+                Registry.SetValue(HedgeKey, "AlternativeUpdateLocation", feed, RegistryValueKind.String);
+            }
+            if (apiServer != null)
+            {
+                Registry.SetValue(HedgeKey, "LicenseApiServer", apiServer, RegistryValueKind.String);
+            }
+        }
+
+        private static void CleanUp()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Hedge"))
+            {
+                foreach (string name in m_Values)
+                {
+                    key.DeleteValue(name, false);
+                }
+            }
+            typeof(SettingProvider).GetField("m_HedgeServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(SettingProvider.Instance, string.Empty);
+            typeof(SparkleProvider).GetField("m_Sparkle", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // The program starts unlimited until the licence check has run.
+            SettingProvider.Instance.HedgeMode = HedgeMode.FULL;
+        }
+
+        private static AppcastServer ThreeVersionFeed()
+        {
+            return new AppcastServer(
+                Tuple.Create("20.1.0.10", new DateTime(2020, 5, 4, 12, 0, 0, DateTimeKind.Utc)),
+                Tuple.Create("20.2.0.20b", new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc)),
+                Tuple.Create("20.3.0.30a", new DateTime(2020, 7, 1, 12, 0, 0, DateTimeKind.Utc)));
+        }
+
+        [Fact]
+        public async Task UpdateFeedGivesItsVersionsWithTheirReleaseTypes()
+        {
+            using (AppcastServer feed = ThreeVersionFeed())
+            {
+                try
+                {
+                    Start(feed.Address, null);
+
+                    var versions = await SparkleProvider.Instance.GetVersions();
+
+                    Assert.Equal(new[] { Tuple.Create(new Version(20, 1, 0, 10), ReleaseTypeEnum.Release), Tuple.Create(new Version(20, 2, 0, 20), ReleaseTypeEnum.Beta), Tuple.Create(new Version(20, 3, 0, 30), ReleaseTypeEnum.Alpha) },
+                        versions.Select(v => Tuple.Create(v.Version, v.ReleaseType)).OrderBy(v => v.Item1).ToArray());
+                    VersionInformation beta = versions.Single(v => v.ReleaseType == ReleaseTypeEnum.Beta);
+                    Assert.Equal("20.2.0.20b", beta.PublicVersion);
+                    Assert.Equal(new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc), beta.PublishDate.ToUniversalTime());
+                    Assert.EndsWith("/download/20.2.0.20b", beta.DownloadUrl);
+
+                    Assert.Single(SparkleProvider.GetNewVersions(new Version(20, 0), versions, false));
+                    Assert.Equal(2, SparkleProvider.GetNewVersions(new Version(20, 0), versions, true).Count);
+                    Assert.Single(SparkleProvider.GetNewVersions(new Version(20, 1, 0, 10), versions, true));
+                }
+                finally
+                {
+                    CleanUp();
+                }
+            }
+        }
+    }
+}
