@@ -1,4 +1,6 @@
 using BrateNix;
+using LicenseServer;
+using LimeLM;
 using Microsoft.Win32;
 using Resources.Types;
 using Sparkle;
@@ -83,6 +85,101 @@ namespace Tests
                 {
                     CleanUp();
                 }
+            }
+        }
+
+        [Fact]
+        public async Task LicenseCheckWithoutALicenceRunsTheProgramFree()
+        {
+            try
+            {
+                Start(null, null);
+
+                LimeLicenseInformation license = await LimeLMProvider.Instance.CheckLicense();
+
+                Assert.Equal(LicenseState.Unlicensed, license.LicenseState);
+                Assert.Equal(LicenseState.Unlicensed, SettingProvider.Instance.LicenseState);
+                Assert.Equal(LicenseType.Free, SettingProvider.Instance.LicenseType);
+                Assert.Equal(HedgeMode.Free, SettingProvider.Instance.HedgeMode);
+                Assert.Equal(0, SettingProvider.Instance.TrialDaysLeft);
+            }
+            finally
+            {
+                CleanUp();
+            }
+        }
+
+        [Fact]
+        public async Task MadeUpKeyAndTrialAreRefusedAndTheProgramStaysFree()
+        {
+            using (AppcastServer feed = ThreeVersionFeed())
+            using (var api = new LicenseApiServer())
+            {
+                try
+                {
+                    Start(feed.Address, api.Address);
+                    await LimeLMProvider.Instance.CheckLicense();
+
+                    Assert.False(await LimeLMProvider.Instance.ActivateLicense("HX4Q-7P2M-KD9T-R3WZ"));
+                    Assert.Equal(LimeError.INVALID_KEY, LimeLMProvider.Instance.LicenseInformation.Error);
+                    Assert.Equal(LicenseState.Unlicensed, SettingProvider.Instance.LicenseState);
+                    Assert.Equal(HedgeMode.Free, SettingProvider.Instance.HedgeMode);
+
+                    Assert.False(await LimeLMProvider.Instance.RequestTrial("someone@example.com"));
+                    Assert.Equal(LimeError.TrialNotEligible, LimeLMProvider.Instance.LicenseInformation.Error);
+                    Assert.Equal(LicenseState.Unlicensed, SettingProvider.Instance.LicenseState);
+                    Assert.Equal(LicenseType.Free, SettingProvider.Instance.LicenseType);
+                    Assert.Equal(HedgeMode.Free, SettingProvider.Instance.HedgeMode);
+                }
+                finally
+                {
+                    CleanUp();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task TrialMailRequestIsStoredAndReadAgainByTheNextCheck()
+        {
+            try
+            {
+                Start(null, null);
+                await LimeLMProvider.Instance.CheckLicense();
+
+                LimeLMProvider.Instance.SetTrialMailRequested("someone@example.com");
+
+                Assert.Equal("someone@example.com", Registry.GetValue(HedgeKey, "LicenseEmail", null));
+                Assert.Equal((int)LicenseProgressState.TrialProcessProvidingInfo, Registry.GetValue(HedgeKey, "LicenseProgressState", null));
+                Assert.Equal(LicenseState.UnlicensedTrialNotActivated, SettingProvider.Instance.LicenseState);
+
+                await LimeLMProvider.Instance.CheckLicense();
+                Assert.Equal(LicenseState.UnlicensedTrialNotActivated, SettingProvider.Instance.LicenseState);
+                Assert.Equal(HedgeMode.Free, SettingProvider.Instance.HedgeMode);
+            }
+            finally
+            {
+                CleanUp();
+            }
+        }
+
+        [Fact]
+        public async Task TrialStartRecordedInTheSettingsRunsNoTrial()
+        {
+            try
+            {
+                Start(null, null);
+                Registry.SetValue(HedgeKey, "LicenseProgressState", (int)LicenseProgressState.TrialProcessActivating, RegistryValueKind.DWord);
+
+                await LimeLMProvider.Instance.CheckLicense();
+
+                Assert.Equal(LicenseState.UnlicensedTrialExpired, SettingProvider.Instance.LicenseState);
+                Assert.Equal(0, SettingProvider.Instance.TrialDaysLeft);
+                Assert.Equal(LicenseType.Free, SettingProvider.Instance.LicenseType);
+                Assert.Equal(HedgeMode.Free, SettingProvider.Instance.HedgeMode);
+            }
+            finally
+            {
+                CleanUp();
             }
         }
     }

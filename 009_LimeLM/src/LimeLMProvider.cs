@@ -143,6 +143,7 @@ namespace LimeLM
                 LicenseInformation.LicenseState = licenseStateBeforeUpdate;
             }
 
+            ApplyLicenseToSettings();
             SetCustomLicenseTags();
 
             return LicenseInformation;
@@ -159,7 +160,7 @@ namespace LimeLM
         {
             SentrySdk.ConfigureScope(scope =>
             {
-                scope.User = new User()
+                scope.User = new SentryUser()
                 {
                     Email = LicenseInformation.Email,
                     Username = LicenseInformation.FirstName + " " + LicenseInformation.LastName,
@@ -177,6 +178,7 @@ namespace LimeLM
         private void TurboActivate_TrialChange(object sender, StatusArgs e)
         {
             LicenseInformation.LicenseState = Resources.Types.LicenseState.UnlicensedTrialExpired;
+            ApplyLicenseToSettings();
             OnLicenseOrTrialChangedEvent();
         }
 
@@ -287,8 +289,6 @@ namespace LimeLM
             {
                 LicenseInformation.Pro = false;
             }
-
-            BrateNix.SettingProvider.Instance.LicenseType = LicenseInformation.Pro ? Resources.Types.LicenseType.Pro : Resources.Types.LicenseType.Plus;
 
             if (LicenseInformation.LicenseTypeId == -1)
             {
@@ -628,6 +628,7 @@ namespace LimeLM
             }
 
             LicenseInformation.LicenseState = Resources.Types.LicenseState.UnlicensedTrialNotActivated;
+            ApplyLicenseToSettings();
 
             m_Logger.Info($"Requested Trial on {email}");
         }
@@ -654,6 +655,7 @@ namespace LimeLM
                         BrateNix.SettingProvider.Instance.GetSetting("License").SetValue(email, "Email");
 
                         m_Logger.Info($"Activated Trial on {email}");
+                        ApplyLicenseToSettings();
 
                         return true;
                     }
@@ -669,6 +671,7 @@ namespace LimeLM
                         HandleTurboActivateException(taex);
                         m_Logger.Error($"TurboActivateException On Request Trial on {email}. Message: {taex.Message}");
                     }
+                    ApplyLicenseToSettings();
                 }
 
                 return false;
