@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using UpdateServer;
+using Utilities.Http;
 using Xunit;
 
 namespace Tests
@@ -181,6 +182,17 @@ namespace Tests
             {
                 CleanUp();
             }
+        }
+
+        [Fact]
+        public void TrialRequestOfTheOnboardingPageIsReadFromItsLink()
+        {
+            string link = "hedge://mainview/?trial-requested=true&email=some.one%2Btrial%40example.com";
+
+            Assert.Equal("true", HttpHelper.GetUrlParameter(link, "trial-requested"));
+            Assert.Equal("some.one+trial@example.com", HttpHelper.GetUrlParameter(link, "email"));
+            Assert.Equal(string.Empty, HttpHelper.GetUrlParameter("hedge://quit/", "trial-requested"));
+            Assert.Equal(string.Empty, HttpHelper.GetUrlParameter(null, "trial-requested"));
         }
     }
 }

@@ -485,7 +485,7 @@ namespace Onboarding
             {
                 // This compares against a nullable date. If UpdatesUntil is null the comparison is
                 // false, so no dialog appears.
-                if (allowedVersion.LatestVersion.PublishDate > license.UpdatesUntil)
+                if (allowedVersion?.LatestVersion != null && allowedVersion.LatestVersion.PublishDate > license.UpdatesUntil)
                 {
                     relativeUri = String.Format(
                         UPGRADE,
@@ -497,8 +497,8 @@ namespace Onboarding
                         (license.Pro) ? "pro" : "normal",
                         -1,
                         SettingProvider.Instance.ApplicationVersion.ToFriendlyString(true),
-                        allowedVersion.RollbackVersion.Version.ToFriendlyString(true),
-                        allowedVersion.RollbackVersion.DownloadUrl,
+                        allowedVersion.RollbackVersion != null ? allowedVersion.RollbackVersion.Version.ToFriendlyString(true) : string.Empty,
+                        allowedVersion.RollbackVersion != null ? allowedVersion.RollbackVersion.DownloadUrl : string.Empty,
                         allowedVersion.LatestVersion.Version.ToFriendlyString());
                 }
             }

@@ -57,6 +57,13 @@ namespace BrateNix.Setting
                 return;
             }
 
+            // The days until the licence expires, written when the renewal screen is chosen.
+            if (settingDetail.ToUpper() == "LICENSEEXPIRES")
+            {
+                SetRegistryKeyValue<T>(newValue, "LicenseExpires");
+                return;
+            }
+
             ThrowArgumentException("Setting Detail: " + settingDetail + " does not exists");
         }
 
