@@ -21,6 +21,7 @@ namespace Tests
         private readonly string m_Source;
         private readonly Drive m_Drive;
         private readonly List<string> m_Events = new List<string>();
+        private readonly HedgeMode m_HedgeMode = SettingProvider.Instance.HedgeMode;
 
         public TransferTests()
         {
@@ -37,12 +38,12 @@ namespace Tests
             Mixpanel.MixpanelClient.Tracked -= Tracked;
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Hedge", true))
             {
-                foreach (string name in new[] { "CheckpointEnabled", "CheckpointMode", "HashingHashType", "SidecarMHL", "IconikEnabled", "LogEnabled", "MHL", "Queuing", "MixPanelIdentifier" })
+                foreach (string name in new[] { "CheckpointEnabled", "CheckpointMode", "HashingHashType", "SidecarMHL", "IconikEnabled", "LogEnabled", "MHL", "Queuing", "MixPanelIdentifier", "IconikEnabled" })
                 {
                     key?.DeleteValue(name, false);
                 }
             }
-            SettingProvider.Instance.HedgeMode = HedgeMode.FULL;
+            SettingProvider.Instance.HedgeMode = m_HedgeMode;
             foreach (string folder in new[] { ExecutionLog.TransferLogFolder, ExecutionLog.WarningLogFolder })
             {
                 if (Directory.Exists(folder))
@@ -130,9 +131,12 @@ namespace Tests
             }
         }
 
-        private static string TransferLog(ITransfer transfer)
+        /// <summary>
+        /// The transfer log of the transfer to this destination, the first or a later one.
+        /// </summary>
+        private static string TransferLog(ITransfer transfer, int run = 0)
         {
-            return File.ReadAllText(Directory.GetFiles(ExecutionLog.TransferLogDayFolder).Single(log => File.ReadAllText(log).Contains(transfer.FinalDestinationRoot)));
+            return Directory.GetFiles(ExecutionLog.TransferLogDayFolder).Select(File.ReadAllText).Where(log => log.Contains(transfer.FinalDestinationRoot)).OrderBy(log => log.Contains("Skipped items")).ElementAt(run);
         }
 
         #endregion
@@ -187,5 +191,79 @@ namespace Tests
             Assert.Equal(TransferJobFailureReason.VERIFICATIONFAILED, transfer.FailureReason);
             Assert.Contains("Status: Failed (#2)" + Environment.NewLine + "Failed verification - Inconsistent Source read detected. (MHL checksum mismatch)", TransferLog(transfer));
         }
-    }
+    
+        [Fact]
+        public void SecondTransferToTheSameDestinationSkipsTheIdenticalFiles()
+        {
+            string backup = Destination("Backup1");
+            Run(NewPlan(backup));
+            File.WriteAllText(Path.Combine(m_Source, "C003.MOV"), "clip three");
+
+            ITransfer transfer = Run(NewPlan(backup)).Single();
+
+            Assert.Equal(JobStatus.Completed, transfer.Status);
+            Assert.Equal(3000008, transfer.TotalBytesToSkip);
+            Assert.Equal("clip three", File.ReadAllText(Path.Combine(transfer.FinalDestinationRoot, "C003.MOV")));
+            Assert.False(File.Exists(Path.Combine(transfer.FinalDestinationRoot, "C001 (2).MOV")));
+            string log = TransferLog(transfer, 1);
+            Assert.Contains("Total Files Transferred: 1", log);
+            Assert.Contains("-- Skipped items --", log);
+            Assert.Contains("/CLIPS/C002.MOV", log.Substring(log.IndexOf("-- Skipped items --")));
+        }
+
+        [Fact]
+        public void FreeModeStopsAtTheCapAndEndsLimited()
+        {
+            using (var sparse = new FileStream(Path.Combine(m_Source, "CLIPS", "C004.MOV"), FileMode.Create))
+            {
+                sparse.SetLength(1200L * 1024 * 1024);
+            }
+            SettingProvider.Instance.HedgeMode = HedgeMode.Free;
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1"))).Single();
+
+            Assert.Equal(JobStatus.CompletedLimited, transfer.Status);
+            Assert.Contains("Status: Completed (limited)", TransferLog(transfer));
+            Assert.False(File.Exists(Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C004.MOV")));
+        }
+
+        [Fact]
+        public void SidecarsAreWrittenBesideEachCopiedFile()
+        {
+            SettingProvider.Instance.GetSetting("Sidecar").SetValue(true, "MHL");
+            SettingProvider.Instance.GetSetting("LogEnabled").SetValue(true);
+            SettingProvider.Instance.GetSetting("Iconik").SetValue(true, "Enabled");
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1"))).Single();
+
+            string copy = Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV");
+            for (int i = 0; i < 100 && !(File.Exists(copy + ".mhl") && File.Exists(Path.ChangeExtension(copy, ".json"))); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Contains(Hash(copy, HashTypeEnum.xxHash64BE), File.ReadAllText(copy + ".mhl"), StringComparison.OrdinalIgnoreCase);
+            Assert.Contains("A001", File.ReadAllText(Path.ChangeExtension(copy, ".json")));
+        }
+
+        [Fact]
+        public void TransferCanceledWhileCopyingEndsCanceled()
+        {
+            using (var sparse = new FileStream(Path.Combine(m_Source, "CLIPS", "C004.MOV"), FileMode.Create))
+            {
+                sparse.SetLength(3000L * 1024 * 1024);
+            }
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1")), running =>
+            {
+                for (int i = 0; i < 400 && running.CurrentBytesTransferred == 0; i++)
+                {
+                    Thread.Sleep(25);
+                }
+                running.Cancel();
+            }).Single();
+
+            Assert.Equal(JobStatus.Canceled, transfer.Status);
+            Assert.Contains("Status: Canceled", TransferLog(transfer));
+        }
+}
 }

@@ -311,7 +311,8 @@ namespace ExecutionLogic.Job
                         break;
                 }
 
-                if (fatalException)
+                // Reaching the cap of a Free transfer stops it, but it does not fail it.
+                if (fatalException && !(processResult is CopyFileResultFailure stopped && stopped.Reason == CopyFileFailureReason.TransferLimit))
                 {
                     m_Failed = true;
                     m_ErrorDescription = processResult.Message;
