@@ -1,7 +1,9 @@
 using BrateNix;
 using ExecutionLogging;
 using ExecutionLogic.Process;
+using IBusinessLogic.Entities.Process;
 using IBusinessLogic.Entities.Job;
+using IBusinessLogic.Entities.Job.JobEventArgs;
 using IBusinessLogic.Entities.Nodes;
 using IBusinessLogic.Entities.WorkFlow;
 using Microsoft.Win32;
@@ -162,6 +164,21 @@ namespace Tests
     
 
         [Fact]
+        public void HashListHoldsTheRealMd5OfEachFile()
+        {
+            SettingProvider.Instance.GetSetting("Hashing").SetValue(HashTypeEnum.MD5, "HashType");
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1"))).Single();
+
+            string mhl = File.ReadAllText(Directory.GetFiles(transfer.FinalDestinationRoot, "*.mhl").Single());
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                string digest = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")))).Replace("-", string.Empty);
+                Assert.Contains("<md5>" + digest + "</md5>", mhl, StringComparison.OrdinalIgnoreCase);
+            }
+        }
+
+        [Fact]
         public void CheckpointHashesTheSourceAgainstItsAscMhlAndWarnsOfModifiedFiles()
         {
             WriteAscMhl();
@@ -264,6 +281,53 @@ namespace Tests
 
             Assert.Equal(JobStatus.Canceled, transfer.Status);
             Assert.Contains("Status: Canceled", TransferLog(transfer));
+        }
+
+        /// <summary>
+        /// Starts a verification or repair job on the thread pool and waits until its status is the one asked for.
+        /// </summary>
+        private static void RunJob(IJob job, JobStatus until)
+        {
+            Assert.True(job.Start());
+            ThreadPool.QueueUserWorkItem(job.Execute);
+            for (int i = 0; i < 400 && job.Status != until; i++)
+            {
+                Thread.Sleep(25);
+            }
+            Assert.Equal(until, job.Status);
+        }
+
+        [Fact]
+        public void VerificationFindsAnAlteredCopyAndTheRepairRewritesItFromTheSource()
+        {
+            ExecutionLogic.Plan.Plan plan = NewPlan(Destination("Backup1"), Destination("Backup2"));
+            ITransfer transfer = Run(plan)[0];
+            string copy = Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV");
+            DateTime written = File.GetLastWriteTimeUtc(copy);
+            using (var stream = new FileStream(copy, FileMode.Open))
+            {
+                stream.Position = 1000;
+                stream.WriteByte(0);
+            }
+            File.SetLastWriteTimeUtc(copy, written);
+
+            IVerificationJob verification = plan.CreateVerificationJob(transfer);
+            var failures = new List<IProcessResult>();
+            verification.ExecutionEvent += (sender, eventArgs) =>
+            {
+                if (eventArgs is VerificationFailedEventArgs failed)
+                {
+                    failures.Add(failed.VerificationResult);
+                }
+            };
+            RunJob(verification, JobStatus.Finished);
+
+            IProcessResult failure = Assert.Single(failures);
+            Assert.Equal(copy, failure.Source);
+            IRepairJob repair = plan.CreateRepairJob(verification, failure);
+            repair.DetermineSourceToRepairFrom(new List<Drive> { m_Drive });
+            RunJob(repair, JobStatus.Finished);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(copy));
         }
 }
 }

@@ -388,7 +388,7 @@ which means that this method should do all of its logging mostly outside of the 
                     {
                         FinishrepairJob(JobStatus.Failed);
                         m_Logger.Debug(
-                            $"Finished executing Repair {Identifier} in {DurationFormatting.ToFormattedString(m_StopWatch.Elapsed)}, Status is {Status} ({(m_ProcessResults[0] as CopyFileResultFailure).Message})"
+                            $"Finished executing Repair {Identifier} in {DurationFormatting.ToFormattedString(m_StopWatch.Elapsed)}, Status is {Status} ({m_ProcessResults.FirstOrDefault()?.Message})"
                         );
                     }
                 }
@@ -421,7 +421,7 @@ which means that this method should do all of its logging mostly outside of the 
             // Otherwise the status still changes, but the report keeps its previous final state.
             if (m_VerificationAndRepairInformation.VerificationFinished && m_VerificationAndRepairInformation.RepairFinished)
             { //Only set the final state when both the verification and repair are completely done.
-                m_VerificationAndRepairInformation.FinalState = status.ToString();
+                m_VerificationAndRepairInformation.FinalState = ((IBusinessLogic.Types.JobStatus)(int)status).ToString();
             }
             Status = status; ;
             InvokeExecutionEvent();
@@ -441,14 +441,13 @@ which means that this method should do all of its logging mostly outside of the 
             if (m_ResultQueue.TryDequeue(out Tuple<IProcess, IThreadProcessResult[]> result))
             {
                 IProcessResult[] processResults = IOLogic.ProcessRepairProcessResult(result);
-                if (processResults != null && processResults.Length > 0)
+                if (processResults != null && processResults.Length > 0 && processResults[0] != null)
                 {
-                    // Only the first result from each dequeued item is kept. Empty or null arrays
-                    // add nothing to m_ProcessResults.
+                    // Only the first result from each dequeued item is kept. Empty or null arrays,
+                    // and a copy that skipped the file, add nothing to m_ProcessResults.
                     m_ProcessResults.Add(processResults[0]);
+                    AddResultToVerificationAndRepairInformation(processResults[0]);
                 }
-
-                AddResultToVerificationAndRepairInformation(processResults[0]);
             }
         }
 

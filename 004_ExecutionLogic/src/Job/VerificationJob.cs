@@ -273,9 +273,11 @@ namespace ExecutionLogic.Job
         {
             // Anything still queued was never checked, for example after a cancel, and is counted
             // as unchecked.
-            if (m_ProcessQueue.Count > 0)
+            // The manager works on a copy of the queue, so what it left is counted from its own.
+            Queue<IProcess> remaining = m_VerificationManager?.ProcessQueue ?? m_ProcessQueue;
+            if (remaining.Count > 0)
             {
-                VerificationAndRepairInformation.AddUncheckedFile(m_ProcessQueue.Count);
+                VerificationAndRepairInformation.AddUncheckedFile(remaining.Count);
             }
 
             VerificationAndRepairInformation.VerificationFinished = true;
@@ -283,7 +285,7 @@ namespace ExecutionLogic.Job
             // FinalState is left alone while a needed repair is not yet done.
             if (!VerificationAndRepairInformation.RepairNeeded || VerificationAndRepairInformation.RepairFinished)
             {
-                VerificationAndRepairInformation.FinalState = status.ToString();
+                VerificationAndRepairInformation.FinalState = ((IBusinessLogic.Types.JobStatus)(int)status).ToString();
             }
 
             m_Logger.Debug($"Finished executing CheckPoint {Identifier} in {m_StopWatch.Elapsed.ToFormattedString()}, Status is {Status} (total size was {m_TotalBytesToProcess.FormatAsExplorerFileSize()})");

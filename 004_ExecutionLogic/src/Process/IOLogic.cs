@@ -1530,7 +1530,7 @@ namespace ExecutionLogic.Process
 
                     if (processWithResults.Item2[1] is HashProcessFailure hashFailure)
                     {
-                        result = new VerificationResultFailure(VerificationFailureReason.HashTypeNotSupported, hashFailure.Message)
+                        result = new VerificationResultFailure(VerificationFailureReason.NoMatch, hashFailure.Message)
                         {
                             Source = verificationSuccess.Target,
                             Extension = (processWithResults.Item1 as ProcessVerify).Extension,
