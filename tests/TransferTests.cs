@@ -24,6 +24,7 @@ namespace Tests
         private readonly Drive m_Drive;
         private readonly List<string> m_Events = new List<string>();
         private readonly HedgeMode m_HedgeMode = SettingProvider.Instance.HedgeMode;
+        private readonly HashTypeEnum m_HashType = SettingProvider.Instance.GetSetting("Hashing").GetValue<HashTypeEnum>("HashType");
 
         public TransferTests()
         {
@@ -38,6 +39,7 @@ namespace Tests
         public void Dispose()
         {
             Mixpanel.MixpanelClient.Tracked -= Tracked;
+            SettingProvider.Instance.GetSetting("Hashing").SetValue(m_HashType, "HashType");
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Hedge", true))
             {
                 foreach (string name in new[] { "CheckpointEnabled", "CheckpointMode", "HashingHashType", "SidecarMHL", "IconikEnabled", "LogEnabled", "MHL", "Queuing", "MixPanelIdentifier", "IconikEnabled" })

@@ -420,6 +420,9 @@ namespace ExecutionLogic.Logic
                 {
                     lock (m_HashBlockSynchronization)
                     {
+                        // The write hasher stops with this worker instead of waiting for a block that never comes.
+                        m_HashBlockSynchronization.ProducerFailed = true;
+                        m_HashBlockSynchronization.FatalExceptionOnProducer = true;
                         Monitor.PulseAll(m_HashBlockSynchronization);
                     }
                 }
@@ -440,6 +443,9 @@ namespace ExecutionLogic.Logic
                 {
                     lock (m_HashBlockSynchronization)
                     {
+                        // The write hasher stops with this worker instead of waiting for a block that never comes.
+                        m_HashBlockSynchronization.ProducerFailed = true;
+                        m_HashBlockSynchronization.FatalExceptionOnProducer = true;
                         Monitor.PulseAll(m_HashBlockSynchronization);
                     }
                 }

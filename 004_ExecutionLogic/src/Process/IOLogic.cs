@@ -80,18 +80,18 @@ namespace ExecutionLogic.Process
             switch (hashTypeToUse)
             {
                 case HashTypeEnum.MD5:
-                    return (hash) => { return hash.md5.Value is null ? string.Empty : hash.md5.Value; };
+                    return (hash) => { return hash.md5?.Value is null ? string.Empty : hash.md5.Value; };
 
                 case HashTypeEnum.SHA1:
-                    return (hash) => { return hash.sha1.Value is null ? string.Empty : hash.sha1.Value; };
+                    return (hash) => { return hash.sha1?.Value is null ? string.Empty : hash.sha1.Value; };
 
                 case HashTypeEnum.xxHash64:
                     // xxHash64 reverses the byte order of the stored value. An absent value
                     // gives an empty string, which the conversion receives as it is.
-                    return (hash) => { return HashFormatting.ConvertEndianess(hash.xxh64.Value is null ? string.Empty : hash.xxh64.Value); };
+                    return (hash) => { return HashFormatting.ConvertEndianess(hash.xxh64?.Value is null ? string.Empty : hash.xxh64.Value); };
 
                 case HashTypeEnum.xxHash64BE:
-                    return (hash) => { return hash.xxh64.Value is null ? string.Empty : hash.xxh64.Value; };
+                    return (hash) => { return hash.xxh64?.Value is null ? string.Empty : hash.xxh64.Value; };
 
                 case HashTypeEnum.None:
                 default:
