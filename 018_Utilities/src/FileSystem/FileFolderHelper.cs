@@ -310,6 +310,63 @@ namespace Utilities.FileSystem
         }
 
         /// <summary>
+        /// True when one of the ';'-separated patterns (names as in <see cref="MatchesSearchPattern"/>)
+        /// finds a place on the drive. A pattern whose first name fits the volume name or the drive
+        /// letter matches the drive itself, or with more names the folders below the root that fit
+        /// them one level after the other; any other pattern is matched against the folders from
+        /// the root down. matchingPath is then the drive letter, or the first folder found.
+        /// </summary>
+        public static bool PathMatchesSearchPattern(string driveLetter, string volumeLabel, string searchPattern, ref string matchingPath)
+        {
+            string root = driveLetter.TrimEnd(m_Separators) + Path.DirectorySeparatorChar;
+
+            foreach (string[] parts in (searchPattern ?? string.Empty).Split(';')
+                .Select(pattern => pattern.Split(m_Separators, StringSplitOptions.RemoveEmptyEntries).Select(part => part.Trim()).ToArray())
+                .Where(parts => parts.Length > 0))
+            {
+                bool onDrive = new[] { volumeLabel, driveLetter.TrimEnd(m_Separators) }.Any(name => name != null && NameFits(name, parts[0]));
+                string[] folders = onDrive ? parts.Skip(1).ToArray() : parts;
+                if (onDrive && folders.Length == 0)
+                {
+                    matchingPath = driveLetter;
+                    return true;
+                }
+
+                var found = new[] { root }.AsEnumerable();
+                foreach (string part in folders)
+                {
+                    found = found.SelectMany(folder => EnumerateFoldersOrNone(folder)).Where(folder => NameFits(Path.GetFileName(folder), part));
+                }
+
+                string first = found.FirstOrDefault();
+                if (first != null)
+                {
+                    matchingPath = first;
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        private static bool NameFits(string name, string part)
+        {
+            return Regex.IsMatch(name, "^" + Regex.Escape(part).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
+        }
+
+        private static string[] EnumerateFoldersOrNone(string folder)
+        {
+            try
+            {
+                return Directory.GetDirectories(folder);
+            }
+            catch (Exception e) when (e is UnauthorizedAccessException || e is IOException)
+            {
+                return new string[0];
+            }
+        }
+
+        /// <summary>
         /// The path with its short (8.3) names expanded to the long ones (Windows). Elsewhere, or
         /// when the path cannot be expanded, the path is returned as given.
         /// </summary>
