@@ -610,18 +610,41 @@ namespace IBusinessLogic.Entities.Nodes
         }
 
         /// <summary>
-        /// Looks up the mount the root lies on (the longest mount point that contains it; a later
-        /// line for the same point mounts over an earlier one) and reads its "ro" option. False
-        /// where there is no /proc/mounts.
+        /// Looks up the mount the root lies on and reads its "ro" option. False where there is no
+        /// /proc/mounts.
         /// </summary>
         private static bool IsReadOnlyMount(string root)
         {
             #region
-            if (!File.Exists(LINUX_MOUNTS_FILE))
-                return false;
+            FindMount(root, out _, out bool readOnly);
+            return readOnly;
+            #endregion
+        }
 
-            string bestMountPoint = null;
-            bool readOnly = false;
+        /// <summary>
+        /// The mount point the path lies on (a mounted card, share or folder, or "/"), from
+        /// /proc/mounts; null where there is none (Windows).
+        /// </summary>
+        public static string MountPointOf(string path)
+        {
+            #region
+            FindMount(path, out string mountPoint, out _);
+            return mountPoint;
+            #endregion
+        }
+
+        /// <summary>
+        /// The longest mount point that contains the path (a later line for the same point mounts
+        /// over an earlier one) and its "ro" option; null and false where there is no /proc/mounts.
+        /// </summary>
+        private static void FindMount(string root, out string bestMountPoint, out bool readOnly)
+        {
+            #region
+            bestMountPoint = null;
+            readOnly = false;
+            if (!File.Exists(LINUX_MOUNTS_FILE))
+                return;
+
             foreach (string line in File.ReadLines(LINUX_MOUNTS_FILE))
             {
                 string[] fields = line.Split(' ');
@@ -641,7 +664,6 @@ namespace IBusinessLogic.Entities.Nodes
                     readOnly = fields[3].Split(',').Contains("ro");
                 }
             }
-            return readOnly;
             #endregion
         }
 
