@@ -37,6 +37,14 @@ namespace BusinessLogic.Implementation
 
         public DriveDetectorThread()
         {
+            // WMI exists on Windows only; elsewhere a half-built watcher ends the process when it
+            // is finalised, so none is made and no events come.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                m_Logger.Info("No MediaWatchers: WMI is not available on this system");
+                return;
+            }
+
             // If WMI cannot start, the failure is logged and reported to Sentry, and the object
             // stays usable but raises no events.
             try

@@ -1,14 +1,11 @@
-using BusinessLogic.Drives;
 using EventLogging;
 using EventLogging.Interfaces;
 using BrateNix;
 using IBusinessLogic.Entities.Nodes;
 using IBusinessLogic.Entities.Plan;
-using IBusinessLogic.EventTypes;
 using Resources.Types;
 using Sentry;
 using Sentry.Protocol;
-using Shared;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -170,6 +167,8 @@ namespace BusinessLogic.Implementation
                 }
 
                 var newDrive = new Drive(driveLetter, isNew);
+                if (IsHiddenDisk(newDrive))
+                    return;
                 string[] driveSelectionPaths = null;
                 Node newNode = null;
 
@@ -282,11 +281,11 @@ namespace BusinessLogic.Implementation
 
                 // nodelist is always one of these three lists, so newNode is set here.
                 if (nodelist == Unused)
-                    newNode = new Node(newDrive, NodeLocation.InitialState, driveSelectionPaths);
+                    newNode = new Node(newDrive, NodeLocation.UNUSED, driveSelectionPaths);
                 else if (nodelist == Sources)
-                    newNode = new Node(newDrive, NodeLocation.Sources, driveSelectionPaths);
+                    newNode = new Node(newDrive, NodeLocation.SOURCES, driveSelectionPaths);
                 else if (nodelist == Destinations)
-                    newNode = new Node(newDrive, NodeLocation.Destinations, driveSelectionPaths);
+                    newNode = new Node(newDrive, NodeLocation.DESTINATIONS, driveSelectionPaths);
 
                 newNode.PropertyChanged += Node_PropertyChanged;
                 newNode.Disposed += Node_Disposed;
@@ -313,7 +312,7 @@ namespace BusinessLogic.Implementation
 
                 // The HFS warning is shown once. The alert's action stores the opt-out that
                 // suppresses it afterwards.
-                if (newDrive.ExtendedInformation.FileSystem.StartsWith("HFS", StringComparison.InvariantCultureIgnoreCase) && !SettingProvider.Instance.GetSetting("AlertOptOut").GetValue("HFS", false))
+                if (newDrive.ExtendedInformation.FileSystem.StartsWith("HFS", StringComparison.InvariantCultureIgnoreCase) && !SettingProvider.Instance.GetSetting("AlertOptOut").GetValue<bool>("HFS"))
                 {
                     var method = new Action(() => { SettingProvider.Instance.GetSetting("AlertOptOut").SetValue(true, "HFS"); });
                     OnUserAlertEvent($"HFS file system detected on {newNode.DisplayLabel}", "HFS volumes are not natively supported by Windows. Check your HFS driver if you have transfer issues.", null, new Tuple<bool, Action>(false, method));

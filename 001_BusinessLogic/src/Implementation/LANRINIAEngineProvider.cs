@@ -1,11 +1,11 @@
 #region Using Directives
 
-using IBusinessLogic;
+using BusinessLogic.Implementation;
 using IBusinessLogic.Engine;
 
 #endregion
 
-namespace BusinessLogic.Implementation
+namespace BusinessLogic.Engine
 {
     /// <summary>
     /// Singleton class that manages the LANRINIAEngine
@@ -15,28 +15,28 @@ namespace BusinessLogic.Implementation
         /// <summary>
         /// Stays null until Instance is first read.
         /// </summary>
-        private static LANRINIAEngineProvider m_LANRINIAEngineProvider;
+        private static ISFIEngine m_LANRINIAEngine;
+
+        private static readonly object m_Lock = new object();
 
         /// <summary>
-        /// Interface to the LANRINIA engine
+        /// The engine, shared by all callers
         /// </summary>
-        public ISFIEngine LANRINIAEngineInterface { get; private set; }
-
-        /// <summary>
-        /// Singleton instance
-        /// </summary>
-        public static LANRINIAEngineProvider Instance
+        public static ISFIEngine Instance
         {
             get
             {
-                // The first read creates the provider and its engine, and every later read returns
-                // that same object.
-                if (m_LANRINIAEngineProvider == null)
+                // The first read creates the engine, and every later read returns that same
+                // object.
+                lock (m_Lock)
                 {
-                    m_LANRINIAEngineProvider = new LANRINIAEngineProvider();
+                    if (m_LANRINIAEngine == null)
+                    {
+                        m_LANRINIAEngine = new LANRINIAEngine();
+                    }
                 }
                 
-                return m_LANRINIAEngineProvider;
+                return m_LANRINIAEngine;
             }
         }
 
@@ -46,9 +46,6 @@ namespace BusinessLogic.Implementation
         /// </summary>
         private LANRINIAEngineProvider()
         {
-            // The engine is built once with the provider, and the private setter keeps outside
-            // code from replacing it, so all callers share one engine.
-            LANRINIAEngineInterface = new LANRINIAEngine();
         }
     }
 }

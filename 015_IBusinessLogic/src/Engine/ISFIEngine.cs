@@ -141,5 +141,10 @@ namespace IBusinessLogic.Engine
         EngineState EngineState { get; }
 
         void ResetSourcesAddedDate();
+
+        /// <summary>
+        /// Keeps the disk in the setting HideDisks and takes its nodes out of every list.
+        /// </summary>
+        void HideDisk(Drive drive);
     }
 }
