@@ -21,7 +21,7 @@ namespace Tests
         /// Points License/ApiServer at the address and starts the program's Connect side afresh,
         /// as a restart does: the static state is set up again from the settings.
         /// </summary>
-        private static void Start(string apiServer, bool enabled)
+        internal static void Start(string apiServer, bool enabled)
         {
             Registry.SetValue(HedgeKey, "LicenseApiServer", apiServer, RegistryValueKind.String);
             Registry.SetValue(HedgeKey, "ConnectEnabled", enabled ? 1 : 0, RegistryValueKind.DWord);
@@ -31,7 +31,7 @@ namespace Tests
             ConnectClientProvider.NewClientName = "Cart";
         }
 
-        private static void CleanUp()
+        internal static void CleanUp()
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Hedge"))
             {
