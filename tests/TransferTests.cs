@@ -212,6 +212,26 @@ namespace Tests
         }
     
         [Fact]
+        public void CopiesCompleteWithReadOrWriteHashingOff()
+        {
+            foreach (string hashing in new[] { "ReadHashing", "WriteHashing" })
+            {
+                SettingProvider.Instance.GetSetting("Hashing").SetValue(false, hashing);
+                try
+                {
+                    ITransfer transfer = Run(NewPlan(Destination(hashing))).Single();
+
+                    Assert.Equal(JobStatus.Completed, transfer.Status);
+                    Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV")));
+                }
+                finally
+                {
+                    SettingProvider.Instance.GetSetting("Hashing").SetValue(true, hashing);
+                }
+            }
+        }
+
+        [Fact]
         public void SecondTransferToTheSameDestinationSkipsTheIdenticalFiles()
         {
             string backup = Destination("Backup1");

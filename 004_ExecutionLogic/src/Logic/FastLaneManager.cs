@@ -104,9 +104,10 @@ namespace ExecutionLogic.Logic
 				m_WriteHashSyncs = new ThreadBlockSynchronization[0];
 			}
 
-			// Participants are the reader plus all consumers; the manager waits for numWriters
-			// results per process.
-			m_FastLaneProcessSynchronization = new ThreadProcessSynchronization((1 + numWriters), numWriters);
+			// The manager waits for numWriters results per process. The results keep the layout of both
+			// hashings on (reader, read hash, then a write and a write hash per destination), the slots of
+			// a hashing that is off staying empty.
+			m_FastLaneProcessSynchronization = new ThreadProcessSynchronization(2 + 2 * destinationTransferInformationList.Count, numWriters);
 			// Direct consumers of the read buffer are only the read hasher and the writers; write
 			// hashers read from their writer's own sync.
 			m_FastLaneBlockSynchronization = new ThreadBlockSynchronization(m_FileCopyParameters.UseReadHashing ? 1 : 0, destinationTransferInformationList.Count,
@@ -135,10 +136,10 @@ namespace ExecutionLogic.Logic
 				// numHashers = 2, slots 1, 3 and 5 give (1-1)/2 = 0, (3-1)/2 = 1 and (5-1)/2 = 2.
 				m_WriteCancelTokenSources[(i - (m_FileCopyParameters.UseReadHashing ? 1 : 0)) / numHashers] = hashCancel;
 
-				// Processor ids start at 1 because 0 is taken by the reader; the writer and its
+				// Processor ids follow the full result layout (0 is the reader); the writer and its
 				// write hasher share one cancel token, so cancelling a destination stops both.
 				m_FastLaneConsumers[i] = new FastLaneWriteProcessor(
-															i + 1,
+															2 + 2 * writeProcessorIndex,
 															writeProcessorIndex++,
 															"FastLane WriteProcessor", destinationTransferInformation, ref m_FastLaneProcessSynchronization,
 															ref m_FastLaneBlockSynchronization, ref writeHashSync, hashCancel.Token,
@@ -153,7 +154,7 @@ namespace ExecutionLogic.Logic
 					// index; this holds only without read hashing. Example: i = 1, 3, 5 gives 0,
 					// 1, 2.
 					m_WriteHashSyncs[(i - 1) / 2] = writeHashSync;
-					m_FastLaneConsumers[i] = new HashProcessor(i + 1, "FastLane Write HashProcessor", ref m_FastLaneProcessSynchronization, ref writeHashSync, hashCancel.Token, m_FileCopyParameters.HashType, false);
+					m_FastLaneConsumers[i] = new HashProcessor(1 + 2 * writeProcessorIndex, "FastLane Write HashProcessor", ref m_FastLaneProcessSynchronization, ref writeHashSync, hashCancel.Token, m_FileCopyParameters.HashType, false);
 					i++;
 				}
 			}

@@ -779,9 +779,10 @@ namespace ExecutionLogic.Process
                                             resultArray[index] = new CopyFileResultFailure((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, Math.Min(copySuccess.BytesProcessed, backupSuccess.BytesProcessed), CopyFileFailureReason.FailedVerification, false, "Verification Failed - Inconsistent Destination checksum detected.", -1);
                                             ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
                                         }
-                                        else if (processWithResults.Item2[1] is HashProcessSucces && processWithResults.Item2[i + 1] is HashProcessSucces)
+                                        else if (processWithResults.Item2[1] == null || processWithResults.Item2[i + 1] == null || processWithResults.Item2[1] is HashProcessSucces && processWithResults.Item2[i + 1] is HashProcessSucces)
                                         {
-                                            if (copyReadHash == copyWriteHash)
+                                            // With read or write hashing off there is no pair of hashes to compare.
+                                            if (copyReadHash == null || copyWriteHash == null || copyReadHash == copyWriteHash)
                                             {
                                                 resultArray[index] = new CopyFileResultSucces((processWithResults.Item1 as ProcessFile).FileInformation, backupSuccess.Target, copySuccess.BytesProcessed);
                                                 ((CopyFileResultBase)resultArray[index]).HashValues = hashes;
