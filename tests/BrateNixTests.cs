@@ -126,5 +126,28 @@ namespace Tests
                 File.Delete(marker);
             }
         }
-    }
+    
+        [Fact]
+        public void VersionMigrationDoesNotRunAgainForTheProgramsVersion()
+        {
+            Version programVersion = typeof(SettingProvider).Assembly.GetName().Version;
+            Assert.True(programVersion >= new Version(20, 3));
+            var provider = SettingProvider.Instance;
+            try
+            {
+                // As stored by the first start of this version; the next start migrates again only below it.
+                Registry.SetValue(HedgeKey, "BuildVersion", $"{programVersion.ToFriendlyString(false)} ({programVersion.Revision})", RegistryValueKind.String);
+                Registry.SetValue(HedgeKey, "FolderFormatIncrementer", 8, RegistryValueKind.DWord);
+                typeof(SettingProvider).GetField("m_ApplicationVersion", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(provider, null);
+
+                Assert.NotNull(provider.ApplicationVersion);
+
+                Assert.Equal(8, Registry.GetValue(HedgeKey, "FolderFormatIncrementer", null));
+            }
+            finally
+            {
+                DeleteValues("BuildVersion", "FolderFormatIncrementer");
+            }
+        }
+}
 }
