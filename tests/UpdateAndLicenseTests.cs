@@ -55,9 +55,9 @@ namespace Tests
         private static AppcastServer ThreeVersionFeed()
         {
             return new AppcastServer(
-                Tuple.Create("20.1.0.10", new DateTime(2020, 5, 4, 12, 0, 0, DateTimeKind.Utc)),
-                Tuple.Create("20.2.0.20b", new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc)),
-                Tuple.Create("20.3.0.30a", new DateTime(2020, 7, 1, 12, 0, 0, DateTimeKind.Utc)));
+                Tuple.Create("21.1.0.10", new DateTime(2020, 5, 4, 12, 0, 0, DateTimeKind.Utc)),
+                Tuple.Create("21.2.0.20b", new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc)),
+                Tuple.Create("21.3.0.30a", new DateTime(2020, 7, 1, 12, 0, 0, DateTimeKind.Utc)));
         }
 
         [Fact]
@@ -71,16 +71,16 @@ namespace Tests
 
                     var versions = await SparkleProvider.Instance.GetVersions();
 
-                    Assert.Equal(new[] { Tuple.Create(new Version(20, 1, 0, 10), ReleaseTypeEnum.Release), Tuple.Create(new Version(20, 2, 0, 20), ReleaseTypeEnum.Beta), Tuple.Create(new Version(20, 3, 0, 30), ReleaseTypeEnum.Alpha) },
+                    Assert.Equal(new[] { Tuple.Create(new Version(21, 1, 0, 10), ReleaseTypeEnum.Release), Tuple.Create(new Version(21, 2, 0, 20), ReleaseTypeEnum.Beta), Tuple.Create(new Version(21, 3, 0, 30), ReleaseTypeEnum.Alpha) },
                         versions.Select(v => Tuple.Create(v.Version, v.ReleaseType)).OrderBy(v => v.Item1).ToArray());
                     VersionInformation beta = versions.Single(v => v.ReleaseType == ReleaseTypeEnum.Beta);
-                    Assert.Equal("20.2.0.20b", beta.PublicVersion);
+                    Assert.Equal("21.2.0.20b", beta.PublicVersion);
                     Assert.Equal(new DateTime(2020, 6, 1, 12, 0, 0, DateTimeKind.Utc), beta.PublishDate.ToUniversalTime());
-                    Assert.EndsWith("/download/20.2.0.20b", beta.DownloadUrl);
+                    Assert.EndsWith("/download/21.2.0.20b", beta.DownloadUrl);
 
-                    Assert.Single(SparkleProvider.GetNewVersions(new Version(20, 0), versions, false));
-                    Assert.Equal(2, SparkleProvider.GetNewVersions(new Version(20, 0), versions, true).Count);
-                    Assert.Single(SparkleProvider.GetNewVersions(new Version(20, 1, 0, 10), versions, true));
+                    Assert.Single(SparkleProvider.GetNewVersions(new Version(21, 0), versions, false));
+                    Assert.Equal(2, SparkleProvider.GetNewVersions(new Version(21, 0), versions, true).Count);
+                    Assert.Single(SparkleProvider.GetNewVersions(new Version(21, 1, 0, 10), versions, true));
                 }
                 finally
                 {
