@@ -39,5 +39,13 @@ namespace LongPath
         {
             return new FileInfo(m_FileInfo.CopyTo(destFileName).FullName);
         }
+
+        /// <summary>
+        /// Copies the file to a new file, replacing an existing one when overwrite is set.
+        /// </summary>
+        public FileInfo CopyTo(string destFileName, bool overwrite)
+        {
+            return new FileInfo(m_FileInfo.CopyTo(destFileName, overwrite).FullName);
+        }
     }
 }
