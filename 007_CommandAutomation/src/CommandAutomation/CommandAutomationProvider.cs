@@ -567,7 +567,7 @@ namespace CommandAutomation
             var directory                       = Path.GetDirectoryName(path);
             List<string> listOfSelectedFileToBeParsedAsSource = new List<string>();
 
-            var shellWindows = (SHDocVw.ShellWindows)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("9BA05972-F6A8-11CF-A442-00A0C90A8F39")));
+            var shellWindows = new SHDocVw.ShellWindows();
 
             foreach (SHDocVw.InternetExplorer folderWindow in shellWindows)
             {
@@ -824,23 +824,23 @@ namespace CommandAutomation
 
             switch (ivnEx.Reason)
             {
-                case InvalidReasonType.IsFileNotFolder:
+                case InvalidReasonType.FILE_AS_DESTINATION:
                     errorMessage = $"Failed to set destination: '{ivnEx.DiskLabel}' is a file";
                     break;
 
-                case InvalidReasonType.DoesNotExists:
+                case InvalidReasonType.PATH_DOES_NOT_EXIST:
                     errorMessage = source ? "Failed to set source: selected paths do not exists" : $"Failed to set destination: '{ivnEx.DiskLabel}' does not exists";
                     break;
 
-                case InvalidReasonType.DifferentSourceDisk:
+                case InvalidReasonType.PATHS_ON_DIFFERENT_DRIVES:
                     errorMessage = "Failed to set source: paths are on different drives";
                     break;
 
-                case InvalidReasonType.NoDiskInDrive:
+                case InvalidReasonType.DRIVE_DOES_NOT_EXIST:
                     errorMessage = $"Failed to set {(source ? "source" : "destination")}: drive '{ivnEx.DiskLabel}' does not exist";
                     break;
 
-                case InvalidReasonType.IsWriteProtect:
+                case InvalidReasonType.DRIVE_IS_WRITE_PROTECTED:
                     errorMessage = $"Failed to set destination: '{ivnEx.DiskLabel}' is write protected";
                     break;
             }
