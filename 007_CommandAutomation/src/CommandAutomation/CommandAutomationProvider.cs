@@ -64,13 +64,29 @@ namespace CommandAutomation
 
         #region Members
 
-        public DependencyObject Owner;
+        /// <summary>
+        /// The main window; UI commands wait in the queue until it is set, and run when it is.
+        /// </summary>
+        public DependencyObject Owner
+        {
+            get => m_Owner;
+            set
+            {
+                m_Owner = value;
+                if (m_Owner != null)
+                {
+                    ProcessCommands();
+                }
+            }
+        }
+
+        private DependencyObject m_Owner;
         private readonly System.Timers.Timer m_CrashTimer = new System.Timers.Timer(1000);
 
         private readonly List<Guid> m_Sources;
         private readonly List<Guid> m_Destinations;
 
-        private List<Command> m_Commands;
+        private readonly List<Command> m_Commands;
         private List<string> m_ContextPathsTemp;
         private int m_Counter;
         private System.Timers.Timer m_ContextSourceTimer;
@@ -153,7 +169,6 @@ namespace CommandAutomation
                             catch (Exception ex)
                             {
                                 m_Logger.Error($"Error deserializing '{arguments}'. Error: {ex.Message}");
-                                m_Commands = new List<Command>();
                             }
                         }
                         else
@@ -165,7 +180,6 @@ namespace CommandAutomation
                             catch (Exception ex)
                             {
                                 m_Logger.Error($"Error extracting command from '{arguments}'. Error: {ex.Message}");
-                                m_Commands = new List<Command>();
                             }
                         }
                     }
@@ -425,6 +439,16 @@ namespace CommandAutomation
 
             var presetToSelect = selectedPreset.Name;
 
+            ReloadWorkFlows(presetToSelect);
+        }
+
+        /// <summary>
+        /// Reloads the workflow list on the UI thread and selects the preset; apart from
+        /// LoadHedgePresets, so that the file is copied and its presets saved where no WPF
+        /// application is loaded.
+        /// </summary>
+        private void ReloadWorkFlows(string presetToSelect)
+        {
             Application.Current?.Dispatcher.Invoke(() => WorkFlowProvider.Instance.LoadWorkFlows(presetToSelect));
         }
 
@@ -768,7 +792,7 @@ namespace CommandAutomation
 
                 if (ShowTransferViewDelegate != null)
                 {
-                    Application.Current?.Dispatcher.Invoke(() => ShowTransferViewDelegate(true));
+                    ShowTransferView();
                 }
             }
             else
@@ -777,6 +801,15 @@ namespace CommandAutomation
                 m_CallbackLogger.Info("Could not start transfer");
                 LANRINIAAlertProvider.Instance.ShowAlert(this, Hedge.DialogFailedToStartTransferTitle, transferPossibleFailureInformation.GetUserMessage(), null);
             }
+        }
+
+        /// <summary>
+        /// Shows the transfer view on the UI thread; apart from StartTransfers, so that the transfer
+        /// starts where no WPF application is loaded while no view is set.
+        /// </summary>
+        private void ShowTransferView()
+        {
+            Application.Current?.Dispatcher.Invoke(() => ShowTransferViewDelegate(true));
         }
 
         private void ResetNodes(Reset reset)
@@ -815,7 +848,7 @@ namespace CommandAutomation
             m_CallbackLogger.Info($"Setting Incrementer to {setIncrementer.incrementer}");
 
             var selectedFormat = SettingProvider.Instance.GetSetting("FolderFormat");
-            selectedFormat.SetValue<int>(setIncrementer.incrementer, "Incrementer");
+            selectedFormat.SetValue<string>(setIncrementer.incrementer.ToString().PadLeft(3, '0'), "Incrementer");
         }
 
         private void LogInvalidNodeException(bool source, InvalidNodeException ivnEx)
