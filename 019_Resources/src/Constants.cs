@@ -6,6 +6,12 @@ namespace Resources
     /// </summary>
     public static class Constants
     {
+        // The crash reports: with no DSN the reporting SDK sends nothing.
+        public const string SENTRY_URL = "";
+
+        // The page the installer is downloaded from, opened when a part of the program is missing.
+        public const string HEDGE_INSTALLER = "https://vendor.example/download";
+
         public const string MIXPANEL_TOKEN = "";
         public const string MIXPANEL_DEV_TOKEN = "";
 

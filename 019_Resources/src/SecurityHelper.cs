@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using log4net;
 
 namespace Resources
 {
@@ -12,6 +15,8 @@ namespace Resources
     /// </summary>
     public static class SecurityHelper
     {
+        private static readonly ILog m_Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
         /// <summary>
         /// Encrypts the text with AES; key and IV are derived from the pass phrase and salt with the given
         /// hash algorithm and iterations. The result is Base64.
@@ -51,6 +56,30 @@ namespace Resources
             {
                 return Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(text)));
             }
+        }
+
+        /// <summary>
+        /// Checks that every assembly the program references can be loaded; each one that cannot is
+        /// logged. Tells whether all could.
+        /// </summary>
+        public static bool VerifyAssemblies()
+        {
+            Assembly program = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+            bool allLoaded = true;
+            foreach (AssemblyName reference in program.GetReferencedAssemblies())
+            {
+                try
+                {
+                    Assembly.Load(reference);
+                }
+                catch (Exception ex) when (ex is FileNotFoundException || ex is FileLoadException || ex is BadImageFormatException)
+                {
+                    allLoaded = false;
+                    m_Logger.Error($"The assembly {reference.FullName} cannot be loaded: {ex.Message}");
+                }
+            }
+
+            return allLoaded;
         }
 
         private static SymmetricAlgorithm CreateAlgorithm(string passPhrase, string saltValue, int passwordIterations, string hashAlgorithm, int keySize)

@@ -19,5 +19,26 @@ namespace Utilities.Numbers
                 return m_Random.Next(min, max + 1);
             }
         }
+
+        /// <summary>
+        /// Whether the text is a whole number without sign: one or more of the digits 0 to 9.
+        /// </summary>
+        public static bool IsNumeric(this string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return false;
+            }
+
+            foreach (char character in text)
+            {
+                if (character < '0' || character > '9')
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
     }
 }
