@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Reflection;
-using Utilities.Device;
 using RalvaRel.Converters;
 using RalvaRel.Dialogs;
 using Localization;
@@ -13,8 +12,6 @@ using IBusinessLogic.Entities.WorkFlow;
 using BusinessLogic.Engine;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Utilities.FileSystemLists;
-using Utilities.Device.VolumeInformation;
 using System.Linq;
 using System.Windows.Media.Imaging;
 
@@ -65,6 +62,14 @@ namespace RalvaRel
 		{
 			var diskNode = this.DataContext as Node;
 
+			// A tile whose item left its list gets the disconnected placeholder; it only lets go of
+			// its node.
+			if (diskNode == null)
+			{
+				this.UnsubscribePropertyChanged?.Invoke();
+				return;
+			}
+
 			NodeEntityMenu.DataContext = diskNode;
 
 			NodeEntityMenu.EditDiskLabelClicked += NodeEntityMenu_EditDiskLabelClicked;
@@ -112,7 +117,7 @@ namespace RalvaRel
 			{
 				// None clears CustomLabel. Otherwise editing starts from AutoLabel, or from
 				// StandardLabel when AutoLabel is null or empty.
-				if (((Node)this.DataContext).LabelType == LabelType.None)
+				if (((Node)this.DataContext).LabelType == LabelType.STANDARD)
 				{
 					((Node)this.DataContext).CustomLabel = null;
 				}
@@ -206,7 +211,7 @@ namespace RalvaRel
 					Node node = this.DataContext as Node;
 					// Targets and network nodes show the drive letter: StandardLabel "Backup" with
 					// DriveLetter "E" reads "Backup (E)".
-					return node.NodeType != NodeType.Target && node.Location != NodeLocation.Network ? node.StandardLabel : node.StandardLabel + $" ({node.Drive.DriveLetter})";
+					return node.Location != NodeLocation.DESTINATIONS && node.Drive.StorageType != System.IO.DriveType.Network ? node.StandardLabel : node.StandardLabel + $" ({node.Drive.DriveLetter})";
 				}
 
 				return null;
@@ -240,7 +245,7 @@ namespace RalvaRel
 				}
 				else
 				{
-					NodeContentInfo = Utilities.Formatting.ByteFormatting.FormatAsExplorerFileSize(node.TotalBytesToCopy);
+					NodeContentInfo = global::Utilities.Formatting.ByteFormatting.FormatAsExplorerFileSize(node.TotalBytesToCopy);
 				}
 
 				// For nodes without Paths, a tooltip with the full StandardLabel is set whenever

@@ -11,29 +11,18 @@ using IBusinessLogic.Entities;
 using Resources.Types;
 using Resources;
 using LongPath;
-using Resources.EventArguments;
 using Media = System.Windows.Media;
-using BusinessLogic.Mounting;
 using log4net;
-using Resources.Types.Extern;
-using MediaEngine.Palettes;
 using RalvaRel.Dialogs;
-using MediaEngine.Events;
-using BusinessLogic.Mounting.InputOutput;
-using Utilities.Extensions;
 using Utilities.ExtendedClasses;
 using Utilities.UserInterface;
 using DataFormats = System.Windows.DataFormats;
 using LogicalTreeHelper = System.Windows.LogicalTreeHelper;
 using Path = LongPath.Path;
 using BusinessLogic.Engine;
-using Resources.Types.Nodes;
-using BusinessLogic.OperatingSystems;
 using System.Reflection;
-using MediaEngine.Loggers;
 using Localization;
 using System.Runtime.InteropServices;
-using MediaEngine.Palettes.NamingFormats.Conditions;
 using System.Windows.Threading;
 using Utilities.UserInterface.ViewElements;
 
@@ -151,7 +140,7 @@ namespace RalvaRel
                                 AlertDialog.ShowDialog(this,
                                                     title: Hedge.DragAlertTitle, 
                                                     description: Hedge.DragAlertDescription,
-                                                    button: MessageBoxButton.OK, checkbox: null);
+                                                    buttons: MessageBoxButton.OK, alertOptOut: null);
                             }
 
                             AdornerLayer.GetAdornerLayer(this).Remove(m_Adorner);
@@ -184,7 +173,7 @@ namespace RalvaRel
                 // convert screen points, so the adorner keeps its last position.
                 if (PresentationSource.FromVisual(nodeEntity) != null)
                 {
-                    Point position2 = nodeEntity.PointFromScreen(Utilities.UserInterface.MousePosition.GetMousePosition());
+                    Point position2 = nodeEntity.PointFromScreen(global::Utilities.UserInterface.MousePosition.GetMousePosition());
                     m_Adorner.UpdatePosition(position2);
                 }
                 Mouse.SetCursor(Cursors.Arrow);

@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Windows.Input;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Utilities.Formatting;
 
 namespace RalvaRel
 {
@@ -29,6 +30,10 @@ namespace RalvaRel
         private string m_FinalDestinationPath;
         private string m_TransferETA;
         private string m_TransferInfo;
+        private string m_CopyInformation;
+        private string m_ProgressInformation;
+        private int m_CopyProgress;
+        private int m_ValidationProgress;
         /// <summary>
         /// Starts false and changes only from the job's TransferLogAvailable notification, so the
         /// status text is not underlined until the job raises it.
@@ -49,6 +54,10 @@ namespace RalvaRel
         }
         public bool TransferInfoLinkActive { get { return m_TransferInfoLinkActive; } set { m_TransferInfoLinkActive = value; NotifyPropertyChanged(); } }
         public bool EllipsisVisible { get { return m_EllipsisVisible; } set { m_EllipsisVisible = value; NotifyPropertyChanged(); } }
+        public string CopyInformation { get { return m_CopyInformation; } set { m_CopyInformation = value; NotifyPropertyChanged(); } }
+        public string ProgressInformation { get { return m_ProgressInformation; } set { m_ProgressInformation = value; NotifyPropertyChanged(); } }
+        public int CopyProgress { get { return m_CopyProgress; } set { m_CopyProgress = value; NotifyPropertyChanged(); } }
+        public int ValidationProgress { get { return m_ValidationProgress; } set { m_ValidationProgress = value; NotifyPropertyChanged(); } }
 
         #region Events
         public event PropertyChangedEventHandler PropertyChanged;
@@ -65,6 +74,12 @@ namespace RalvaRel
 
         private void TransferEntity_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // The job the row showed before (its item left the list) no longer reaches the row.
+            if (e.OldValue is ITransfer oldJob)
+            {
+                oldJob.PropertyChanged -= TransferJob_PropertyChanged;
+            }
+
             // A DataContext that is not an ITransfer leaves Job null and keeps whatever the panel
             // already shows.
             Job = DataContext as ITransfer;
@@ -72,14 +87,16 @@ namespace RalvaRel
             if (Job != null)
             {
                 DiskImage = UIDefines.DetermineDiskImage(Job.SourceNode);
-                // Drops the first three characters, then backslashes at either end, e.g.
-                // "E:\Backups\Card01\" becomes "Backups\Card01". The root must be non-null and at
-                // least three characters long, or this throws.
-                var destination = Job.FinalDestinationRoot.Remove(0, 3).Trim('\\');
+                // Drops the drive root, then backslashes at either end, e.g.
+                // "E:\Backups\Card01\" becomes "Backups\Card01"; a share's root "\\server\share" goes
+                // the same way.
+                var root = Job.FinalDestinationRoot ?? string.Empty;
+                var destination = root.Length == 0 ? root : root.Substring(System.IO.Path.GetPathRoot(root).Length).Trim('\\');
                 FinalDestinationPath = destination;
                 // Fills in the status from the current state before subscribing, since later
                 // updates arrive only through change notifications.
                 SetTransferInfo();
+                SetETA();
 
                 Job.PropertyChanged += TransferJob_PropertyChanged;
             }
@@ -163,45 +180,68 @@ namespace RalvaRel
 
             switch (failureReason)
             {
-                case TransferJobFailureReason.Directory:
+                case TransferJobFailureReason.DIRECTORYERROR:
                     transferInfo = string.Format(Localization.Hedge.TransferFailure_DirectoryError, Job.GetErrorDescription());
                     break;
-                case TransferJobFailureReason.FileNotFound:
+                case TransferJobFailureReason.FILENOTFOUND:
                     transferInfo = Localization.Hedge.TransferFailure_FileNotFound;
                     break;
-                case TransferJobFailureReason.CheckpointFailedHW:
+                case TransferJobFailureReason.CHECKPOINTFAILED_HW:
                     transferInfo = Localization.Hedge.TransferFailure_CheckpointFailed_HW;
                     break;
-                case TransferJobFailureReason.CheckpointFailedMHL:
+                case TransferJobFailureReason.CHECKPOINTFAILED_MHL:
                     transferInfo = Localization.Hedge.TransferFailure_CheckpointFailed_MHL;
                     break;
-                case TransferJobFailureReason.VerificationFailed:
+                case TransferJobFailureReason.VERIFICATIONFAILED:
                     transferInfo = Localization.Hedge.TransferFailure_VerificationFailed;
                     break;
-                case TransferJobFailureReason.PermissionDenied:
+                case TransferJobFailureReason.PERMISSIONDENIED:
                     transferInfo = Localization.Hedge.TransferFailure_PermissionDenied;
                     break;
-                case TransferJobFailureReason.Canceled:
+                case TransferJobFailureReason.CANCELED:
                     transferInfo = Localization.Hedge.TransferFailure_Canceled;
                     break;
-                case TransferJobFailureReason.DeviceNotReady:
+                case TransferJobFailureReason.DEVICENOTREADY:
                     transferInfo = Localization.Hedge.TransferFailure_DeviceNotReady;
                     break;
-                case TransferJobFailureReason.IO:
+                case TransferJobFailureReason.IOERROR:
                     transferInfo = string.Format(Localization.Hedge.TransferFailure_IOError, Job.GetErrorDescription());
                     break;
-                case TransferJobFailureReason.Indexing:
+                case TransferJobFailureReason.INDEXINGERROR:
                     transferInfo = string.Format(Localization.Hedge.TransferFailure_IndexingError, Job.GetErrorDescription());
                     break;
-                case TransferJobFailureReason.OtherError:
+                case TransferJobFailureReason.OTHER:
                     transferInfo = string.Format(Localization.Hedge.TransferFailure_OtherError, Job.GetErrorDescription());
                     break;
-                case TransferJobFailureReason.Timeout:
+                case TransferJobFailureReason.TIMEOUT:
                     transferInfo = string.Format(Localization.Hedge.TransferFailure_Timeout, Job.GetErrorDescription());
                     break;
             }
 
             return transferInfo;
+        }
+
+        /// <summary>
+        /// The time left while the copy runs; empty before it starts and once it has ended. The
+        /// progress is refreshed with it.
+        /// </summary>
+        private void SetETA()
+        {
+            TimeSpan remaining = Job.ExpectedTimeRemaining;
+            TransferETA = Job.Status == JobStatus.Copying && remaining > TimeSpan.Zero ? remaining.ToFormattedString() : string.Empty;
+            SetProgress();
+        }
+
+        /// <summary>
+        /// The job raises no change of its progress, so it is read with each file and each new
+        /// estimate. Changes may come from the job's thread; the bindings take them to the UI.
+        /// </summary>
+        private void SetProgress()
+        {
+            CopyProgress = Job.CopyProgress;
+            ValidationProgress = Job.ValidationProgress;
+            CopyInformation = string.Format(Localization.Hedge.CopyStatusCopying, Job.CurrentBytesTransferred.FormatAsExplorerFileSize(), Job.TotalBytesToProcess.FormatAsExplorerFileSize());
+            ProgressInformation = string.Format(Localization.Hedge.CopyStatusProgress, Job.CopyProgress);
         }
 
         void TransferJob_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -216,6 +256,7 @@ namespace RalvaRel
                 {
                     case "CurrentFile":
                         SetTransferInfo();
+                        SetProgress();
                         break;
                     case "ExpectedTimeRemaining":
                         SetETA();

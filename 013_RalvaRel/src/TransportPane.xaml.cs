@@ -146,7 +146,7 @@ namespace RalvaRel
 			var selectedPreset = WorkFlowProvider.Instance.SelectedPreset?.Name;
 			if (PresetOptions.Any(cbi => cbi.Content.ToString() == selectedPreset))
 			{
-				if (PresetSelection.SelectedItem?.ToString() != selectedPreset)
+				if ((PresetSelection.SelectedItem as ComboBoxItem)?.Content?.ToString() != selectedPreset)
 				{
 					if (suppressSelectionChanged)
 					{

@@ -73,23 +73,23 @@ namespace RalvaRel
 
             switch (node.NodeType)
             {
-                case NodeType.Disk:
+                case NodeType.DISK:
                     // Disk nodes must carry a Drive; it is dereferenced without a check.
                     img = GetDiskImageForDisk(node.Drive);
                     break;
-                case NodeType.Directory:
+                case NodeType.FOLDER:
                     img = IconHelper.GetIconForFolder(node.Paths[0]);
                     break;
-                case NodeType.File:
+                case NodeType.FILE:
                     img = IconHelper.GetIconForFile(node.Paths[0]);
                     break;
-                case NodeType.FileCollection:
+                case NodeType.FILECOLLECTION:
                     img = FileCollectionImage;
                     break;
-                case NodeType.FolderCollection:
+                case NodeType.FOLDERCOLLECTION:
                     img = FolderCollectionImage;
                     break;
-                case NodeType.MixedCollection:
+                case NodeType.MIXEDCOLLECTION:
                     img = MixedCollectionImage;
                     break;
                 default:

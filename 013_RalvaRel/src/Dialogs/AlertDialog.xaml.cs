@@ -13,6 +13,15 @@ namespace RalvaRel.Dialogs
     /// </summary>
     public partial class AlertDialog : Window
     {
+        /// <summary>
+        /// Results a custom button set can hand back: the MessageBoxResult codes of OK and Cancel.
+        /// </summary>
+        public enum EAlertResult
+        {
+            Ok = 1,
+            Cancel = 2
+        }
+
         private static AlertDialog m_AlertDialog;
         private static int m_Result;
 

@@ -22,7 +22,7 @@ using System.Windows.Shell;
 using System.Windows.Threading;
 using RalvaRel.Controls;
 using RalvaRel.Dialogs;
-using RalvaRel.Hardcodet;
+using System.Linq;
 using RalvaRel.Interface;
 using RalvaRel.UiUtils;
 using Connect;
@@ -30,7 +30,6 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Utilities.FileSystem.LongPath;
-using PixelLab.Wpf;
 
 namespace RalvaRel.Dialogs;
 
@@ -74,7 +73,7 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
                                      SettingProvider.Instance.GetSetting("AlertOptOut").DeleteValue();
                                  };
 
-        AlertDialog.Show(this, Hedge.WarningOnResetSuppressedAlertsTitle, Hedge.WarningOnResetSuppressedAlertsDescription, new List<Tuple<string, bool, Action>> { new(Hedge.AlertCancel, false, null), new(Hedge.AlertReset, true, untickAllAlerts) });
+        AlertDialog.Show(this, Hedge.WarningOnResetSuppressedAlertsTitle, Hedge.WarningOnResetSuppressedAlertsDescription, new List<Tuple<string, bool, Action>> { new(Hedge.AlertCancel, false, null), new(Hedge.AlertReset, true, untickAllAlerts) }.ToArray());
     }
 
     public bool Notification
@@ -172,6 +171,11 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
             }
         }
     }
+
+    /// <summary>
+    /// The variables offered for the folder format.
+    /// </summary>
+    public string[] OrganizeVariableList => SettingProvider.Instance.DefaultVariables.Distinct().ToArray();
 
     private bool m_FolderFormatCursorAtEnd;
     private int m_FolderFormatCursorPosition;
@@ -509,17 +513,28 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
 
     public async Task<bool> ActivateLicense(string key)
     {
+        // The Activate button and the onboarding's activate link give no key: it is asked for.
+        if (string.IsNullOrWhiteSpace(key))
+        {
+            key = InputDialog.ShowDialog(this, Hedge.ActivateDialogTitle, Hedge.ActivateDialogDescription, Hedge.ActivateDialogActivateButton, Hedge.AlertCancel,
+                null, string.Empty, string.Empty, Hedge.CueBannerActivationNumber)?.Trim();
+            if (string.IsNullOrEmpty(key))
+            {
+                return false;
+            }
+        }
+
         // Remove possible connect keys
 
         var removeConnectLicense = false;
 
         // The stored key is read before activation so the check reflects the key that was in place
         // before the new one.
-        List<string> keys = SettingProvider.Instance.GetSetting("LicenseInformation").GetValue<List<string>>("LicenseKey");
+        List<string> keys = new List<string> { LimeLMProvider.Instance.LicenseInformation?.ProductKey ?? string.Empty };
 
-        // A first stored key whose trimmed length equals CONNECT_KEY_LENGTH marks the Connect
-        // files for removal once the new licence proves valid.
-        if ((keys is { Count: > 0 }) && keys[0].Trim().Length == SettingProvider.Instance.CONNECT_KEY_LENGTH)
+        // A key in place before, with the Connect files of an older installation beside the
+        // program, marks those files for removal once the new licence proves valid.
+        if ((keys is { Count: > 0 }) && keys[0].Trim().Length > 0 && LongPath.Directory.Exists(Path.Combine(SettingProvider.Instance.ExecutablePath, "res", "Connect")))
         {
             removeConnectLicense = true;
         }
@@ -531,15 +546,15 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
         // The Connect files are deleted only when activation ended with no error and a valid
         // state. A failed or invalid activation leaves them in place.
         if (removeConnectLicense && (LimeLMProvider.Instance.LicenseInformation.Error == LimeError.None) &&
-            (LimeLMProvider.Instance.LicenseInformation.LicenseState == LimeState.Valid))
+            (LimeLMProvider.Instance.LicenseInformation.LicenseState == LicenseState.Licensed))
         {
             // Failure to delete is logged and does not affect the activation result.
             try
             {
-				LongPathDirectory.Delete(Path.Combine(SettingProvider.Instance.CONSOLIDATE_PATH, "res", "Connect"), true);
-				if (LongPathFile.Exists(Path.Combine(SettingProvider.Instance.CONSOLIDATE_PATH, "res", "Connect_Updater.exe")))
+				LongPathDirectory.Delete(Path.Combine(SettingProvider.Instance.ExecutablePath, "res", "Connect"), true);
+				if (LongPathFile.Exists(Path.Combine(SettingProvider.Instance.ExecutablePath, "res", "Connect_Updater.exe")))
 				{
-					LongPathFile.Delete(Path.Combine(SettingProvider.Instance.CONSOLIDATE_PATH, "res", "Connect_Updater.exe"));
+					LongPathFile.Delete(Path.Combine(SettingProvider.Instance.ExecutablePath, "res", "Connect_Updater.exe"));
 				}
 			}
             catch (Exception ex)
@@ -562,7 +577,7 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
 
         // Deactivation runs only when the dialog returns 1 (the Deactivate button). Cancelling
         // returns false without contacting the provider.
-        if (AlertDialog.ShowCustomDialog(this, Hedge.DeactivateDialogTitle, Hedge.DeactivateDialogDescription, new List<Tuple<string, bool, int>> { new(Hedge.DeactivateDialogDeactivateButton, false, 1), new(Hedge.AlertCancel, true, 0) }) == 1)
+        if (AlertDialog.ShowCustomDialog(this, Hedge.DeactivateDialogTitle, Hedge.DeactivateDialogDescription, new List<Tuple<string, bool, int>> { new(Hedge.DeactivateDialogDeactivateButton, false, 1), new(Hedge.AlertCancel, true, 0) }.ToArray()) == 1)
         {
             LimeProcessState = LimeProcessState.Deactivating;
             deactivated = await LimeLMProvider.Instance.DeactivateLicense();
@@ -642,7 +657,7 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
                 Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (AlertDialog.ShowCustomDialog(this, title, description,
-                            new List<Tuple<string, bool, int>> { new(Hedge.AlertMoreInfo, false, 1), new(Hedge.AlertOk, true, 0) }) == 1)
+                            new List<Tuple<string, bool, int>> { new(Hedge.AlertMoreInfo, false, 1), new(Hedge.AlertOk, true, 0) }.ToArray()) == 1)
                     {
                         BrowserHelper.OpenInDefaultBrowser("https://vendor.example/app/docs/activation");
                     }
@@ -966,7 +981,7 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
                     // returns empty, nothing is stored and Connect stays off.
                     if (string.IsNullOrEmpty(SettingProvider.Instance.GetSetting("Connect").GetValue<string>("ClientId")))
                     {
-                        var clientName = InputDialog.ShowDialog(this, Hedge.ConnectClientNameInputTitle, Hedge.ConnectClientNameInputDescription, null, string.Empty);
+                        var clientName = InputDialog.ShowDialog(this, Hedge.ConnectClientNameInputTitle, Hedge.ConnectClientNameInputDescription, validationRule: null, validationHelpText: string.Empty);
 
                         if (!string.IsNullOrEmpty(clientName))
                         {
@@ -1030,7 +1045,8 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
         // enable.
         if (resetCurrentClient)
         {
-            await ConnectClientProvider.Instance.ResetClient();
+            // Without a client (Connect off, or none could be made) there is nothing to reset.
+            await (ConnectClientProvider.Instance?.ResetClient() ?? Task.CompletedTask);
         }
 
         ConnectClientProvider.NewClientName = clientName;
@@ -1127,6 +1143,28 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
     private void ClearKeyboardFocus()
     {
         UIHelper.SetFocusToParent(SettingTabs);
+    }
+
+    /// <summary>
+    /// The licence tab shows what the licensing reports: the licence e-mail, the licence type and
+    /// state, and the days of trial left. Only a licence can be deactivated.
+    /// </summary>
+    private void SetLicenseInformation()
+    {
+        LimeLicenseInformation license = LimeLMProvider.Instance.LicenseInformation;
+        Email = license?.Email;
+        LicenseType = $"{SettingProvider.Instance.LicenseType} ({license?.LicenseState ?? LicenseState.Unknown})";
+        DaysInTrial = license?.TrialDaysLeft ?? 0;
+        DeactivateLicenseButton.IsEnabled = license?.LicenseState == LicenseState.Licensed;
+    }
+
+    public void SelectTab(string name)
+    {
+        TabItem tab = SettingTabs.Items.OfType<TabItem>().FirstOrDefault(item => item.Name == name + "Tab");
+        if (tab != null)
+        {
+            tab.IsSelected = true;
+        }
     }
 
     public void Dispose()

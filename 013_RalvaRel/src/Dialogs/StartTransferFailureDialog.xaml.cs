@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 
 namespace RalvaRel.Dialogs
@@ -20,7 +21,10 @@ namespace RalvaRel.Dialogs
                 throw new System.ArgumentNullException("CannotStartTransferInformation is null");
             }
             UserMessage = cannotStartTransferInformation.GetUserMessage();
+            m_Information = cannotStartTransferInformation;
         }
+
+        private IBusinessLogic.Entities.TransferStartFailureInformation.CanNotStartTransferInformation m_Information;
 
         private StartTransferFailureDialog()
         {
@@ -41,8 +45,21 @@ namespace RalvaRel.Dialogs
             this.Close();
         }
 
+        /// <summary>
+        /// Shows what blocks the transfer: the first destination that cannot be written to, else the
+        /// first source.
+        /// </summary>
         private void Button_OpenInExplorerClick(object sender, RoutedEventArgs e)
         {
+            var node = m_Information.InvalidDestinations.FirstOrDefault()?.DestinationNode ?? m_Information.Sources.FirstOrDefault();
+            try
+            {
+                node?.ShowInExplorer();
+            }
+            catch (System.Exception ex)
+            {
+                m_Logger.Error($"Could not open {node?.DisplayLabel} in Explorer: {ex.Message}");
+            }
         }
     } // StartTransferFailureDialog
 }

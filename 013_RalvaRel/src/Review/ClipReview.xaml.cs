@@ -185,7 +185,7 @@ namespace RalvaRel.Review
 
             if (m_Stills != null && m_Stills.Count > 0)
             {
-                var thumbnail = m_Stills[index];
+                var thumbnail = m_Stills[index * m_ExtractStillsSettings.NumberOfStills];
 
                 if (thumbnail != null && thumbnail is Thumbnail)
                     this.ClipStills = LoadStills((Enumerable.Range(index * m_ExtractStillsSettings.NumberOfStills, m_ExtractStillsSettings.NumberOfStills)
@@ -369,9 +369,9 @@ namespace RalvaRel.Review
         {
             if (e.Action == NotifyCollectionChangedAction.Replace && e.NewItems != null && e.NewItems.Count > 0)
             {
-                // The identifier is the file name of the first new still with "-1" removed;
+                // The identifier is the file name of the first new still without its "-1" suffix;
                 // "abc-1.jpg" gives "abc". The match ignores case.
-                string identifier = Path.GetFileNameWithoutExtension((e.NewItems[0] as IList<Thumbnail>)[0].uri).Replace("-1", "");
+                string identifier = System.Text.RegularExpressions.Regex.Replace(Path.GetFileNameWithoutExtension((e.NewItems[0] as IList<Thumbnail>)[0].uri), "-1$", "");
 
                 var clip = m_ClipReviews.Keys.FirstOrDefault(c => c.Identifier.ToString().Equals(identifier, StringComparison.InvariantCultureIgnoreCase));
                 if (clip != null)

@@ -137,6 +137,37 @@ namespace RalvaRel.Sparkle {
             }
         }
 
+        /// <summary>
+        /// The installer runs on a thread of the updater, so this goes to the dispatcher. Installed
+        /// closes the dialog; a cancelled or failed installation can be started again with OK.
+        /// </summary>
+        private void M_SparkleUpdater_UpdateInstalledStateChanged(object sender, InstallationState installationState) {
+            this.Dispatcher.Invoke(() => {
+                if (m_SparkleUpdater == null) {
+                    return;
+                }
+
+                switch (installationState) {
+                    case InstallationState.Start:
+                    case InstallationState.Progress:
+                        ButtonOk.IsEnabled = false;
+                        ButtonCancel.IsEnabled = false;
+                        DescriptionBlock.Text = global::Localization.Hedge.UpdaterOpenInstaller;
+                        ErrorMessage = null;
+                        break;
+                    case InstallationState.Installed:
+                        CloseUpdater(true);
+                        break;
+                    case InstallationState.Cancelled:
+                    case InstallationState.Error:
+                        ButtonOk.IsEnabled = true;
+                        ButtonCancel.IsEnabled = true;
+                        ErrorMessage = installationState == InstallationState.Error ? global::Localization.Hedge.UnexpectedErrorTitle : null;
+                        break;
+                }
+            });
+        }
+
         //On updater closed
         private void CloseUpdater(bool dialogResult) {
             // Unregister events.

@@ -41,7 +41,7 @@ namespace RalvaRel.UiUtils {
 #endregion Controls
 
 #region Sizing && Positioning (Window)
-        public static double GetRequiredWidth(IEnumerable<string> values, FontFamily fontFamily, int fontSize, int offset = 0) {
+        public static double GetRequiredWidth(this IEnumerable<string> values, FontFamily fontFamily, int fontSize, int offset = 0) {
             // An empty or null sequence returns 0 without adding offset. Otherwise the sequence is
             // enumerated twice, by Count and by Max.
             if (values == null || values.Count() == 0) return 0;

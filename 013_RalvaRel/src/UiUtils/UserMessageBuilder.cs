@@ -11,21 +11,21 @@ namespace RalvaRel.UiUtils {
             string message = "HandleInvalidNodeException";
 
             switch (exception.Reason) {
-                case InvalidReasonType.WriteProtected:
+                case InvalidReasonType.DRIVE_IS_WRITE_PROTECTED:
                     message = string.Format(Hedge.InvalidDestinationWriteProtected, exception.DiskLabel);
                     break;
-                case InvalidReasonType.IsFile:
+                case InvalidReasonType.FILE_AS_DESTINATION:
                     message = Hedge.InvalidDestinationIsFile;
                     break;
-                case InvalidReasonType.NotAvailableSource:
+                case InvalidReasonType.PATH_DOES_NOT_EXIST:
                 // Source and destination share one message; only the disk label tells them apart.
-                case InvalidReasonType.NotAvailableDestination: 
+                case InvalidReasonType.DRIVE_DOES_NOT_EXIST:
                     message = string.Format(Hedge.InvalidNodeNotAvailable, exception.DiskLabel);
                     break;
-                case InvalidReasonType.RootPathDiffers:
+                case InvalidReasonType.PATHS_ON_DIFFERENT_DRIVES:
                     message = Hedge.InvalidSourceDifferentRootPaths;
                     break;
-                case InvalidReasonType.Default:
+                case InvalidReasonType.UNKNOWN:
                 default:
                     message = exception.Message;
                     break;
