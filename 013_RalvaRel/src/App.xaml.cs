@@ -17,11 +17,8 @@ using IBusinessLogic;
 using Localization;
 using Sentry.Protocol;
 using Utilities.UserInterface;
-using Attachment = Sentry.Attachment;
 using System.Collections.Generic;
 using log4net;
-using MediaEngine.Palettes;
-using Resources.EventArguments;
 
 namespace RalvaRel
 {
@@ -270,6 +267,10 @@ namespace RalvaRel
                         {
                             int id = processes[i].Id; // Find the PID of the executed copy
                             int me = m_Current.Id;
+                            if (id == me)
+                            {
+                                continue;
+                            }
                             m_Logger.Info($"Activating running Hedge instance {(commands.Length == 0 ? "without arguments" : "with arguments: " + commands)}");
                             try
                             {
@@ -324,7 +325,7 @@ namespace RalvaRel
             var sentryOptions = new SentryOptions { Dsn = Constants.SENTRY_URL, StackTraceMode = StackTraceMode.Original };
             // Every event passes through the crash dialog before sending; returning null from it
             // drops the event.
-            sentryOptions.BeforeSend = (sentryEvent) => ShowSentryCrashDialog(sentryEvent);
+            sentryOptions.SetBeforeSend((sentryEvent, hint) => ShowSentryCrashDialog(sentryEvent));
             using (SentrySdk.Init(sentryOptions))
             {
                 #region Hedge
@@ -342,8 +343,8 @@ namespace RalvaRel
         private static SentryEvent ShowSentryCrashDialog(SentryEvent sentryEvent)
         {
             // Exceptions carrying a "NoAlert" data entry skip the dialog and are sent as they are.
-            if (sentryEvent.SentryExceptions != null && (sentryEvent.SentryExceptions as List<SentryException>).Count > 0 &&
-                ((SentryException)(sentryEvent.SentryExceptions as List<SentryException>).First()).Data.TryGetValue("NoAlert", out var alertDecision))
+            // The SDK carries an exception's Data entries in the mechanism data of its report.
+            if (sentryEvent.SentryExceptions?.FirstOrDefault()?.Mechanism?.Data.ContainsKey("NoAlert") == true)
             {
                 return sentryEvent;
             }
@@ -383,8 +384,8 @@ namespace RalvaRel
                         // sent.
                         if (details.Last().Equals("True", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            var content = new SentryAttachment();
-                            scope.AddAttachment(new Attachment(AttachmentType.Default, content, content.FileName, ""));
+                            var content = new SentryLogAttachment();
+                            scope.AddAttachment(new SentryAttachment(AttachmentType.Default, content, content.FileName, ""));
                             sentryEvent.SetTag("Attachment", "true");
                         }
                         else
@@ -436,16 +437,18 @@ namespace RalvaRel
                 try
                 {
                     email = !string.IsNullOrEmpty(details[0]) ? details[0] : LimeLM.LimeLMProvider.Instance.LicenseInformation.Email;
-                    sentryEvent.User = new Sentry.User { Email = email };
+                    sentryEvent.User = new SentryUser { Email = email };
                 }
                 catch { }
             }
 
-            SentrySdk.CaptureUserFeedback(new UserFeedback(
-                sentryEvent.EventId,
-                null,
+            SentrySdk.CaptureFeedback(new SentryFeedback(
+                details[1],
                 email,
-                details[1]));
+                null,
+                null,
+                null,
+                sentryEvent.EventId));
         }
 
         private static List<string> ShowSentryFeedbackDialog()
@@ -457,8 +460,8 @@ namespace RalvaRel
                    .ShowDialog(null,
                                title: Hedge.UnexpectedErrorTitle,
                                description: Hedge.UnexpectedErrorDescription,
-                               yesContent: Hedge.AlertSend,
-                               noContent: Hedge.AlertDontSend);
+                               buttonOkText: Hedge.AlertSend,
+                               buttonCancelText: Hedge.AlertDontSend);
         }
     }
 }
