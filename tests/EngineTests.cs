@@ -128,6 +128,9 @@ namespace Tests
         [Fact]
         public void DroppedFolderIsTransferredToTwoDroppedFoldersAndReportedToConnect()
         {
+            var verified = new List<string>();
+            Action<Mixpanel.MixpanelClient, string, object> tracked = (client, name, properties) => { lock (verified) verified.Add(name); };
+            Mixpanel.MixpanelClient.Tracked += tracked;
             using (var server = new ConnectApiServer())
             {
                 try
@@ -159,9 +162,12 @@ namespace Tests
                     Assert.True(WaitFor(() => (completed = server.GetEvents((string)source["id"]).SingleOrDefault(e => (int)e["transfer_state"] == (int)EventState.COMPLETED)) != null), "no completion reached Connect");
                     Assert.Equal(1.0, (double)completed["transfer_progress"]);
                     Assert.Equal("Completed", (string)completed["message"]);
+                    // With the setting Hashing/Verification on (its default), each copy was read back by a verification job.
+                    Assert.Equal(2, verified.Count(name => name == "DestinationVerifyAndRepair"));
                 }
                 finally
                 {
+                    Mixpanel.MixpanelClient.Tracked -= tracked;
                     ConnectTests.CleanUp();
                 }
             }

@@ -686,13 +686,14 @@ namespace BusinessLogic.Implementation
 
         /// <summary>
         /// Starts the transfer groups the setting Queuing lets run (every group; one group at a
-        /// time; none with AlwaysQueue) and every new repair job, after it chose its source among
-        /// the connected drives. Each runs on the thread pool.
+        /// time; none with AlwaysQueue), every new verification job and every new repair job, after
+        /// it chose its source among the connected drives. Each runs on the thread pool.
         /// </summary>
         protected void StartJobs()
         {
             var groupsToStart = new List<ITransferGroup>();
             var repairsToStart = new List<IRepairJob>();
+            var verificationsToStart = new List<IVerificationJob>();
             lock (m_JobLock)
             {
                 List<ITransfer> transfers = Transfers.ToList().Where(transfer => transfer.EndTime == null).ToList();
@@ -706,6 +707,8 @@ namespace BusinessLogic.Implementation
                     groupsToStart.AddRange(waiting.Take(1));
 
                 repairsToStart.AddRange(AllJobs().OfType<IRepairJob>().Where(job => !m_StartedJobs.Contains(job)));
+                verificationsToStart.AddRange(AllJobs().OfType<IVerificationJob>().Where(job => !m_StartedJobs.Contains(job)));
+                verificationsToStart.ForEach(job => m_StartedJobs.Add(job));
                 groupsToStart.ForEach(group => m_StartedJobs.Add(group));
                 repairsToStart.ForEach(job => m_StartedJobs.Add(job));
             }
@@ -715,6 +718,12 @@ namespace BusinessLogic.Implementation
                 group.Transfers.ForEach(transfer => transfer.PropertyChanged += Transfer_PropertyChanged);
                 if (group.Start())
                     ThreadPool.QueueUserWorkItem(group.Execute);
+            }
+
+            foreach (IVerificationJob verificationJob in verificationsToStart)
+            {
+                if (verificationJob.Start())
+                    ThreadPool.QueueUserWorkItem(verificationJob.Execute);
             }
 
             foreach (IRepairJob repairJob in repairsToStart)
@@ -753,7 +762,10 @@ namespace BusinessLogic.Implementation
                         firstEnd = transfer.EndTime != null && m_EndedTransfers.Add(transfer);
                     }
                     if (firstEnd)
+                    {
                         TransferEnded(transfer);
+                        AddVerificationJob(transfer);
+                    }
                 }
 
                 StartJobs();
@@ -791,6 +803,24 @@ namespace BusinessLogic.Implementation
                 && !transfers.Any(other => other.EndTime == null && (other.SourceNode.Drive == source.Drive || other.DestinationNode.Drive == source.Drive)))
             {
                 EjectSource(source.Drive);
+            }
+        }
+
+        /// <summary>
+        /// With the setting Hashing/Verification on, a completed copy is read back from its destination by a
+        /// verification job of its plan; a file that no longer matches asks for a repair.
+        /// </summary>
+        private void AddVerificationJob(ITransfer transfer)
+        {
+            if (!transfer.Status.In(JobStatus.Completed, JobStatus.CompletedWithWarnings, JobStatus.CompletedLimited)
+                || !SettingProvider.Instance.GetSetting("Hashing").GetValue<bool>("Verification"))
+                return;
+
+            lock (m_ActivePlans)
+            {
+                IPlan plan = m_ActivePlans.FirstOrDefault(activePlan => activePlan.Jobs.Contains(transfer));
+                if (plan != null)
+                    plan.CreateVerificationJob(transfer).ExecutionEvent += Job_ExecutionEvent;
             }
         }
 
