@@ -176,6 +176,12 @@ namespace Tests
                 }
                 Assert.Empty(Queued);
 
+                // With nothing new paired the command starts nothing, and nothing fails.
+                m_Automation.AddCommands("hedge://addTransfers");
+                Assert.True(m_Automation.ProcessCommands());
+                Assert.Single(engine.Transfers);
+                Assert.DoesNotContain(CallbackLog, message => message.StartsWith("Exception"));
+
                 SettingProvider.Instance.LicenseType = LicenseType.Free;
                 int sources = engine.Sources.Count;
                 m_Automation.AddCommands("hedge://setSource?paths=[" + source + "]");

@@ -279,6 +279,7 @@ namespace Tests
             Assert.Equal(JobStatus.Canceled, queued.Status);
             Assert.NotNull(queued.EndTime);
             Assert.Empty(Directory.GetFiles(backup, "*.MOV", SearchOption.AllDirectories));
+            Assert.Contains("Status: Canceled", File.ReadAllText(Directory.GetFiles(ExecutionLog.TransferLogDayFolder).Single()));
         }
         [Fact]
         public void StartListTransfersOnlyThePairsItNames()

@@ -24,6 +24,7 @@ namespace Tests
         private readonly Drive m_Drive;
         private readonly List<string> m_Events = new List<string>();
         private readonly HedgeMode m_HedgeMode = SettingProvider.Instance.HedgeMode;
+        private readonly LicenseType m_LicenseType = SettingProvider.Instance.LicenseType;
         private readonly HashTypeEnum m_HashType = SettingProvider.Instance.GetSetting("Hashing").GetValue<HashTypeEnum>("HashType");
 
         public TransferTests()
@@ -48,6 +49,7 @@ namespace Tests
                 }
             }
             SettingProvider.Instance.HedgeMode = m_HedgeMode;
+            SettingProvider.Instance.LicenseType = m_LicenseType;
             foreach (string folder in new[] { ExecutionLog.TransferLogFolder, ExecutionLog.WarningLogFolder })
             {
                 if (Directory.Exists(folder))
@@ -177,6 +179,32 @@ namespace Tests
             {
                 string digest = BitConverter.ToString(md5.ComputeHash(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")))).Replace("-", string.Empty);
                 Assert.Contains("<md5>" + digest + "</md5>", mhl, StringComparison.OrdinalIgnoreCase);
+            }
+        }
+
+        [Fact]
+        public void FreeTransferWithXxHash128EndsCompletedThoughItsLegacyHashListCannotHoldTheType()
+        {
+            SettingProvider.Instance.GetSetting("Hashing").SetValue(HashTypeEnum.XXHASH_128BITS, "HashType");
+            SettingProvider.Instance.HedgeMode = HedgeMode.Free;
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1"))).Single();
+
+            Assert.Equal(JobStatus.Completed, transfer.Status);
+            Assert.Contains("Status: Completed", TransferLog(transfer));
+        }
+
+        [Fact]
+        public void AscMhlOfAPlainCopyHoldsTheWrittenHashOfEachFile()
+        {
+            SettingProvider.Instance.LicenseType = LicenseType.Trial;
+
+            ITransfer transfer = Run(NewPlan(Destination("Backup1"))).Single();
+
+            string manifest = File.ReadAllText(Directory.GetFiles(Path.Combine(transfer.FinalDestinationRoot, "ascmhl"), "*.mhl").Single());
+            foreach (string file in new[] { "C001.MOV", Path.Combine("CLIPS", "C002.MOV") })
+            {
+                Assert.Contains(">" + Hash(Path.Combine(m_Source, file), HashTypeEnum.xxHash64BE) + "<", manifest, StringComparison.OrdinalIgnoreCase);
             }
         }
 

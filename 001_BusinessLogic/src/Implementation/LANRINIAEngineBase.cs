@@ -634,8 +634,6 @@ namespace BusinessLogic.Implementation
         {
             List<Node> destinations = Destinations.ToList();
             List<Node> sources = Sources.ToList().Where(source => destinations.Any(destination => IsNewPair(source, destination))).ToList();
-            if (sources.Count == 0)
-                return new CanNotStartTransferInformation(Sources.ToList(), 0);
 
             foreach (Node source in sources)
             {

@@ -346,8 +346,9 @@ namespace ExecutionLogic.Job
             }
             else if (Status == JobStatus.Canceled)
             {
-                // A transfer that had nothing left to copy was not cut short, so its log keeps its own state.
-                if (ProcessList.Count > 0)
+                // A transfer that had nothing left to copy was not cut short, so its log keeps its own state; one
+                // canceled with no reason, even before it was indexed, was stopped by the user.
+                if (ProcessList.Count > 0 || m_ErrorDescription == null)
                 {
                     FailureReason = TransferJobFailureReason.CANCELED;
                     m_ExecutionLog.LogCanceled();

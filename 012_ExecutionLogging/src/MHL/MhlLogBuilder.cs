@@ -141,25 +141,30 @@ namespace ExecutionLogging.MHL
                 VerificationSourceHash = processedFile.HashValues.VerificationSourceHash,
             };
 
-            // For the main hash type, the verification-destination hash is stored. A plain
-            // xxHash64 value is endian-converted, so the xxh64 field always holds the BE form;
-            // the hashes it is compared with are converted alike.
+            // For the main hash type, the verification-destination hash is stored, or the written
+            // one of a copy that was not read back, as in the transfer log. A plain xxHash64 value
+            // is endian-converted, so the xxh64 field always holds the BE form; the hashes it is
+            // compared with are converted alike.
+            string hash = processedFile.HashValues.VerificationDestinationHash ?? processedFile.HashValues.CopyWriteHash;
             switch (m_HashType)
             {
                 case Resources.Types.HashTypeEnum.xxHash64BE:
-                    fileHashInfo.xxh64 = processedFile.HashValues.VerificationDestinationHash;
+                    fileHashInfo.xxh64 = hash;
                     break;
                 case Resources.Types.HashTypeEnum.xxHash64:
-                    fileHashInfo.xxh64 = processedFile.HashValues.VerificationDestinationHash.ConvertEndianess();
+                    fileHashInfo.xxh64 = hash.ConvertEndianess();
                     fileHashInfo.HistorySourceHash = fileHashInfo.HistorySourceHash.ConvertEndianess();
                     fileHashInfo.CopySourceHash = fileHashInfo.CopySourceHash.ConvertEndianess();
                     fileHashInfo.VerificationSourceHash = fileHashInfo.VerificationSourceHash.ConvertEndianess();
                     break;
                 case Resources.Types.HashTypeEnum.MD5:
-                    fileHashInfo.md5 = processedFile.HashValues.VerificationDestinationHash;
+                    fileHashInfo.md5 = hash;
                     break;
                 case Resources.Types.HashTypeEnum.SHA1:
-                    fileHashInfo.sha1 = processedFile.HashValues.VerificationDestinationHash;
+                    fileHashInfo.sha1 = hash;
+                    break;
+                case Resources.Types.HashTypeEnum.XXHASH_128BITS:
+                    fileHashInfo.xxh128 = hash;
                     break;
                 case Resources.Types.HashTypeEnum.Unknown:
                     m_Logger.Debug("Hash Type is UNKNOWN, skipping writing of Hash to file");
@@ -236,6 +241,10 @@ namespace ExecutionLogging.MHL
             catch (System.IO.DirectoryNotFoundException)
             {
                 m_Logger.Error("MHL could not be created because " + finaldestinationRootFolder + " does not exist.");
+            }
+            catch (Exception ex)
+            {
+                m_Logger.Error("Exception occured in CreateLegacyMhl. Message: " + ex.Message);
             }
 
             return result;
