@@ -89,6 +89,58 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A feed of the versions, all published on one day.
+        /// </summary>
+        private static AppcastServer Feed(params string[] versions)
+        {
+            return new AppcastServer(versions.Select(v => Tuple.Create(v, new DateTime(2020, 5, 4, 12, 0, 0, DateTimeKind.Utc))).ToArray());
+        }
+
+        [Fact]
+        public async Task UpdateFeedListsEveryReleaseButCountsOnlyNewerPublicOnes()
+        {
+            string[] releases = { "19.4.0.12", "20.2.0.30", "20.3.0.0", "20.3.1.44", "20.4.0.51b", "21.0.0.7a", "21.1.0.60" };
+            using (AppcastServer feed = Feed(releases))
+            {
+                try
+                {
+                    Start(feed.Address, null);
+
+                    var versions = await SparkleProvider.Instance.GetVersions();
+
+                    Assert.Equal(releases, versions.OrderBy(v => v.Version).Select(v => v.PublicVersion).ToArray());
+                    Assert.Equal(new Version(20, 3, 0, 0), SettingProvider.Instance.ApplicationVersion);
+                    Assert.Equal(2, SettingProvider.Instance.AvailableUpdatesCount);
+                }
+                finally
+                {
+                    CleanUp();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task KeyIsRefusedNotOfflineWhenTheNewestReleaseIsTheProgramsOwn()
+        {
+            using (AppcastServer feed = Feed("20.2.0.30", "20.3.0.0"))
+            {
+                try
+                {
+                    Start(feed.Address, null);
+                    await LimeLMProvider.Instance.CheckLicense();
+
+                    Assert.False(await LimeLMProvider.Instance.ActivateLicense("HX4Q-7P2M-KD9T-R3WZ"));
+                    Assert.Equal(LimeError.INVALID_KEY, LimeLMProvider.Instance.LicenseInformation.Error);
+                    Assert.Equal(HedgeMode.Free, SettingProvider.Instance.HedgeMode);
+                }
+                finally
+                {
+                    CleanUp();
+                }
+            }
+        }
+
         [Fact]
         public async Task LicenseCheckWithoutALicenceRunsTheProgramFree()
         {

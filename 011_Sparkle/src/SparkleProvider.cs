@@ -84,7 +84,8 @@ namespace Sparkle
 
             try
             {
-                var configuration = new RegistryConfiguration(Assembly.GetExecutingAssembly().Location);
+                // No installed version, so every release of the feed comes back, not only the newer ones.
+                var configuration = new RegistryConfiguration(null);
                 configuration.SetVersionToSkip("0.0.0.0");
 
                 var updateInfo = await m_NetSparkle.GetUpdateStatus(configuration);
