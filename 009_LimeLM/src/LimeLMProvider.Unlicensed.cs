@@ -12,7 +12,8 @@ namespace LimeLM
         /// the library counts days left for it; an e-mail given for a trial not yet started reads as
         /// requested; a licence that was stored but is no longer genuine was deactivated elsewhere. A trial
         /// the library refuses throws out to CheckLicense. PaidUpdatesState is set to a trial state, so
-        /// the onboarding chooses its screen from LicenseState.
+        /// the onboarding chooses its screen from LicenseState; a state the older licence's migration set
+        /// is kept unless a trial runs, so a failed migration shows the onboarding's migration-error screen.
         /// </summary>
         private void ProcessUnlicensed(LicenseState licenseStateBeforeUpdate)
         {
@@ -22,7 +23,7 @@ namespace LimeLM
                 m_TrialCallbackSubscription = true;
             }
 
-            LicenseInformation.PaidUpdatesState = PaidUpdatesState.TRIAL_ENDED;
+            LicenseInformation.PaidUpdatesState = LicenseInformation.PaidUpdatesState.In(PaidUpdatesState.LicenseMigrationFailed, PaidUpdatesState.MigrationFromDevMateNotPerformed) ? LicenseInformation.PaidUpdatesState : PaidUpdatesState.TRIAL_ENDED;
 
             var progressState = BrateNix.SettingProvider.Instance.GetSetting("License").GetValue<LicenseProgressState>("ProgressState");
 
