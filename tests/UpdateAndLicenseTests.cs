@@ -1,4 +1,5 @@
 using BrateNix;
+using ConnectServer;
 using LicenseServer;
 using LimeLM;
 using Microsoft.Win32;
@@ -18,7 +19,7 @@ namespace Tests
     {
         private const string HedgeKey = @"HKEY_CURRENT_USER\Software\Hedge";
 
-        private static readonly string[] m_Values = { "AlternativeUpdateLocation", "LicenseApiServer", "LicenseEmail", "LicenseProgressState" };
+        private static readonly string[] m_Values = { "AlternativeUpdateLocation", "LicenseApiServer", "LicenseEmail", "LicenseProgressState", "LicenseInformation" };
 
         /// <summary>
         /// Points the update feed and the licence API at the addresses (or at nothing) and starts the
@@ -188,6 +189,26 @@ namespace Tests
                 {
                     CleanUp();
                 }
+            }
+        }
+
+        [Fact]
+        public async Task OlderLicenceThatCannotBeMigratedLeavesTheMigrationErrorAndTheProgramFree()
+        {
+            try
+            {
+                Start(null, "http://127.0.0.1:" + ConnectApiServer.FreePort());
+                Registry.SetValue(HedgeKey, "LicenseInformation", "older licence", RegistryValueKind.String);
+
+                LimeLicenseInformation license = await LimeLMProvider.Instance.CheckLicense();
+
+                Assert.Equal(PaidUpdatesState.MIGRATION_ERROR, license.PaidUpdatesState);
+                Assert.Equal(LicenseType.Free, SettingProvider.Instance.LicenseType);
+                Assert.Equal(HedgeMode.Free, SettingProvider.Instance.HedgeMode);
+            }
+            finally
+            {
+                CleanUp();
             }
         }
 
