@@ -2,8 +2,8 @@ namespace Resources.Types
 {
     /// <summary>
     /// The license states. Members of the older BrateNix.Interfaces copy keep their values,
-    /// except INVALID: the state is held only in memory and SettingProvider.LicenseState is
-    /// never set on a normal start, so zero must not read as invalid (the application closes on
+    /// except INVALID: the state is held only in memory and SettingProvider.LicenseState is zero
+    /// until the licence check sets it, so zero must not read as invalid (the application closes on
     /// Invalid). Zero is Unknown instead. The other names are aliases, ordered so that ToString
     /// gives the licensing provider's names.
     /// </summary>
