@@ -44,6 +44,11 @@ namespace RalvaRel
             WorkFlowProvider.Instance.Presets.CollectionChanged += Presets_CollectionChanged;
             WorkFlowProvider.Instance.PropertyChanged += WorkFlowProvider_PropertyChanged;
 			LANRINIAEngineProvider.Instance.TransferReviews.CollectionChanged += TransferReviews_CollectionChanged;
+
+			// The presets were loaded before the pane was built: show them as after a preset change.
+			PopulatePresetOptions();
+			ReviewPane.SetWorkFlow();
+			DetermineReviewVisible();
         }
 
 		private void TransferReviews_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
