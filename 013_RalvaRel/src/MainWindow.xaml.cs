@@ -26,6 +26,7 @@ using RalvaRel.Review;
 using Resources.Types;
 using Sparkle;
 using Utilities.ExtendedClasses;
+using Utilities.Formatting;
 
 namespace RalvaRel
 {
@@ -388,7 +389,14 @@ namespace RalvaRel
 
         private void About_Click(object sender, RoutedEventArgs e)
         {
-            new AboutDialog { Owner = this }.ShowDialog();
+            // The build worded as the update check words it, "20.3 (5) - α", and the licence type.
+            Version version = SettingProvider.Instance.ApplicationVersion;
+            ReleaseTypeEnum release = SettingProvider.Instance.AppReleaseType;
+            AboutDialog about = new AboutDialog { Owner = this };
+            about.Version.Text = version.ToFriendlyString(false);
+            about.Type.Text = SettingProvider.Instance.LicenseType.ToString();
+            about.Revision.Text = $"({version.Revision}){(release == ReleaseTypeEnum.Alpha ? " - α" : release == ReleaseTypeEnum.Beta ? " - β" : string.Empty)}";
+            about.ShowDialog();
         }
 
         #endregion
