@@ -422,15 +422,16 @@ namespace RalvaRel
 
             m_Closing = true;
             m_Logger.Info(restart ? "Restarting" : "Quitting");
-            await m_Engine.CancelAllJobs();
-            MediaEngineProvider.Instance.QuitMediaEngine();
-
             if (restart)
             {
+                // Started once the dispatcher has shut down, also when the program is shut down
+                // before the jobs are cancelled (a restart asked for before the window is shown).
                 // The new instance waits for this one to release the single-instance mutex.
-                Process.Start(Assembly.GetEntryAssembly().Location, "restart");
+                Dispatcher.ShutdownFinished += (sender, e) => Process.Start(Assembly.GetEntryAssembly().Location, "restart");
             }
 
+            await m_Engine.CancelAllJobs();
+            MediaEngineProvider.Instance.QuitMediaEngine();
             Application.Current.Shutdown();
         }
 
