@@ -170,6 +170,9 @@ namespace Onboarding
                         // on the same page.
                         activationSuccessful = await m_ActivateLicenseMethod(string.Empty);
                     }
+                    // Only a successful activation keeps the flag; after a failed one the next
+                    // close of the dialog is the user's own choice again (Quit quits at once).
+                    m_ActivationInProgress = activationSuccessful;
                     if (activationSuccessful)
                     {
                         // A successful activation returns no arguments, which callers read as
