@@ -322,7 +322,7 @@ namespace RalvaRel
         {
             #region Sentry
 
-            var sentryOptions = new SentryOptions { Dsn = Constants.SENTRY_URL, StackTraceMode = StackTraceMode.Original };
+            var sentryOptions = new SentryOptions { Dsn = SettingProvider.Instance.GetSetting("License").GetValue<string>("SentryDsn"), StackTraceMode = StackTraceMode.Original };
             // Every event passes through the crash dialog before sending; returning null from it
             // drops the event.
             sentryOptions.SetBeforeSend((sentryEvent, hint) => ShowSentryCrashDialog(sentryEvent));

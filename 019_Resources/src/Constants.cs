@@ -6,7 +6,8 @@ namespace Resources
     /// </summary>
     public static class Constants
     {
-        // The crash reports: with no DSN the reporting SDK sends nothing.
+        // The crash reports, unless the setting License/SentryDsn gives a DSN: with no DSN the
+        // reporting SDK sends nothing.
         public const string SENTRY_URL = "";
 
         // The page the installer is downloaded from, opened when a part of the program is missing.

@@ -9,7 +9,7 @@ namespace BrateNix.Setting {
     internal class License : SpecificSettingBase {
         /// <summary>
         /// Most details fall back to a default when unset; ApiServer and HedgeStore fall back to
-        /// fixed URLs.
+        /// fixed URLs, SentryDsn (the crash reports' address) to none.
         /// </summary>
         public override T GetValue<T>(string settingDetail) {
             if (string.IsNullOrWhiteSpace(settingDetail))
@@ -32,6 +32,8 @@ namespace BrateNix.Setting {
                     return GetRegistryValueSpecialization((T)Convert.ChangeType("https://api.vendor.example", typeof(T)), "ApiServer");
                 case "INFORMATION":
                     return GetRegistryValueSpecialization((T)Convert.ChangeType(string.Empty, typeof(T)), "Information");
+                case "SENTRYDSN":
+                    return GetRegistryValueSpecialization((T)Convert.ChangeType(Resources.Constants.SENTRY_URL, typeof(T)), "SentryDsn");
                 case "HEDGESTORE":
                     return GetRegistryValueSpecialization((T)Convert.ChangeType("https://store.vendor.example", typeof(T)), "HedgeStore");
                 default:
