@@ -236,7 +236,7 @@ namespace Tests
             // A verification job of the engine's plan finds the copy changed and tells the engine,
             // as a VerificationJob tells whoever watches it.
             IPlan plan = ((List<IPlan>)typeof(LANRINIAEngineBase).GetField("m_ActivePlans", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Engine)).Single();
-            IVerificationJob verification = plan.CreateVerificationJob(transfer);
+            IVerificationJob verification = plan.Jobs.OfType<IVerificationJob>().Single();
             var failure = new VerificationResultFailure(VerificationFailureReason.NoMatch) { Source = copy, Extension = ".MOV", BytesProcessed = damaged.Length };
             typeof(LANRINIAEngineBase).GetMethod("Job_ExecutionEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_Engine, new object[] { verification, new VerificationFailedEventArgs(failure) });
 
