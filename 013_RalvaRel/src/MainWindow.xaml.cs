@@ -26,7 +26,6 @@ using RalvaRel.Review;
 using Resources.Types;
 using Sparkle;
 using Utilities.ExtendedClasses;
-using Utilities.Formatting;
 
 namespace RalvaRel
 {
@@ -389,13 +388,12 @@ namespace RalvaRel
 
         private void About_Click(object sender, RoutedEventArgs e)
         {
-            // The build worded as the update check words it, "20.3 (5) - α", and the licence type.
-            Version version = SettingProvider.Instance.ApplicationVersion;
-            ReleaseTypeEnum release = SettingProvider.Instance.AppReleaseType;
+            // The build as the program stores it at start, "20.3 (5) - α": the version, then the revision.
+            string build = SettingProvider.Instance.GetSetting("BuildVersion").GetValue<string>();
             AboutDialog about = new AboutDialog { Owner = this };
-            about.Version.Text = version.ToFriendlyString(false);
+            about.Version.Text = build.Split(' ')[0];
             about.Type.Text = SettingProvider.Instance.LicenseType.ToString();
-            about.Revision.Text = $"({version.Revision}){(release == ReleaseTypeEnum.Alpha ? " - α" : release == ReleaseTypeEnum.Beta ? " - β" : string.Empty)}";
+            about.Revision.Text = build.Substring(about.Version.Text.Length).Trim();
             about.ShowDialog();
         }
 

@@ -62,14 +62,9 @@ namespace CrashReportServer
                 }
 
                 Stream body = request.InputStream;
-                string encoding = request.Headers["Content-Encoding"];
-                if (encoding == "gzip")
+                if (request.Headers["Content-Encoding"] == "gzip")
                 {
                     body = new GZipStream(body, CompressionMode.Decompress);
-                }
-                else if (encoding == "deflate")
-                {
-                    body = new DeflateStream(body, CompressionMode.Decompress);
                 }
 
                 using (MemoryStream envelope = new MemoryStream())
