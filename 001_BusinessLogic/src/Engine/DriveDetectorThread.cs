@@ -132,16 +132,18 @@ namespace BusinessLogic.Engine
                     try
                     {
                         LogProperties(targetInstance.Properties);
-                        // Size and FreeSpace are converted to long. A null VolumeName or Name
-                        // makes ToString throw, and the addition is then dropped with no notice.
+                        // Size and FreeSpace are converted to long. A null VolumeName becomes an
+                        // empty string; a null Name makes ToString throw and the addition is logged.
                         DriveAdded?.Invoke(this, targetInstance.Properties["Name"].Value.ToString(),
-                            targetInstance.Properties["VolumeName"].Value.ToString(),
+                            Convert.ToString(targetInstance.Properties["VolumeName"].Value),
                             (DriveType) Convert.ToInt32(targetInstance.Properties["DriveType"].Value),
                             Convert.ToInt64(targetInstance.Properties["Size"].Value),
                             Convert.ToInt64(targetInstance.Properties["FreeSpace"].Value));
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        m_Logger.Error($@"Error in handling drive addition: {ex.Message}");
+                        SentrySdk.CaptureException(ex);
                     }
 
                     break;
@@ -163,21 +165,34 @@ namespace BusinessLogic.Engine
             var mbo = e.NewEvent;
             var targetInstance = (ManagementBaseObject) mbo["TargetInstance"];
 
+            string name, volumeLabel;
+            DriveType type;
+            long totalSize, totalFreeSpace;
             try
             {
-                DriveChanged?.Invoke(this, targetInstance.Properties["Name"].Value.ToString(),
-                    targetInstance.Properties["VolumeName"].Value.ToString(),
-                    (DriveType) Convert.ToInt32(targetInstance.Properties["DriveType"].Value),
-                    Convert.ToInt64(targetInstance.Properties["Size"].Value),
-                    Convert.ToInt64(targetInstance.Properties["FreeSpace"].Value));
+                name = targetInstance.Properties["Name"].Value.ToString();
+                volumeLabel = Convert.ToString(targetInstance.Properties["VolumeName"].Value);
+                type = (DriveType) Convert.ToInt32(targetInstance.Properties["DriveType"].Value);
+                totalSize = Convert.ToInt64(targetInstance.Properties["Size"].Value);
+                totalFreeSpace = Convert.ToInt64(targetInstance.Properties["FreeSpace"].Value);
             }
             catch
             {
-                // Any failure in reading or converting the properties, or an exception thrown by a
-                // DriveChanged handler, leads here. The drive is then announced as removed instead
-                // of changed.
+                // Any failure in reading or converting the properties leads here. The drive is
+                // then announced as removed instead of changed.
                 LogProperties(targetInstance.Properties);
                 DriveRemoved?.Invoke(this, targetInstance.Properties["Name"].Value.ToString());
+                return;
+            }
+
+            try
+            {
+                DriveChanged?.Invoke(this, name, volumeLabel, type, totalSize, totalFreeSpace);
+            }
+            catch (Exception ex)
+            {
+                m_Logger.Error($@"Error in handling drive change: {ex.Message}");
+                SentrySdk.CaptureException(ex);
             }
         }
 
