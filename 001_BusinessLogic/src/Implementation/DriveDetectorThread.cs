@@ -128,14 +128,14 @@ namespace BusinessLogic.Implementation
             switch (eventName)
             {
                 case "__InstanceCreationEvent":
-                    // Null properties, such as VolumeName or Size on an empty card reader, make
-                    // ToString or conversion throw. The add event is then silently dropped.
+                    // Null properties, such as VolumeName or Size on an empty card reader, are
+                    // passed as empty or zero. Any other failure silently drops the add event.
                     try
                     {
                         LogProperties(p.Properties);
 
                         DriveAdded?.Invoke(this, p.Properties["Name"].Value.ToString(),
-                            p.Properties["VolumeName"].Value.ToString(), (DriveType)Convert.ToInt32(p.Properties["DriveType"].Value),
+                            Convert.ToString(p.Properties["VolumeName"].Value), (DriveType)Convert.ToInt32(p.Properties["DriveType"].Value),
                             Convert.ToInt64(p.Properties["Size"].Value),
                             Convert.ToInt64(p.Properties["FreeSpace"].Value));
                     }
@@ -156,7 +156,7 @@ namespace BusinessLogic.Implementation
             try
             {
                 DriveChanged?.Invoke(this, p.Properties["Name"].Value.ToString(),
-                    p.Properties["VolumeName"].Value.ToString(), (DriveType)Convert.ToInt32(p.Properties["DriveType"].Value),
+                    Convert.ToString(p.Properties["VolumeName"].Value), (DriveType)Convert.ToInt32(p.Properties["DriveType"].Value),
                     Convert.ToInt64(p.Properties["Size"].Value),
                     Convert.ToInt64(p.Properties["FreeSpace"].Value));
             }
