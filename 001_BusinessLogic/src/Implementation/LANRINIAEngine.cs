@@ -102,17 +102,20 @@ namespace BusinessLogic.Implementation
                     countRemoved++;
                 }
 
-                var connectedDriveToRemove = m_ConnectedPhysicalDrives.FirstOrDefault(disk => disk.DriveLetter == driveLetter);
-
-                if (connectedDriveToRemove != null)
+                lock (m_DriveLock)
                 {
-                    SendDiskRemovedEvent(connectedDriveToRemove);
-                }
+                    var connectedDriveToRemove = m_ConnectedPhysicalDrives.FirstOrDefault(disk => disk.DriveLetter == driveLetter);
 
-                // If no drive matched, Remove(null) returns false and the count stays unchanged.
-                if (m_ConnectedPhysicalDrives.Remove(connectedDriveToRemove))
-                {
-                    countRemoved++;
+                    if (connectedDriveToRemove != null)
+                    {
+                        SendDiskRemovedEvent(connectedDriveToRemove);
+                    }
+
+                    // If no drive matched, Remove(null) returns false and the count stays unchanged.
+                    if (m_ConnectedPhysicalDrives.Remove(connectedDriveToRemove))
+                    {
+                        countRemoved++;
+                    }
                 }
 
                 if (countRemoved > 0) m_Logger.Debug("Drive Removed: Letter = " + driveLetter);
@@ -290,20 +293,22 @@ namespace BusinessLogic.Implementation
                 newNode.PropertyChanged += Node_PropertyChanged;
                 newNode.Disposed += Node_Disposed;
 
-                // The drive is added to m_ConnectedPhysicalDrives on the dispatcher together with
-                // its node, so both collections change in the same UI step.
-                var addNewDrive = new Action<AsyncObservableCollection<Node>>(delegate (AsyncObservableCollection<Node> addToNodeList)
+                // The drive is added to m_ConnectedPhysicalDrives under m_DriveLock, so the same
+                // letter is known at once, and under the list's own lock, which its readers take;
+                // its node is added to the list on the dispatcher.
+                lock (m_ConnectedPhysicalDrives)
                 {
                     m_ConnectedPhysicalDrives.Add(newDrive);
+                }
+                var addNewDrive = new Action<AsyncObservableCollection<Node>>(delegate (AsyncObservableCollection<Node> addToNodeList)
+                {
                     addToNodeList.Add(newNode);
                 });
 
                 if (Application.Current != null)
                 {
-                    // The synchronous Invoke makes sure the node is in its list before the HFS
-                    // alert below refers to it. It also holds m_DriveLock while waiting on the UI
-                    // thread.
-                    Application.Current.Dispatcher.Invoke(addNewDrive, nodelist);
+                    // BeginInvoke does not wait on the UI thread while m_DriveLock is held.
+                    Application.Current.Dispatcher.BeginInvoke(addNewDrive, nodelist);
                 }
                 else
                 {
@@ -367,6 +372,10 @@ namespace BusinessLogic.Implementation
                         Unused.Clear();
                         Sources.Clear();
                         Destinations.Clear();
+                        lock (m_DriveLock)
+                        {
+                            m_ConnectedPhysicalDrives.Clear();
+                        }
                     }
 
                     // Drives that are not ready are skipped, because reading their size or label
