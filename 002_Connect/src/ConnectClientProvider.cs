@@ -288,7 +288,7 @@ namespace Connect
           m_Logger.Debug("Event " + connectEvent.Id + " was not updated: " + response.ReasonPhrase);
         }
       }
-      catch (HttpRequestException httpEx)
+      catch (Exception httpEx) when (httpEx is HttpRequestException || httpEx is TaskCanceledException)
       {
         m_Logger.Error("HttpRequest Exception occured in UpdateEvent: " + httpEx.Message);
         // Retry in case of timeout
