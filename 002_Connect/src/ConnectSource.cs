@@ -9,6 +9,7 @@ using Utilities.Enums;
 using Utilities.Collection;
 using Utilities.Timers;
 using System.Timers;
+using System.Runtime.CompilerServices;
 
 namespace Connect
 {
@@ -119,6 +120,7 @@ namespace Connect
         /// Inserts or overwrites the transfer with this id; the values are replaced, never
         /// accumulated.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void UpdateTransfer(Guid transferId, bool checkpoint, long bytesPreProcessed, long bytesProcessed, long bytesToProcess, TransferStatus status, bool canceledByUser)
         {
             var transfer = this.Transfers.FirstOrDefault(t => t.Id.Equals(transferId));
@@ -150,6 +152,7 @@ namespace Connect
         /// Recomputes progress, state and message from all transfers and returns true when the
         /// event should be sent.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool UpdateEvent()
         {
             bool updateEvent = false;
