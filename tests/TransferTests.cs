@@ -379,5 +379,21 @@ namespace Tests
             RunJob(repair, JobStatus.Finished);
             Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(copy));
         }
+
+        [Fact]
+        public void VerificationCanceledBeforeItRunsEndsCanceled()
+        {
+            ExecutionLogic.Plan.Plan plan = NewPlan(Destination("Backup1"));
+            IVerificationJob verification = plan.CreateVerificationJob(Run(plan).Single());
+            var ended = new List<JobStatus>();
+            verification.ExecutionEvent += (sender, eventArgs) => ended.Add(verification.Status);
+
+            Assert.True(verification.Start());
+            verification.Cancel();
+            verification.Execute(null);
+
+            Assert.Equal(JobStatus.Cancelled, verification.Status);
+            Assert.Equal(JobStatus.Cancelled, Assert.Single(ended));
+        }
 }
 }

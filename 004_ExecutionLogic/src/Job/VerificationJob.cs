@@ -122,7 +122,7 @@ namespace ExecutionLogic.Job
         {
             // A job that is not running has no worker to stop, so it is finished as Cancelled
             // right here.
-            if ((Status == JobStatus.Uninitialized) || (Status == JobStatus.Pauzed))
+            if ((Status == JobStatus.Uninitialized) || (Status == JobStatus.Pauzed) || (Status == JobStatus.Initialized))
             {
                 Status = JobStatus.Cancelled;
                 FinishVerificationJob(JobStatus.Cancelled);
@@ -169,6 +169,9 @@ namespace ExecutionLogic.Job
             {
                 if (Status == JobStatus.Initialized)
                 {
+                    // A new token is needed on each run, because a pause or cancel leaves the old one
+                    // cancelled for good.
+                    m_TokenSource = new CancellationTokenSource();
                     Status = JobStatus.Executing;
                     shouldExecute = true;
                 }
@@ -182,9 +185,6 @@ namespace ExecutionLogic.Job
                 StartStopDurationMeasurement(true);
                 InvokeExecutionEvent();
 
-                // A new token is needed on each run, because a pause or cancel leaves the old one
-                // cancelled for good.
-                m_TokenSource = new CancellationTokenSource();
                 ExecuteProcessQueue();
             }
             else
