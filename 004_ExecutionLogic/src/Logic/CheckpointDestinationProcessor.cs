@@ -400,8 +400,8 @@ namespace ExecutionLogic.Logic
                             else
                             {
                                 // Without the write cache, the stream is closed and reopened with
-                                // caching enabled and positioned at the end for the last block.
-                                // The last block is then appended after the data already written.
+                                // caching enabled and positioned after the data already written.
+                                // The last block is then written directly after that data.
                                 fileStreamWrite.Close();
                                 fileStreamWrite.Dispose();
                                 fileStreamWrite = StreamHelper.GetOutputStream(fileName, m_FileCopyParameters.UseAsyncIOWrite,
@@ -409,11 +409,15 @@ namespace ExecutionLogic.Logic
                                     m_FileCopyParameters.FlushImmediately, 
                                     m_FileCopyParameters.BufferSize,
                                     m_FileCopyParameters.UseWriteHashing, true);
-                                fileStreamWrite.Seek(0, System.IO.SeekOrigin.End);
+                                fileStreamWrite.Seek(totalWrite, System.IO.SeekOrigin.Begin);
                                 totalWrite = WriteDataBuffer(fileStreamWrite, totalWrite, true, ref filePosition, checkTransferLimit);
                                 fileStreamWrite.Close();
                                 fileStreamWrite.Dispose();
                             }
+                        }
+                        else
+                        {
+                            totalWrite = WriteDataBuffer(fileStreamWrite, totalWrite, true, ref filePosition, checkTransferLimit);
                         }
                         
 
@@ -663,7 +667,7 @@ namespace ExecutionLogic.Logic
             }
 
             // write to output file or correlate output file
-            fileStreamWrite.Write(m_WriteBuffer, 0, bytesRead);
+            fileStreamWrite?.Write(m_WriteBuffer, 0, bytesRead);
             totalWrite += bytesRead;
             m_TotalBytesWritten += bytesRead;
 
