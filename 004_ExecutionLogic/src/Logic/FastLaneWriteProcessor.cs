@@ -189,18 +189,37 @@ namespace ExecutionLogic.Logic
                     }
                     else
                     {
-                        // Any error from deleting the damaged file is ignored; WriteSingleFile
-                        // then writes the file again under its target name.
+                        // If deleting the damaged file fails, the blocks are still consumed by
+                        // WriteSingleFile, but the copy written under another name is removed
+                        // and the repair is reported as failed.
+                        Exception deleteError = null;
+
                         try
                         {
                             // Delete the damaged file and write it again
                             File.Delete(oldFileName);
                         }
-                        catch
+                        catch (Exception deleteException)
                         {
+                            deleteError = deleteException;
                         }
 
-                        m_ProcessSynchronization.ThreadProcessResults[ResultIndex] = WriteSingleFile(processRepair.FileInformation, processRepair.Index, false, false, false);
+                        IThreadProcessResult repairResult = WriteSingleFile(processRepair.FileInformation, processRepair.Index, false, false, false);
+
+                        if (deleteError != null && repairResult is FileProcessSucces writtenCopy && !string.IsNullOrEmpty(writtenCopy.Target) && writtenCopy.Target != oldFileName)
+                        {
+                            try
+                            {
+                                File.Delete(writtenCopy.Target);
+                            }
+                            catch
+                            {
+                            }
+
+                            repairResult = new FileProcessFailure(oldFileName, processRepair.FileInformation.Size, deleteError.Message, deleteError);
+                        }
+
+                        m_ProcessSynchronization.ThreadProcessResults[ResultIndex] = repairResult;
                     }
                 }
                 else if (process is ProcessFile)
