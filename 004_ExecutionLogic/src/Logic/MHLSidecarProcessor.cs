@@ -92,6 +92,14 @@ namespace ExecutionLogic.Logic
             {
                 //Best effort thing
             }
+            catch (System.IO.IOException)
+            {
+                //Best effort thing
+            }
+            catch (UnauthorizedAccessException)
+            {
+                //Best effort thing
+            }
         }
     }
 }
