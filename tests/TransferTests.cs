@@ -395,5 +395,19 @@ namespace Tests
             Assert.Equal(JobStatus.Cancelled, verification.Status);
             Assert.Equal(JobStatus.Cancelled, Assert.Single(ended));
         }
+
+        [Fact]
+        public void CheckpointThatRecopiesAllFilesRunsWithLegacyChecksumsInTheWorkflow()
+        {
+            SettingProvider.Instance.GetSetting("Checkpoint").SetValue(true, "Enabled");
+            SettingProvider.Instance.GetSetting("Checkpoint").SetValue(CheckpointMode.AlwaysRecopyAllFiles, "Mode");
+            var source = new Node(m_Drive, NodeLocation.SOURCES, new[] { m_Source }) { WorkFlow = new WorkFlowCopy { Name = "Day", LegacyChecksums = new List<HashTypeEnum> { HashTypeEnum.MD5 } } };
+            var destination = new DestinationNode(new Node(m_Drive, NodeLocation.DESTINATIONS, new[] { Destination("Backup1") }), 0);
+
+            ITransfer transfer = Run(new ExecutionLogic.Plan.Plan(new List<Tuple<SourceNode, DestinationNode[]>> { Tuple.Create(new SourceNode(source), new[] { destination }) })).Single();
+
+            Assert.Equal(JobStatus.Completed, transfer.Status);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV")));
+        }
 }
 }

@@ -112,7 +112,7 @@ namespace ExecutionLogic.Logic
             int k = m_TransferType == TransferType.Verify ? 2 : (m_LegacyChecksums.Count + 3);
 
             //Create place for all processors (source + hashprocessor + destination * (fastlanewriteprocessor + hashprocessor))
-            m_MultiTrackIThreadProcessors = new IThreadProcessor[3 + destinationTransferInformationList.Count * (2 + m_LegacyChecksums.Count)];
+            m_MultiTrackIThreadProcessors = new IThreadProcessor[3 + destinationTransferInformationList.Count * (m_TransferType == TransferType.Verify ? 2 : (2 + m_LegacyChecksums.Count))];
             m_DestinationHashSyncs = new ThreadBlockSynchronization[destinationTransferInformationList.Count];
 
             //First create the multithread specific synchronization
