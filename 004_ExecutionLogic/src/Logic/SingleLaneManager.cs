@@ -39,6 +39,7 @@ namespace ExecutionLogic.Logic
         private NotifyingConcurrentQueue<Tuple<IProcess, IThreadProcessResult[]>> m_DestinationVerificationResultQueue;
         private List<Tuple<IProcess, IThreadProcessResult[]>> m_IThreadProcessResults;
         private List<IProcessResult> m_ProcessResultsToVerify;
+        private readonly object m_VerificationResultLock = new object();
 
         // Progresses
         private IProgress<ByteProgress> m_VerificationProgress;
@@ -176,13 +177,16 @@ namespace ExecutionLogic.Logic
                 // Copies the two source check results into slots 3-4. The entry is passed on only
                 // once slot 5 is set, so whichever of the two checks finishes last sends the
                 // combined result.
-                Array.Copy(Item.Item2, 0, m_IThreadProcessResults[Item.Item1.Index].Item2, 3, 2);
-                // Looks up the entry by Item1.Index, so each index must match its position in
-                // m_IThreadProcessResults. This holds only when results are added in index order
-                // and failed copies are not skipped in between.
-                if (m_IThreadProcessResults[Item.Item1.Index].Item2[5] != null)
+                lock (m_VerificationResultLock)
                 {
-                    m_ResultQueue.Enqueue(m_IThreadProcessResults[Item.Item1.Index]);
+                    Array.Copy(Item.Item2, 0, m_IThreadProcessResults[Item.Item1.Index].Item2, 3, 2);
+                    // Looks up the entry by Item1.Index, so each index must match its position in
+                    // m_IThreadProcessResults. This holds only when results are added in index order
+                    // and failed copies are not skipped in between.
+                    if (m_IThreadProcessResults[Item.Item1.Index].Item2[5] != null)
+                    {
+                        m_ResultQueue.Enqueue(m_IThreadProcessResults[Item.Item1.Index]);
+                    }
                 }
             }
         }
@@ -194,10 +198,13 @@ namespace ExecutionLogic.Logic
             {
                 // Copies the two destination check results into slots 5-6. This mirrors the source
                 // handler and waits for slot 3 before passing the entry on.
-                Array.Copy(Item.Item2, 0, m_IThreadProcessResults[Item.Item1.Index].Item2, 5, 2);
-                if (m_IThreadProcessResults[Item.Item1.Index].Item2[3] != null)
+                lock (m_VerificationResultLock)
                 {
-                    m_ResultQueue.Enqueue(m_IThreadProcessResults[Item.Item1.Index]);
+                    Array.Copy(Item.Item2, 0, m_IThreadProcessResults[Item.Item1.Index].Item2, 5, 2);
+                    if (m_IThreadProcessResults[Item.Item1.Index].Item2[3] != null)
+                    {
+                        m_ResultQueue.Enqueue(m_IThreadProcessResults[Item.Item1.Index]);
+                    }
                 }
             }
         }
