@@ -178,7 +178,8 @@ namespace ExecutionLogic.Logic
                     if (processRepairItem.UseTempFile)
                     {
                         IThreadProcessResult writeResult = WriteSingleFile(processRepairItem.FileInformation, processRepairItem.Index, true);
-                        m_ProcessSynchronization.ThreadProcessResults[Index] = RenameFile(writeResult, fullTargetFileName + ".tmp", fullTargetFileName);
+                        string tempFileName = (writeResult as FileProcessSucces)?.Target ?? (writeResult as FileProcessFailure)?.Target ?? fullTargetFileName + ".tmp";
+                        m_ProcessSynchronization.ThreadProcessResults[Index] = RenameFile(writeResult, tempFileName, fullTargetFileName);
                     }
                     else
                     {
@@ -325,16 +326,20 @@ namespace ExecutionLogic.Logic
                             fileStreamWrite.Dispose();
 
                             // Without the write cache the stream is reopened with both trailing
-                            // flags set and positioned at the end, so the final block is appended
-                            // to what the loop wrote.
+                            // flags set and positioned after the bytes already written, so the
+                            // final block follows what the loop wrote.
                             fileStreamWrite = StreamHelper.GetOutputStream(fullTargetFileName, m_FileCopyParameters.UseAsyncIOWrite, true, m_FileCopyParameters.FlushImmediately, m_FileCopyParameters.BufferSize, m_FileCopyParameters.UseWriteHashing, true);
 
-                            fileStreamWrite.Seek(0, SeekOrigin.End);
+                            fileStreamWrite.Seek(totalWrite, SeekOrigin.Begin);
 
                             totalWrite = WriteDataBuffer(fileStreamWrite, totalWrite, true, ref blockIndex, checkTransferLimit);
 
                             fileStreamWrite.Close();
                             fileStreamWrite.Dispose();
+                        }
+                        else
+                        {
+                            totalWrite = WriteDataBuffer(fileStreamWrite, totalWrite, true, ref blockIndex, checkTransferLimit);
                         }
 
                         //set all datetime attributes for the file
