@@ -177,11 +177,14 @@ namespace ExecutionLogic.Plan
             {
                 // Matches on both the destination root prefix and the exact copied destination
                 // path, so that two transfers sharing a root stay distinct.
-                return (ITransfer)Jobs.FirstOrDefault(job =>
-                    job is ITransfer &&
-                    fileName.StartsWith(((ITransfer)job).FinalDestinationRoot) &&
-                    ((ITransfer)job).ProcessResults.Any(result =>
-                        result is CopyFileResultSucces && ((CopyFileResultSucces)result).Destination == fileName));
+                lock (m_Lock)
+                {
+                    return (ITransfer)Jobs.FirstOrDefault(job =>
+                        job is ITransfer &&
+                        fileName.StartsWith(((ITransfer)job).FinalDestinationRoot) &&
+                        ((ITransfer)job).ProcessResults.Any(result =>
+                            result is CopyFileResultSucces && ((CopyFileResultSucces)result).Destination == fileName));
+                }
             }
             catch (InvalidOperationException ex)
             {
@@ -210,7 +213,12 @@ namespace ExecutionLogic.Plan
             repairSourcePaths.Add(new Tuple<SourceNode, string>(originalTransferJob.SourceNode, originalSource));
             // Other destinations of the same source that received a good copy of the same original
             // file can serve as repair sources.
-            foreach (ITransfer job in Jobs.Where(job => job is ITransfer && job.SourceNode.Identifier == originalTransferJob.SourceNode.Identifier && ((ITransfer)job).DestinationNode.Identifier != originalTransferJob.DestinationNode.Identifier))
+            List<IJob> jobsSnapshot;
+            lock (m_Lock)
+            {
+                jobsSnapshot = new List<IJob>(Jobs);
+            }
+            foreach (ITransfer job in jobsSnapshot.Where(job => job is ITransfer && job.SourceNode.Identifier == originalTransferJob.SourceNode.Identifier && ((ITransfer)job).DestinationNode.Identifier != originalTransferJob.DestinationNode.Identifier))
             {
                 string destinationSource = null;
                 try
