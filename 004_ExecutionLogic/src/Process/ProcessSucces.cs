@@ -35,7 +35,10 @@ namespace ExecutionLogic.Process
             // RelativePath.
             if (file.Contains("~")) // If the path contains ms-dos style path's, convert to 'normal' path
             {
-                internalFileInformation = new FileInfo(FileFolderHelper.GetLongPathName(file));
+                // Root is expanded too, so that it still prefixes the expanded path.
+                file = FileFolderHelper.GetLongPathName(file);
+                root = FileFolderHelper.GetLongPathName(root);
+                internalFileInformation = new FileInfo(file);
             }
             else
             {
@@ -131,7 +134,9 @@ namespace ExecutionLogic.Process
             // Short 8.3 paths are expanded so the root prefix can be stripped.
             if (folder.Contains("~"))    // If the path contains ms-dos style path's, convert to 'normal' path
             {
-                internalDirectoryInformation = new FileInfo(FileFolderHelper.GetLongPathName(folder));
+                folder = FileFolderHelper.GetLongPathName(folder);
+                root = FileFolderHelper.GetLongPathName(root);
+                internalDirectoryInformation = new FileInfo(folder);
             }
             else
             {
