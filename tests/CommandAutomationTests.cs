@@ -275,5 +275,14 @@ namespace Tests
                 m_Hierarchy.Root.RemoveAppender(logFile);
             }
         }
+
+        [Fact]
+        public void AHedgeFileThatIsGoneIsProcessedOnceAndLeavesTheQueue()
+        {
+            m_Automation.AddCommands(Path.Combine(m_Root, "Gone.hedge"));
+
+            Assert.True(m_Automation.ProcessCommands());
+            Assert.Empty(Queued);
+        }
     }
 }

@@ -437,6 +437,12 @@ namespace CommandAutomation
 
             var selectedPreset = presets.FirstOrDefault(preset => preset.FileName == LongPath.Path.GetFileName(processHedgePreset.fileName));
 
+            if (selectedPreset == null)
+            {
+                m_Logger.Error($"Preset '{processHedgePreset.fileName}' could not be found in preset folder.");
+                return;
+            }
+
             var presetToSelect = selectedPreset.Name;
 
             ReloadWorkFlows(presetToSelect);
@@ -571,6 +577,7 @@ namespace CommandAutomation
                     catch (Exception exception)
                     {
                         m_Logger.Error($"Exception occured while getting source paths. Error: {exception.Message}");
+                        m_ContextPathsTemp.Clear();
                     }
                 }
                 else
