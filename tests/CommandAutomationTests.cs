@@ -284,5 +284,14 @@ namespace Tests
             Assert.True(m_Automation.ProcessCommands());
             Assert.Empty(Queued);
         }
+
+        [Fact]
+        public void CopyLinkKeepsOnlyThePathWhateverTheShowFlagSays()
+        {
+            m_Automation.AddCommands("hedge://copyToClipboard?path=%22/media/CARD%22&showHedge=True");
+            m_Automation.AddCommands("hedge://copyToClipboard?path=%22/media/CARD%22&showhedge=false");
+
+            Assert.Equal(new[] { "/media/CARD", "/media/CARD" }, Queued.Select(command => Assert.IsType<CopyToClipboard>(command).path));
+        }
     }
 }

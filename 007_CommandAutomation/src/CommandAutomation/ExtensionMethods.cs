@@ -269,10 +269,10 @@ namespace CommandAutomation
 					return parameter.Item1.Equals("path", StringComparison.InvariantCultureIgnoreCase);
 				})?.Item2;
 				// This flag is removed before decoding because, as the last parameter, its text
-				// would otherwise stay in the path value; only the exact casing "False" is
-				// removed.
-				if (path3.Contains("&showHedge=False")) {
-					path3 = path3.Replace("&showHedge=False", string.Empty);
+				// would otherwise stay in the path value; any value in any casing is removed.
+				int hedgeIndex = path3.IndexOf("&showHedge=", StringComparison.OrdinalIgnoreCase);
+				if (hedgeIndex > -1) {
+					path3 = path3.Substring(0, hedgeIndex);
 				}
 
 				path3 = HttpUtility.UrlDecode(path3).Trim(' ', '"');
