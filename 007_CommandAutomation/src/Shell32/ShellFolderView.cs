@@ -16,6 +16,8 @@ namespace Shell32
 	[TypeIdentifier]
 	public interface FolderItem
 	{
+		void _VtblGap1_2();
+
 		[DispId(0)]
 		string Name
 		{
@@ -49,6 +51,8 @@ namespace Shell32
 	[TypeIdentifier]
 	public interface FolderItems : IEnumerable
 	{
+		void _VtblGap1_4();
+
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(-4)]
 		[return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
