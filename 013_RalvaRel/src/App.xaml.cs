@@ -141,6 +141,7 @@ namespace RalvaRel
                     m_ApplicationMutex = new Mutex(true, "b2fad2ff-a8b9-47d2-8031-ec01da977a24", out m_OwnsApplicationMutex);
                     if (!m_OwnsApplicationMutex)
                     {
+                        m_ApplicationMutex.Dispose();
                         await Task.Delay(delay);
                     }
                     m_Logger.Info("Waiting for Hedge instance to shut down");
