@@ -356,6 +356,7 @@ namespace RalvaRel.Dialogs
                 // Without an Application nothing is shown and Cancel is returned.
                 return (MessageBoxResult)Application.Current.Dispatcher.Invoke(() =>
                 {
+                    m_Result = 0;
                     m_AlertDialog = new AlertDialog(owner == null ? null : Window.GetWindow(owner), title, description, buttons, alertOptOut);
                     m_AlertDialog.ShowDialog();
                     return m_Result;
@@ -373,6 +374,7 @@ namespace RalvaRel.Dialogs
                 // With no Application, -1 is returned and nothing is shown.
                 return Application.Current.Dispatcher.Invoke(() =>
                 {
+                    m_Result = 0;
                     m_AlertDialog = new AlertDialog(owner == null ? null : Window.GetWindow(owner), title, description, buttons, alertOptOut);
                     m_AlertDialog.ShowDialog();
                     return m_Result;
