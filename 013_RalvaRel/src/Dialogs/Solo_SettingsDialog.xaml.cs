@@ -1070,6 +1070,7 @@ public partial class Solo_SettingsDialog : Window, INotifyPropertyChanged, ISett
             if (!resetCurrentClient)
             {
                 SettingProvider.Instance.GetSetting("Connect").SetValue(false, "Enabled");
+                ConnectClientProvider.Enabled = false;
                 NotifyPropertyChanged("ConnectEnabled");
             }
             // Failures whose message starts with the remote-server connection text are not sent to
