@@ -68,8 +68,11 @@ namespace RalvaRel
             DiskEntityMenu.AttachedDrive = drive;
             DiskEntityMenu.EditDiskLabelClicked += DiskEntityMenu_EditDiskLabelClicked;
             DiskEntityMenu.MouseMove += DiskEntityMenu_MouseMove;
-            drive.PropertyChanged += Drive_PropertyChanged;
-            SetDriveContentInfo(IsActive);
+            if (drive != null)
+            {
+                drive.PropertyChanged += Drive_PropertyChanged;
+                SetDriveContentInfo(IsActive);
+            }
         }
 
         protected void DiskEntityMenu_MouseMove(object sender, MouseEventArgs e)
