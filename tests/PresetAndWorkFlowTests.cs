@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using BrateNix;
@@ -111,6 +112,23 @@ namespace Tests
             {
                 Directory.Delete(Path.GetDirectoryName(folder), true);
                 SettingProvider.Instance.ClearRecentSources();
+            }
+        }
+
+        [Fact]
+        public void ReviewVisibilityIsStoredAndReadUnderATurkishCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+                WorkFlowProvider.Instance.ReviewVisible = true;
+                Assert.True(WorkFlowProvider.Instance.ReviewVisible);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                SettingProvider.Instance.GetSetting("SessionVariable").DeleteValue("ReviewVisible");
             }
         }
     }

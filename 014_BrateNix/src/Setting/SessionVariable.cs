@@ -13,7 +13,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "SELECTEDPRESET":
                     return GetRegistryValueSpecialization((T)Convert.ChangeType(string.Empty, typeof(T)), "SelectedPreset");
                 case "PRESETSENABLED":
@@ -35,7 +35,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "SELECTEDPRESET":
                     ValidateIsOfType<T>(typeof(string));
                     SetRegistryKeyValue(newValue, "SelectedPreset");
@@ -62,7 +62,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "SELECTEDPRESET":
                     DeleteRegistryKeyValue("SelectedPreset");
                     break;
