@@ -104,12 +104,12 @@ namespace BrateNix.Setting
 
         /// <summary>
         /// The value name is SettingName + specialization, e.g. AutoSource + Enabled =
-        /// AutoSourceEnabled. The default applies only when the value is missing. If the Hedge key
-        /// itself is missing, GetValue returns null.
+        /// AutoSourceEnabled. The default applies when the value is missing. If the Hedge key
+        /// itself is missing, GetValue returns null, and the default applies as well.
         /// </summary>
         protected T GetRegistryValueSpecialization<T>(T defaultValue, string specialization)
         {
-            return (T)Convert.ChangeType(Registry.GetValue(RegistryKey, SettingName + specialization, defaultValue), typeof(T));
+            return (T)Convert.ChangeType(Registry.GetValue(RegistryKey, SettingName + specialization, defaultValue) ?? defaultValue, typeof(T));
         }
 
         protected bool RegistryKeyExists()
