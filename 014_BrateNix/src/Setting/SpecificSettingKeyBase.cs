@@ -23,7 +23,7 @@ namespace BrateNix.Setting
         {
             // Registry.GetValue gives the default when the value is missing, but null when the
             // subkey is missing.
-            return (T)Convert.ChangeType(Registry.GetValue(RegistryKey + @"\" + SettingName, specialization, defaultValue), typeof(T));
+            return (T)Convert.ChangeType(Registry.GetValue(RegistryKey + @"\" + SettingName, specialization, defaultValue) ?? defaultValue, typeof(T));
         }
 
         protected bool RegistryKeyExists(string specialization)
