@@ -661,6 +661,8 @@ namespace IBusinessLogic.Entities.Nodes
 			// Files are summed directly and folders are walked in the background. Paths that are
 			// neither are skipped.
 			foreach (string path in paths)
+				try
+				{
 				if (FileFolderHelper.IsFile(path))
 					accumulatedBytesSize += new FileInfo(path).Length;
 				else if (FileFolderHelper.IsFolder(path) && Directory.Exists(new DirectoryInfo(path).FullName))
@@ -668,6 +670,12 @@ namespace IBusinessLogic.Entities.Nodes
 					long tempAccumulatedBytesSize = accumulatedBytesSize;
 					long indexedSize = await Task.Run(() => FileFolderHelper.IndexFolderSize(path, 0, m_CTS_SizeIndexing.Token)).ConfigureAwait(false);
 					accumulatedBytesSize = tempAccumulatedBytesSize + indexedSize;
+				}
+				}
+				catch (Exception ex)
+				{
+					// An item that disappears or cannot be read is skipped like any other path.
+					m_Logger.Error("Size indexing failed for " + path, ex);
 				}
 
 			m_IndexingInProgress = false;
