@@ -131,5 +131,16 @@ namespace Tests
                 SettingProvider.Instance.GetSetting("SessionVariable").DeleteValue("ReviewVisible");
             }
         }
+
+        [Fact]
+        public void OldPresetWithAReviewParameterWithoutDefaultValueStillLoads()
+        {
+            PresetFile("TestNoDefault.hedge", "[{\"name\":\"No Default\",\"sourceReviewParameters\":[{\"parameterName\":\"Notes\"}]}]");
+
+            Preset preset = Assert.Single(PresetHelper.LoadPresets(m_PresetFolder), loaded => loaded.Name == "No Default");
+
+            Assert.Equal("Notes", preset.SourceReviewElements[0].Name);
+            Assert.Null(preset.SourceReviewElements[0].DefaultValue);
+        }
     }
 }

@@ -231,11 +231,11 @@ namespace IBusinessLogic.Entities.Preset
                         {
                             preset.SourceReviewElements[i].Type = ReviewElementType.AutoIncrement;
                         }
-                        else if (srp.DefaultValue.ToLowerInvariant().In("true", "false"))
+                        else if (srp.DefaultValue != null && srp.DefaultValue.ToLowerInvariant().In("true", "false"))
                         {
                             preset.SourceReviewElements[i].Type = ReviewElementType.Boolean;
                         }
-                        else if (srp.DefaultValue.ToLowerInvariant() == "{date}")
+                        else if (srp.DefaultValue != null && srp.DefaultValue.ToLowerInvariant() == "{date}")
                         {
                             preset.SourceReviewElements[i].Type = ReviewElementType.Date;
                         }
