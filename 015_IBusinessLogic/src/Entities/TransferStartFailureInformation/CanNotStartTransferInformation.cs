@@ -113,9 +113,9 @@ namespace IBusinessLogic.Entities.TransferStartFailureInformation
                 }
             }
 
-            // A reason or at least one known destination must have been recorded first, or
-            // messageBuilder is still null here.
-            return messageBuilder.ToString();
+            // If no reason or known destination has been recorded, messageBuilder is still null
+            // here and an empty message is returned.
+            return messageBuilder?.ToString() ?? string.Empty;
         }
     }
 
