@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using MediaEngine.Interfaces;
 
 namespace MediaEngine.API {
@@ -245,9 +246,9 @@ namespace MediaEngine.API {
         public double[] Seconds;
 
         /// <summary>
-        /// Two decimals, formatted with the current culture.
+        /// Two decimals, formatted with the invariant culture.
         /// </summary>
-        public override string ToString() { return string.Join( "," ,Array.ConvertAll( Seconds,(s) => { return s.ToString( "0.00" ); } )); }
+        public override string ToString() { return string.Join( "," ,Array.ConvertAll( Seconds,(s) => { return s.ToString( "0.00" ,CultureInfo.InvariantCulture ); } )); }
 
         /// <summary>
         /// With offset 2, duration 20 and 4 stills the step is 16/3, giving 2, 7.33, 12.67 and 18.
