@@ -36,10 +36,10 @@ namespace MediaEngine.Codecs
 				List<string> mediaFilesAri = mediaFiles.Where(file => ariRegex.Match(Path.GetFileName(file)).Success).ToList();
 				long size = 0;
 				mediaFilesAri.ForEach(file => size += new FileInfo(file).Length);
-				// Clip name and file name come from the first list entry, not from the first
-				// matched file. If that entry does not match the pattern, the name group is empty.
-				string clipName = ariRegex.Match(Path.GetFileName(mediaFiles[0])).Groups[Constants.FILE_PARAMETER].Value;
-				AddFolderToReport(directory, ref report, clipName).Media.Add(new Clip() { IndexedCodec = this, ClipName = clipName, FileName = mediaFiles[0], Size = size, CreationDate = new FileInfo(mediaFiles[0]).CreationTimeUtc });
+				// Clip name and file name come from the first matched file.
+				string firstAri = mediaFilesAri.FirstOrDefault() ?? mediaFiles[0];
+				string clipName = ariRegex.Match(Path.GetFileName(firstAri)).Groups[Constants.FILE_PARAMETER].Value;
+				AddFolderToReport(directory, ref report, clipName).Media.Add(new Clip() { IndexedCodec = this, ClipName = clipName, FileName = firstAri, Size = size, CreationDate = new FileInfo(firstAri).CreationTimeUtc });
 				report.Summary.ClipCount++;
 				report.Summary.Size += size;
 				// Removing the consumed files here keeps them out of the HDE branch and out of any
@@ -52,10 +52,10 @@ namespace MediaEngine.Codecs
 				List<string> mediaFilesArx = mediaFiles.Where(file => arxRegex.Match(Path.GetFileName(file)).Success).ToList();
 				long size = 0;
 				mediaFilesArx.ForEach(file => size += new FileInfo(file).Length);
-				// After the standard branch's removal, the first entry is now whatever remains in
-				// the list. It may not be an HDE file.
-				string clipName = arxRegex.Match(Path.GetFileName(mediaFiles[0])).Groups[Constants.FILE_PARAMETER].Value;
-				AddFolderToReport(directory, ref report, clipName).Media.Add(new Clip() { IndexedCodec = this, ClipName = clipName, FileName = mediaFiles[0], Size = size, CreationDate = new FileInfo(mediaFiles[0]).CreationTimeUtc });
+				// Clip name and file name come from the first matched HDE file.
+				string firstArx = mediaFilesArx.FirstOrDefault() ?? mediaFiles[0];
+				string clipName = arxRegex.Match(Path.GetFileName(firstArx)).Groups[Constants.FILE_PARAMETER].Value;
+				AddFolderToReport(directory, ref report, clipName).Media.Add(new Clip() { IndexedCodec = this, ClipName = clipName, FileName = firstArx, Size = size, CreationDate = new FileInfo(firstArx).CreationTimeUtc });
 				report.Summary.ClipCount++;
 				report.Summary.Size += size;
 				mediaFiles.RemoveAll(mediaFile => mediaFilesArx.Contains(mediaFile));
