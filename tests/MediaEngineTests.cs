@@ -4,6 +4,7 @@ using IBusinessLogic.Entities.BlackWhiteList;
 using IBusinessLogic.Entities.Filter;
 using MediaEngine;
 using MediaEngine.API;
+using MediaEngine.Codecs.MetaDataMapping;
 using MediaEngine.Interfaces;
 using MediaEngine.MediaProcessing;
 using MediaEngine.Reports;
@@ -168,6 +169,19 @@ namespace Tests
             Assert.Equal("MOV", clip.Kind);
             Assert.Equal(42L, Convert.ToInt64(clip.ExtendedMetadata["file_size"]));
             Assert.Equal(File.GetLastWriteTimeUtc(file), metaData.acquisitionTimestamp.ToUniversalTime(), TimeSpan.FromSeconds(1));
+        }
+
+        [Fact]
+        public void ArriProResSensorRateKeepsItsFractionAndABadShutterAngleFallsBack()
+        {
+            var metaData = new MediaEngineMetaData();
+            metaData.additionalMetaData["com.arri.camera.SensorFps"] = 23976L;
+            metaData.additionalMetaData["com.arri.camera.ShutterAngle"] = "172.8";
+
+            Clip clip = new Arri_Mov_ProRes_MetaDataMapping().MapMetaData(metaData, new Clip());
+
+            Assert.Equal(23.976, clip.CameraMetaData.SensorFPS, 3);
+            Assert.Equal(double.MinValue, clip.CameraMetaData.ShutterAngle);
         }
     }
 }

@@ -92,10 +92,10 @@ namespace MediaEngine.Codecs.MetaDataMapping
 				clip.CameraMetaData.TimeCodeStart = MapParameter<string>(GetValueFromAdditionalMetaData(ref additionalMetaData, Resources.Constants.META_fftTimeCodeStart));
 
 				// Map camera meta data
-				clip.CameraMetaData.SensorFPS = MapParameter<double>((Convert.ToInt64(GetValueFromAdditionalMetaData(ref additionalMetaData, "com.arri.camera.SensorFps")) / 1000));
+				clip.CameraMetaData.SensorFPS = MapParameter<double>(null, null, () => Convert.ToInt64(GetValueFromAdditionalMetaData(ref additionalMetaData, "com.arri.camera.SensorFps")) / 1000.0);
 				// Value is in tenths of a degree, truncated, so 1725 gives 172. Any conversion
 				// failure falls back to Double.MinValue.
-				clip.CameraMetaData.ShutterAngle = MapParameter<double>((Convert.ToInt64(GetValueFromAdditionalMetaData(ref additionalMetaData, "com.arri.camera.ShutterAngle")) / 10), Double.MinValue);
+				clip.CameraMetaData.ShutterAngle = MapParameter<double>(null, Double.MinValue, () => Convert.ToInt64(GetValueFromAdditionalMetaData(ref additionalMetaData, "com.arri.camera.ShutterAngle")) / 10);
 				clip.CameraMetaData.WhiteBalance = MapParameter<long>(GetValueFromAdditionalMetaData(ref additionalMetaData, "com.arri.camera.WhiteBalanceKelvin"));
 				clip.CameraMetaData.ISO = MapParameter<long>(GetValueFromAdditionalMetaData(ref additionalMetaData, "com.arri.camera.TempSensor"));
 				clip.CameraMetaData.Tint = MapParameter<double>(GetValueFromAdditionalMetaData(ref additionalMetaData, "com.arri.camera.WhiteBalanceTintCc"), Double.MinValue);
