@@ -183,5 +183,24 @@ namespace Tests
             Assert.Equal(23.976, clip.CameraMetaData.SensorFPS, 3);
             Assert.Equal(double.MinValue, clip.CameraMetaData.ShutterAngle);
         }
+
+        [Fact]
+        public void AnEngineThatEndsWithoutAStartMarkerFailsTheStartInsteadOfWaitingForever()
+        {
+            // The runtime refuses the option and ends each engine before it prints anything.
+            Environment.SetEnvironmentVariable("MONO_ENV_OPTIONS", "--no-such-option");
+            try
+            {
+                Task<bool> running = Task.Run(() => m_Engine.IsMediaEngineRunning());
+
+                Assert.True(running.Wait(TimeSpan.FromSeconds(60)));
+                Assert.False(running.Result);
+                Assert.Equal(InitializationState.Failed, m_Engine.InitializationState);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_ENV_OPTIONS", null);
+            }
+        }
     }
 }

@@ -209,9 +209,19 @@ namespace MediaEngine
                 }
 
                 // WaitOne on an event nobody sets is a one-second sleep. This blocks the calling
-                // thread until the output handler reports started or failed.
+                // thread until the output handler reports started or failed, or the process exits.
                 while (InitializationState == InitializationState.INITIALIZING)
                 {
+                    if (m_MediaEngineProcess.HasExited)
+                    {
+                        // Lets any buffered output reach the handler before giving up on this attempt.
+                        m_MediaEngineProcess.WaitForExit();
+                        if (InitializationState == InitializationState.INITIALIZING)
+                        {
+                            InitializationState = InitializationState.ERROR;
+                        }
+                        break;
+                    }
                     new System.Threading.ManualResetEvent(false).WaitOne(1000);
                 }
 
