@@ -24,7 +24,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "HFS":
                     return GetRegistryValueSpecialization<T>((T)Convert.ChangeType(false, typeof (T)), "HFS");
                 case "RESETDISKS":
@@ -41,7 +41,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "HFS":
                     // Only bool is accepted, so a string "true" cannot be stored and then misread.
                     ValidateIsOfType<T>(typeof (bool));
