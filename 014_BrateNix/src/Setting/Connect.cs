@@ -24,7 +24,7 @@ namespace BrateNix.Setting
 
             // Each case in GetValue checks T only through Convert.ChangeType on its default; a
             // type that cannot convert that default throws InvalidCastException.
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Enabled
 
@@ -105,7 +105,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Enabled
 
@@ -192,7 +192,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Cookie
 
