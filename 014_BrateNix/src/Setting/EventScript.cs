@@ -72,7 +72,7 @@ namespace BrateNix.Setting
 
             // Matching is case insensitive because the name is upper-cased; "diskadded" and
             // "DiskAdded" reach the same case.
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region DiskAdded
 
@@ -202,7 +202,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region DiskAdded
 
