@@ -24,7 +24,7 @@ namespace BrateNix.Setting
 
             // The region labels differ from the setting names: INCREMENTER and PATTERN are the
             // names callers use.
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Iterator
 
@@ -65,7 +65,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Iterator
 
@@ -117,7 +117,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region NewName
 
