@@ -15,7 +15,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "INSTALLLOCATION":
                     // Stays null when the key is absent or reading fails, so callers must handle
                     // null.
@@ -58,7 +58,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "ENABLED":
                     ValidateIsOfType<T>(typeof(bool));
                     SetRegistryKeyValue(newValue, "Enabled");
@@ -93,7 +93,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "REPORTLOCATION":
                     DeleteRegistryKeyValue("ReportLocation");
                     break;
