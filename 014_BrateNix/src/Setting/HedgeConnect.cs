@@ -39,7 +39,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 case "APP_ID":
                     return (T)Convert.ChangeType(APP_ID, typeof(T));
