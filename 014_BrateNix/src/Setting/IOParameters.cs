@@ -45,7 +45,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 case "ASYNCIOREAD":
                     return (T)Convert.ChangeType(m_UseAsyncIORead, typeof(T));
@@ -80,7 +80,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 case "ASYNCIOREAD":
                     ValidateIsBoolean(newValue);
