@@ -14,7 +14,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "ENABLED":
                     // The integration stays disabled until it is explicitly enabled.
                     return GetRegistryValueSpecialization((T)Convert.ChangeType(false, typeof(T)), "Enabled");
@@ -38,7 +38,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "ENABLED":
                     ValidateIsOfType<T>(typeof (bool));
                     SetRegistryKeyValue(newValue, "Enabled");
