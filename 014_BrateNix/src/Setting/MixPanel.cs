@@ -36,7 +36,7 @@ namespace BrateNix.Setting {
             }
 
             // Matching is case-insensitive, so "token" and "Token" both pick the token branch.
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "TOKEN":
                     // The token is computed from the release type on every call and is never read
                     // from the registry.
