@@ -24,7 +24,7 @@ namespace BrateNix.Setting
             }
 
             // WhatsNewVersion is the only recognised name; any other name throws.
-            if (settingDetail.ToUpper() == "WHATSNEWVERSION")
+            if (settingDetail.ToUpperInvariant() == "WHATSNEWVERSION")
             {
                 ValidateIsString<T>();
                 // Defaults to empty when the value is absent, so an empty result means no version
@@ -49,7 +49,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            if (settingDetail.ToUpper() == "WHATSNEWVERSION")
+            if (settingDetail.ToUpperInvariant() == "WHATSNEWVERSION")
             {
                 ValidateIsString<T>();
                 // The value is written as given, with no null or empty handling.
