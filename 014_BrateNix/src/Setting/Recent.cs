@@ -24,7 +24,7 @@ namespace BrateNix.Setting
             }
 
             // Sources and Destinations are each a single string value, and both default to empty.
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Sources
 
@@ -63,7 +63,7 @@ namespace BrateNix.Setting
                 throw new ArgumentException("The provided string is empty");
             }
 
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Sources
 
@@ -107,7 +107,7 @@ namespace BrateNix.Setting
             }
 
             // Deleting a value makes the next read return the empty-string default.
-            switch (settingDetail.ToUpper())
+            switch (settingDetail.ToUpperInvariant())
             {
                 #region Sources
 
