@@ -15,7 +15,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "INSTALLLOCATION":
                     // Remains null when the key is absent or cannot be read, so callers must
                     // handle null.
@@ -65,7 +65,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "ENABLED":
                     ValidateIsOfType<T>(typeof (bool));
                     SetRegistryKeyValue(newValue, "Enabled");
@@ -103,7 +103,7 @@ namespace BrateNix.Setting {
             if (string.IsNullOrWhiteSpace(settingDetail))
                 throw new ArgumentException("The provided string is empty");
 
-            switch (settingDetail.ToUpper()) {
+            switch (settingDetail.ToUpperInvariant()) {
                 case "EXTENSIONS":
                     DeleteRegistryKeyValue("Extensions");
                     break;
