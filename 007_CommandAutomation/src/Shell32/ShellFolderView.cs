@@ -68,6 +68,8 @@ namespace Shell32
 	[Guid("31C147B6-0ADE-4A3C-B514-DDF932EF6D17")]
 	public interface IShellFolderViewDual2 : IShellFolderViewDual
 	{
+		void _VtblGap1_3();
+
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(1610743811)]
 		[return: MarshalAs(UnmanagedType.Interface)]
