@@ -409,5 +409,60 @@ namespace Tests
             Assert.Equal(JobStatus.Completed, transfer.Status);
             Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV")));
         }
+
+        [Fact]
+        public void PreSizedFilesWrittenWithoutWriteCacheKeepTheirSize()
+        {
+            SettingProvider.Instance.GetSetting("IOParameters").SetValue(false, "WriteCache");
+            SettingProvider.Instance.GetSetting("IOParameters").SetValue(true, "FileLength");
+            try
+            {
+                foreach (bool checkpoint in new[] { false, true })
+                {
+                    SettingProvider.Instance.GetSetting("Checkpoint").SetValue(checkpoint, "Enabled");
+
+                    ITransfer transfer = Run(NewPlan(Destination("Backup" + checkpoint))).Single();
+
+                    Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV")));
+                }
+            }
+            finally
+            {
+                SettingProvider.Instance.GetSetting("IOParameters").SetValue(true, "WriteCache");
+                SettingProvider.Instance.GetSetting("IOParameters").SetValue(false, "FileLength");
+            }
+        }
+
+        [Fact]
+        public void RepairReplacesTheCopyThoughATempFileOfAnEarlierRepairIsLeft()
+        {
+            ExecutionLogic.Plan.Plan plan = NewPlan(Destination("Backup1"));
+            ITransfer transfer = Run(plan)[0];
+            string copy = Path.Combine(transfer.FinalDestinationRoot, "CLIPS", "C002.MOV");
+            DateTime written = File.GetLastWriteTimeUtc(copy);
+            using (var stream = new FileStream(copy, FileMode.Open))
+            {
+                stream.Position = 1000;
+                stream.WriteByte(0);
+            }
+            File.SetLastWriteTimeUtc(copy, written);
+            File.WriteAllText(copy + ".tmp", "left by a repair that was cut short");
+
+            IVerificationJob verification = plan.CreateVerificationJob(transfer);
+            var failures = new List<IProcessResult>();
+            verification.ExecutionEvent += (sender, eventArgs) =>
+            {
+                if (eventArgs is VerificationFailedEventArgs failed)
+                {
+                    failures.Add(failed.VerificationResult);
+                }
+            };
+            RunJob(verification, JobStatus.Finished);
+            IRepairJob repair = plan.CreateRepairJob(verification, Assert.Single(failures));
+            repair.DetermineSourceToRepairFrom(new List<Drive> { m_Drive });
+            RunJob(repair, JobStatus.Finished);
+
+            Assert.Equal(File.ReadAllBytes(Path.Combine(m_Source, "CLIPS", "C002.MOV")), File.ReadAllBytes(copy));
+        }
 }
 }

@@ -184,8 +184,10 @@ namespace ExecutionLogic.Logic
                     if (processRepair.UseTempFile)
                     {
                         // Write the data to a temp file next to the target, then move it over the target.
-                        m_ProcessSynchronization.ThreadProcessResults[ResultIndex] = RenameFile(WriteSingleFile(processRepair.FileInformation, processRepair.Index, false, false, true),
-                                                                                                oldFileName + ".tmp", oldFileName, processRepair.FileInformation);
+                        // The temp file may have got a unique name, which the result holds.
+                        IThreadProcessResult writeResult = WriteSingleFile(processRepair.FileInformation, processRepair.Index, false, false, true);
+                        m_ProcessSynchronization.ThreadProcessResults[ResultIndex] = RenameFile(writeResult,
+                                                                                                (writeResult as FileProcessResult)?.Target ?? oldFileName + ".tmp", oldFileName, processRepair.FileInformation);
                     }
                     else
                     {
@@ -354,7 +356,7 @@ namespace ExecutionLogic.Logic
                             fileStreamWrite.Dispose();
 
                             fileStreamWrite = StreamHelper.GetOutputStream(outputFileName, m_FileCopyParameters.UseAsyncIOWrite, true, m_FileCopyParameters.FlushImmediately, m_FileCopyParameters.BufferSize, m_FileCopyParameters.UseWriteHashing, true);
-                            fileStreamWrite.Seek(0, SeekOrigin.End);
+                            fileStreamWrite.Seek(totalWritten, SeekOrigin.Begin);
 
                             totalWritten = WriteDataBuffer(fileStreamWrite, totalWritten, true, ref blockIndex, checkTransferLimit);
 
