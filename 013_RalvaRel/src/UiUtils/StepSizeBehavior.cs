@@ -36,11 +36,9 @@ namespace RalvaRel.UiUtils {
         private void AssociatedObject_ScrollChanged(object sender, ScrollChangedEventArgs e) {
             ScrollViewer scrollViewer = (ScrollViewer)sender;
 
-            int ModulesHeight = this.StepSize;
-
             // Math.Round uses banker's rounding. 100/62≈1.61 gives 124, 90/62≈1.45 gives 62, and
             // 93/62=1.5 rounds to even, giving 124.
-            double newOffset = Math.Round(scrollViewer.VerticalOffset / ModulesHeight, 0) * ModulesHeight;
+            double newOffset = Math.Round(scrollViewer.VerticalOffset / this.StepSize, 0) * this.StepSize;
 
             // A snapped offset at or past the end, or an offset already at the end, goes to the
             // bottom instead, so the last partial row stays reachable.
