@@ -173,8 +173,8 @@ namespace RalvaRel
                 // convert screen points, so the adorner keeps its last position.
                 if (PresentationSource.FromVisual(nodeEntity) != null)
                 {
-                    Point position2 = nodeEntity.PointFromScreen(global::Utilities.UserInterface.MousePosition.GetMousePosition());
-                    m_Adorner.UpdatePosition(position2);
+                    Point position = nodeEntity.PointFromScreen(global::Utilities.UserInterface.MousePosition.GetMousePosition());
+                    m_Adorner.UpdatePosition(position);
                 }
                 Mouse.SetCursor(Cursors.Arrow);
                 e.Handled = true;
