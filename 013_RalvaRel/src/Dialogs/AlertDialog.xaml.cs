@@ -356,7 +356,7 @@ namespace RalvaRel.Dialogs
                 // Without an Application nothing is shown and Cancel is returned.
                 return (MessageBoxResult)Application.Current.Dispatcher.Invoke(() =>
                 {
-                    m_Result = 0;
+                    m_Result = (int)MessageBoxResult.None;
                     m_AlertDialog = new AlertDialog(owner == null ? null : Window.GetWindow(owner), title, description, buttons, alertOptOut);
                     m_AlertDialog.ShowDialog();
                     return m_Result;
@@ -437,25 +437,24 @@ namespace RalvaRel.Dialogs
             }
             else if (sender == ButtonOk)
             {
-                // These are the MessageBoxResult codes: OK 1, Cancel 2, Yes 6, No 7, None 0. The
-                // cast in ShowDialog depends on them.
-                m_Result = 1;
+                // The cast in ShowDialog turns these codes back into MessageBoxResult.
+                m_Result = (int)MessageBoxResult.OK;
             }
             else if (sender == ButtonYes)
             {
-                m_Result = 6;
+                m_Result = (int)MessageBoxResult.Yes;
             }
             else if (sender == ButtonNo)
             {
-                m_Result = 7;
+                m_Result = (int)MessageBoxResult.No;
             }
             else if (sender == ButtonCancel)
             {
-                m_Result = 2;
+                m_Result = (int)MessageBoxResult.Cancel;
             }
             else
             {
-                m_Result = 0;
+                m_Result = (int)MessageBoxResult.None;
             }
             // Falls back to this window when the static reference has already been cleared, so the
             // clicked dialog still closes.
