@@ -297,7 +297,7 @@ namespace RalvaRel
             // Return commits the label. An empty label falls back to the standard label. Otherwise
             // forbidden folder characters are replaced before the label is stored and
             // AutoMoveToSource is set.
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Enter || e.Key == Key.Return)
             {
                 if (string.IsNullOrEmpty(DiskLabel.Text))
                 {

@@ -242,7 +242,7 @@ namespace RalvaRel.Dialogs
         {
             (DataContext as InputField).Value = txtInput.Text;
             // Return confirms only from a valid single-line field. Escape always cancels.
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Enter || e.Key == Key.Return)
             {
                 if ((DataContext as InputField).NumberOfLines == 1 && (DataContext as InputField).InputValid)
                     (DataContext as InputField).Confirm(true);
@@ -342,7 +342,7 @@ namespace RalvaRel.Dialogs
                 return;
             }
 
-            e.Handled = e.Key == Key.Return || e.Key == Key.Return || e.Key == Key.Escape;
+            e.Handled = e.Key == Key.Enter || e.Key == Key.Return || e.Key == Key.Escape;
         }
 
         #endregion Event-Handlers
