@@ -268,16 +268,16 @@ namespace RalvaRel.Dialogs
         /// </summary>
         private bool ValidateInput(string input)
         {
-            bool inputNonEmpty = !string.IsNullOrEmpty(input);
+            bool isValid = !string.IsNullOrEmpty(input);
             if (m_ValidationRule != null)
             {
-                inputNonEmpty = m_ValidationRule.Validate(input, null).IsValid;
-                InputValid = inputNonEmpty;
+                isValid = m_ValidationRule.Validate(input, null).IsValid;
+                InputValid = isValid;
             }
-            ValidationBorder.BorderBrush = (inputNonEmpty || m_IsPristine) ? Brushes.Transparent : m_ValidationBorderBrush;
-            ValidationHelpText.Visibility = (inputNonEmpty || m_IsPristine) ? Visibility.Hidden : Visibility.Visible;
-            ButtonOk.IsEnabled = inputNonEmpty;
-            return inputNonEmpty;
+            ValidationBorder.BorderBrush = (isValid || m_IsPristine) ? Brushes.Transparent : m_ValidationBorderBrush;
+            ValidationHelpText.Visibility = (isValid || m_IsPristine) ? Visibility.Hidden : Visibility.Visible;
+            ButtonOk.IsEnabled = isValid;
+            return isValid;
         }
 
         /// <summary>
