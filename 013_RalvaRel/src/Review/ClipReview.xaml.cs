@@ -397,13 +397,13 @@ namespace RalvaRel.Review
             }
         }
 
-        private void AcceptClipReviewValues(Dictionary<IClip, ReviewCollection> m_ClipReviews)
+        private void AcceptClipReviewValues(Dictionary<IClip, ReviewCollection> clipReviews)
         {
             if (this.DataContext is Node)
             {
                 var node = this.DataContext as Node;
                 // Keyed by FileName, so two clips with the same file name make ToDictionary throw.
-                node.WorkFlow.ClipReviewValues = m_ClipReviews.ToDictionary(d => d.Key.FileName, d => IBusinessLogic.Entities.Review.ReviewHelper.ReviewCollectionToDictionary(d.Value));
+                node.WorkFlow.ClipReviewValues = clipReviews.ToDictionary(d => d.Key.FileName, d => IBusinessLogic.Entities.Review.ReviewHelper.ReviewCollectionToDictionary(d.Value));
                 // The saved workflow is assigned back to the node.
                 node.WorkFlow = IBusinessLogic.Entities.WorkFlow.WorkFlowProvider.Instance.SaveClipReviewValues(node.WorkFlow);
             }
