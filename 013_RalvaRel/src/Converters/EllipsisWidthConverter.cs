@@ -104,8 +104,7 @@ namespace RalvaRel.Converters
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            object[] types = new string[] { value.ToString() };
-            return types;
+            return new string[] { value.ToString() };
         }
     }
 }
