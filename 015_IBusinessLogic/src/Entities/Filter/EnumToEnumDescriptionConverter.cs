@@ -35,11 +35,11 @@ namespace IBusinessLogic.Entities.Filter
 
             foreach (String name in Enum.GetNames(typeof(FilterRuleOperator)))
             {
-                FilterRuleOperator comparisonType =
+                FilterRuleOperator ruleOperator =
                     (FilterRuleOperator)Enum.Parse(typeof(FilterRuleOperator), name);
-                if (comparisonType.GetEnumDescription().Equals(value, StringComparison.InvariantCultureIgnoreCase))
+                if (ruleOperator.GetEnumDescription().Equals(value, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    return comparisonType;
+                    return ruleOperator;
                 }
             }
 
