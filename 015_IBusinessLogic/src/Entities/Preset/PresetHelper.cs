@@ -34,9 +34,9 @@ namespace IBusinessLogic.Entities.Preset
                 if (FileFolderHelper.IsFolder(path))
                 {
                     string[] fileNames;
-                    string[] folderNames;
-                    string rootFolder;
-                    FileFolderHelper.GetFilesFromDirectory(path, out fileNames, out folderNames, out rootFolder, false,
+                    string[] invalidPaths;
+                    string exceptionMessage;
+                    FileFolderHelper.GetFilesFromDirectory(path, out fileNames, out invalidPaths, out exceptionMessage, false,
                                                            "*.hedge");
                     // A lone "CreateFirstPreset.hedge" marker is swapped for a starter preset
                     // built from the current settings, and that new file is loaded in its place.
@@ -127,7 +127,7 @@ namespace IBusinessLogic.Entities.Preset
                 pta.SanatizePatterns =
                     pta.SanatizePatterns == null
                         ? new string[0]
-                        : pta.SanatizePatterns.Where(chr => !string.IsNullOrEmpty(chr)).ToArray();
+                        : pta.SanatizePatterns.Where(pattern => !string.IsNullOrEmpty(pattern)).ToArray();
 
                 // Default counter is "001", the value 1 formatted to three digits.
                 pta.SourceCounter = pta.SourceCounter ?? 1.ToString("D3");
