@@ -178,10 +178,8 @@ namespace IBusinessLogic.Entities.Preset
         /// </summary>
         private static double GetPresetVersion(string json)
         {
-            double version =
-                Convert.ToDouble(
+            return Convert.ToDouble(
                     JsonConvert.DeserializeObject<List<PresetVersion>>(json)[0].Version, CultureInfo.InvariantCulture);
-            return version;
         }
 
         /// <summary>
