@@ -667,9 +667,7 @@ namespace IBusinessLogic.Entities.Nodes
 					accumulatedBytesSize += new FileInfo(path).Length;
 				else if (FileFolderHelper.IsFolder(path) && Directory.Exists(new DirectoryInfo(path).FullName))
 				{
-					long tempAccumulatedBytesSize = accumulatedBytesSize;
-					long indexedSize = await Task.Run(() => FileFolderHelper.IndexFolderSize(path, 0, m_CTS_SizeIndexing.Token)).ConfigureAwait(false);
-					accumulatedBytesSize = tempAccumulatedBytesSize + indexedSize;
+					accumulatedBytesSize += await Task.Run(() => FileFolderHelper.IndexFolderSize(path, 0, m_CTS_SizeIndexing.Token)).ConfigureAwait(false);
 				}
 				}
 				catch (Exception ex)
