@@ -223,14 +223,14 @@ namespace MediaEngine.Codecs.MetaDataMapping
 
 				if (typeof(T) == typeof(double))
 				{
-					object defaultString = 0;
-					return (T)Convert.ChangeType(defaultString, typeof(T));
+					object defaultNumber = 0;
+					return (T)Convert.ChangeType(defaultNumber, typeof(T));
 				}
 
 				if (typeof(T) == typeof(long))
 				{
-					object defaultString = 0;
-					return (T)Convert.ChangeType(defaultString, typeof(T));
+					object defaultNumber = 0;
+					return (T)Convert.ChangeType(defaultNumber, typeof(T));
 				}
 
 				return default(T);
