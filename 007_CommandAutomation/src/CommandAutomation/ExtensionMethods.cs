@@ -214,24 +214,24 @@ namespace CommandAutomation
 			} else if (arguments.StartsWith("setSource", StringComparison.InvariantCultureIgnoreCase)) {
 				arguments.AddParameterwithIndex("paths", indexes);
 				arguments.AddParameterwithIndex("label", indexes);
-				List<Tuple<string, string>> parameterValuesFromIndex2 = arguments.GetParameterValuesFromIndex(indexes);
-				string text = parameterValuesFromIndex2.FirstOrDefault((Tuple<string, string> parameter) => {
+				List<Tuple<string, string>> parameterValues = arguments.GetParameterValuesFromIndex(indexes);
+				string pathList = parameterValues.FirstOrDefault((Tuple<string, string> parameter) => {
 					return parameter.Item1.Equals("paths", StringComparison.InvariantCultureIgnoreCase);
 				})?.Item2;
-				string label = HttpUtility.UrlDecode(parameterValuesFromIndex2.FirstOrDefault((Tuple<string, string> parameter) => {
+				string label = HttpUtility.UrlDecode(parameterValues.FirstOrDefault((Tuple<string, string> parameter) => {
 					return parameter.Item1.Equals("label", StringComparison.InvariantCultureIgnoreCase);
 				})?.Item2);
-				// Accepts "[a,b]" or "a,b". A missing paths parameter leaves text null and Trim
+				// Accepts "[a,b]" or "a,b". A missing paths parameter leaves pathList null and Trim
 				// throws. Splitting happens before URL decoding, so only a literal comma separates
 				// paths while an encoded %2C stays inside one path.
-				text = text.Trim('[', ']');
-				string[] array = text.Split(',');
-				for (int i = 0; i < array.Length; i++) {
-					array[i] = HttpUtility.UrlDecode(array[i]).Trim(' ', '"');
+				pathList = pathList.Trim('[', ']');
+				string[] paths = pathList.Split(',');
+				for (int i = 0; i < paths.Length; i++) {
+					paths[i] = HttpUtility.UrlDecode(paths[i]).Trim(' ', '"');
 				}
 
 				list.Add(new SetSource {
-					paths = array,
+					paths = paths,
 					label = label
 				});
 			} else if (arguments.StartsWith("setContextSource", StringComparison.InvariantCultureIgnoreCase)) {
@@ -246,54 +246,54 @@ namespace CommandAutomation
 			} else if (arguments.StartsWith("setDestination", StringComparison.InvariantCultureIgnoreCase)) {
 				arguments.AddParameterwithIndex("path", indexes);
 				// The value is URL-decoded twice, so "%2520" ends up as a space rather than "%20".
-				string text2 = HttpUtility.UrlDecode(arguments.GetParameterValuesFromIndex(indexes).FirstOrDefault((Tuple<string, string> parameter) => {
+				string path = HttpUtility.UrlDecode(arguments.GetParameterValuesFromIndex(indexes).FirstOrDefault((Tuple<string, string> parameter) => {
 					return parameter.Item1.Equals("path", StringComparison.InvariantCultureIgnoreCase);
 				})?.Item2);
-				text2 = HttpUtility.UrlDecode(text2).Trim(' ', '"');
+				path = HttpUtility.UrlDecode(path).Trim(' ', '"');
 				list.Add(new SetDestination {
-					path = text2
+					path = path
 				});
 			} else if (arguments.StartsWith("pasteFromClipboard", StringComparison.InvariantCultureIgnoreCase)) {
 				arguments.AddParameterwithIndex("path", indexes);
-				string path2 = arguments.GetParameterValuesFromIndex(indexes).FirstOrDefault((Tuple<string, string> parameter) => {
+				string path = arguments.GetParameterValuesFromIndex(indexes).FirstOrDefault((Tuple<string, string> parameter) => {
 					return parameter.Item1.Equals("path", StringComparison.InvariantCultureIgnoreCase);
 				})?.Item2;
-				path2 = HttpUtility.UrlDecode(path2).Trim(' ', '"');
+				path = HttpUtility.UrlDecode(path).Trim(' ', '"');
 				list.Add(new PasteFromClipboard {
-					path = path2
+					path = path
 				});
 			} else if (arguments.StartsWith("copyToClipboard", StringComparison.InvariantCultureIgnoreCase)) {
 				arguments.AddParameterwithIndex("path", indexes);
-				List<Tuple<string, string>> parameterValuesFromIndex3 = arguments.GetParameterValuesFromIndex(indexes);
-				string path3 = parameterValuesFromIndex3.FirstOrDefault((Tuple<string, string> parameter) => {
+				List<Tuple<string, string>> parameterValues = arguments.GetParameterValuesFromIndex(indexes);
+				string path = parameterValues.FirstOrDefault((Tuple<string, string> parameter) => {
 					return parameter.Item1.Equals("path", StringComparison.InvariantCultureIgnoreCase);
 				})?.Item2;
 				// This flag is removed before decoding because, as the last parameter, its text
 				// would otherwise stay in the path value; any value in any casing is removed.
-				int hedgeIndex = path3.IndexOf("&showHedge=", StringComparison.OrdinalIgnoreCase);
+				int hedgeIndex = path.IndexOf("&showHedge=", StringComparison.OrdinalIgnoreCase);
 				if (hedgeIndex > -1) {
-					path3 = path3.Substring(0, hedgeIndex);
+					path = path.Substring(0, hedgeIndex);
 				}
 
-				path3 = HttpUtility.UrlDecode(path3).Trim(' ', '"');
+				path = HttpUtility.UrlDecode(path).Trim(' ', '"');
 				list.Add(new CopyToClipboard {
-					path = path3
+					path = path
 				});
 			} else if (arguments.StartsWith("addTransfers", StringComparison.InvariantCultureIgnoreCase)) {
 				list.Add(new Addtransfers());
 			} else if (arguments.StartsWith("reset", StringComparison.InvariantCultureIgnoreCase)) {
-				List<string> list2 = new List<string>();
+				List<string> types = new List<string>();
 				arguments.AddParameterwithIndex("type", indexes);
-				string text3 = arguments.GetParameterValuesFromIndex(indexes).FirstOrDefault((Tuple<string, string> parameter) => {
+				string type = arguments.GetParameterValuesFromIndex(indexes).FirstOrDefault((Tuple<string, string> parameter) => {
 					return parameter.Item1.Equals("type", StringComparison.InvariantCultureIgnoreCase);
 				})?.Item2;
 				// An absent or empty type gives an empty array rather than an array holding null.
-				if (!string.IsNullOrEmpty(text3)) {
-					list2.Add(text3);
+				if (!string.IsNullOrEmpty(type)) {
+					types.Add(type);
 				}
 
 				list.Add(new Reset {
-					type = list2.ToArray()
+					type = types.ToArray()
 				});
 			} else if (arguments.StartsWith("setFolderFormat", StringComparison.InvariantCultureIgnoreCase)) {
 				arguments.AddParameterwithIndex("format", indexes);
