@@ -52,8 +52,7 @@ namespace CommandAutomation
 		/// </summary>
 		public static List<Command> JsonToCommandList(this string json) {
 			List<Command> list = new List<Command>();
-			IEnumerable<JObject> enumerable = JArray.Parse(json).Children<JObject>();
-			foreach (JObject item in enumerable) {
+			foreach (JObject item in JArray.Parse(json).Children<JObject>()) {
 				Command command = item.ToCommand();
 				if (command != null) {
 					list.Add(command);
@@ -163,7 +162,6 @@ namespace CommandAutomation
 		public static List<Command> SingleToCommandList(this string arguments) {
 			List<Command> list = new List<Command>();
 			List<Tuple<string, int>> indexes = new List<Tuple<string, int>>();
-			new List<Tuple<string, string>>();
 			arguments.AddParameterwithIndex("token", indexes);
 			// Tests use StartsWith, so order matters: "activate-trial" must be tested before
 			// "activate", and a longer name sharing a prefix with an earlier one would be caught
