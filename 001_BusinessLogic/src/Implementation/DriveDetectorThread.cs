@@ -120,7 +120,7 @@ namespace BusinessLogic.Implementation
         private void m_MediaConnectWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
             var evt = e.NewEvent;
-            var p = (ManagementBaseObject)evt["TargetInstance"];
+            var targetInstance = (ManagementBaseObject)evt["TargetInstance"];
             var eventName = evt.ClassPath.ClassName;
 
             // __InstanceOperationEvent also delivers modification events. They fall through this
@@ -132,12 +132,12 @@ namespace BusinessLogic.Implementation
                     // passed as empty or zero. Any other failure silently drops the add event.
                     try
                     {
-                        LogProperties(p.Properties);
+                        LogProperties(targetInstance.Properties);
 
-                        DriveAdded?.Invoke(this, p.Properties["Name"].Value.ToString(),
-                            Convert.ToString(p.Properties["VolumeName"].Value), (DriveType)Convert.ToInt32(p.Properties["DriveType"].Value),
-                            Convert.ToInt64(p.Properties["Size"].Value),
-                            Convert.ToInt64(p.Properties["FreeSpace"].Value));
+                        DriveAdded?.Invoke(this, targetInstance.Properties["Name"].Value.ToString(),
+                            Convert.ToString(targetInstance.Properties["VolumeName"].Value), (DriveType)Convert.ToInt32(targetInstance.Properties["DriveType"].Value),
+                            Convert.ToInt64(targetInstance.Properties["Size"].Value),
+                            Convert.ToInt64(targetInstance.Properties["FreeSpace"].Value));
                     }
                     catch
                     {
@@ -145,26 +145,26 @@ namespace BusinessLogic.Implementation
                     break;
 
                 case "__InstanceDeletionEvent":
-                    DriveRemoved?.Invoke(this, p.Properties["Name"].Value.ToString());
+                    DriveRemoved?.Invoke(this, targetInstance.Properties["Name"].Value.ToString());
                     break;
             }
         }
 
         private void m_MediaChangeWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
-            var p = (ManagementBaseObject)e.NewEvent["TargetInstance"];
+            var targetInstance = (ManagementBaseObject)e.NewEvent["TargetInstance"];
             try
             {
-                DriveChanged?.Invoke(this, p.Properties["Name"].Value.ToString(),
-                    Convert.ToString(p.Properties["VolumeName"].Value), (DriveType)Convert.ToInt32(p.Properties["DriveType"].Value),
-                    Convert.ToInt64(p.Properties["Size"].Value),
-                    Convert.ToInt64(p.Properties["FreeSpace"].Value));
+                DriveChanged?.Invoke(this, targetInstance.Properties["Name"].Value.ToString(),
+                    Convert.ToString(targetInstance.Properties["VolumeName"].Value), (DriveType)Convert.ToInt32(targetInstance.Properties["DriveType"].Value),
+                    Convert.ToInt64(targetInstance.Properties["Size"].Value),
+                    Convert.ToInt64(targetInstance.Properties["FreeSpace"].Value));
             }
             catch
             {
-                LogProperties(p.Properties);
+                LogProperties(targetInstance.Properties);
 
-                DriveRemoved?.Invoke(this, p.Properties["Name"].Value.ToString());
+                DriveRemoved?.Invoke(this, targetInstance.Properties["Name"].Value.ToString());
             }
         }
 
