@@ -550,9 +550,9 @@ namespace CommandAutomation
                         else
                         {
                             var attr = File.GetAttributes(m_ContextPathsTemp[0]);
-                            var filesToBeNotUsedAsSource = GetListOfSelectedItemsInWindowsExplorer(m_ContextPathsTemp[0], Hedge.ContextSourceAlertTitle);
+                            var filesToUseAsSource = GetListOfSelectedItemsInWindowsExplorer(m_ContextPathsTemp[0], Hedge.ContextSourceAlertTitle);
 
-                            if (attr.HasFlag(FileAttributes.Directory) && filesToBeNotUsedAsSource.Count == 0)
+                            if (attr.HasFlag(FileAttributes.Directory) && filesToUseAsSource.Count == 0)
                             {
                                 var setSource = new SetSource
                                 {
@@ -566,7 +566,7 @@ namespace CommandAutomation
                             {
                                 var setSource = new SetSource
                                 {
-                                    paths = filesToBeNotUsedAsSource.ToArray()
+                                    paths = filesToUseAsSource.ToArray()
                                 };
 
                                 m_ContextPathsTemp.Clear();
