@@ -103,13 +103,11 @@ namespace HedgeEnabled
             // The string constructor stamps the latest version, so the next save writes any older
             // file back in the current format. A file older than version 1 gets defaults: false,
             // and a null path rather than the empty string a new model uses.
-            var result = new JsonModel.HedgeEnabledModel(modelToUpdate.RootPath)
+            return new JsonModel.HedgeEnabledModel(modelToUpdate.RootPath)
             {
                 AutoDestinationEnabled = version >= 1 ? modelToUpdate.AutoDestinationEnabled : false,
                 SelectedPath = version >= 1 ? modelToUpdate.SelectedPath : null
             };
-
-            return result;
         }
     }
 }
