@@ -587,7 +587,7 @@ namespace ExecutionLogic.Process
                 throw new ArgumentNullException("The provided filter list is null");
             }
 
-            bool flag = block;
+            bool passes = block;
             string[] itemToCheck;
             if (testFullPath)
             {
@@ -612,7 +612,7 @@ namespace ExecutionLogic.Process
                         var path = itemToCheck[j];
                         if (path.Equals(filter.Value, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            flag = !block;
+                            passes = !block;
                         }
                     }
                 }
@@ -626,7 +626,7 @@ namespace ExecutionLogic.Process
                         var path = itemToCheck[j];
                         if (path.Equals(filter.Value, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            flag = !block;
+                            passes = !block;
                         }
                     }
                 }
@@ -640,7 +640,7 @@ namespace ExecutionLogic.Process
                         // name.
                         if (path.EndsWith(filter.Value, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            flag = !block;
+                            passes = !block;
                         }
                     }
                 }
@@ -651,7 +651,7 @@ namespace ExecutionLogic.Process
                         var path = itemToCheck[j];
                         if (path.StartsWith(filter.Value, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            flag = !block;
+                            passes = !block;
                         }
                     }
                 }
@@ -662,13 +662,13 @@ namespace ExecutionLogic.Process
                         var path = itemToCheck[j];
                         if (path.EndsWith(filter.Value, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            flag = !block;
+                            passes = !block;
                         }
                     }
                 }
             }
 
-            return flag;
+            return passes;
         }
 
         public static IProcessResult[] ProcessFastLaneIThreadProcessResults(Tuple<IProcess, IThreadProcessResult[]> processWithResults)
