@@ -51,7 +51,7 @@ namespace ExecutionLogic.Process
                 {
                     // A legacy entry is reused only if both the size and the low-accuracy
                     // modification time match. Otherwise the file keeps no hash.
-                    if ((resultHash as Hash) is Hash legacyHash && legacyHash.Size == file.FileInformation.Size)
+                    if (resultHash is Hash legacyHash && legacyHash.Size == file.FileInformation.Size)
                     {
                         if (AreDatesEqualOnLowAccuracy(file.FileInformation.LastWriteTimeUtc, legacyHash.LastModificationDate.ToUniversalTime()))
                         {
@@ -708,9 +708,9 @@ namespace ExecutionLogic.Process
                     }
                     else if (processWithResults.Item2[0] is FileProcessSucces copySuccess)
                     {
-                        if (processWithResults.Item2[1] is HashProcessResult hashWriteResult)
+                        if (processWithResults.Item2[1] is HashProcessResult readHashResult)
                         {
-                            copyReadHash = hashWriteResult.Hash;
+                            copyReadHash = readHashResult.Hash;
                         }
 
                         // A failed read hash fails every destination as a source-side checksum
@@ -911,9 +911,9 @@ namespace ExecutionLogic.Process
                     }
                     else if (processWithResults.Item2[0] is FileProcessSucces copySuccess)
                     {
-                        if (processWithResults.Item2[1] is HashProcessResult hashWriteResult)
+                        if (processWithResults.Item2[1] is HashProcessResult readHashResult)
                         {
-                            firstIntegrityHash = hashWriteResult.Hash;
+                            firstIntegrityHash = readHashResult.Hash;
                         }
 
                         if (processWithResults.Item2[1] is HashProcessFailure hashFailure)
@@ -1132,9 +1132,9 @@ namespace ExecutionLogic.Process
                     }
                     else if (processWithResults.Item2[0] is FileProcessSucces copySuccess)
                     {
-                        if (processWithResults.Item2[1] is HashProcessResult hashWriteResult)
+                        if (processWithResults.Item2[1] is HashProcessResult readHashResult)
                         {
-                            firstIntegrityHash = hashWriteResult.Hash;
+                            firstIntegrityHash = readHashResult.Hash;
                         }
 
                         if (processWithResults.Item2[1] is HashProcessFailure hashFailure)
