@@ -181,7 +181,7 @@ namespace ExecutionLogic.Logic
         /// <returns></returns>
         private IThreadProcessResult ReadSingleFile(IProcess process, ThreadBlockSynchronization threadBlockSynchronization, bool verification)
         {
-            IThreadProcessResult IThreadProcessResult = null;
+            IThreadProcessResult result               = null;
             FileStream           inFile               = null;
             long                 bytesReadFile        = 0;
 
@@ -263,7 +263,7 @@ namespace ExecutionLogic.Logic
                     // zero-byte termination signal instead of being left waiting for a last block.
                     if (!threadBlockSynchronization.CriticalConsumersActive || threadBlockSynchronization.ExceptionOnAllCriticalConsumers ) TerminateBlockSynchronization(threadBlockSynchronization);
                 }
-                IThreadProcessResult = new FileProcessSucces(fileInfo.FullName, bytesReadFile, false);
+                result = new FileProcessSucces(fileInfo.FullName, bytesReadFile, false);
             }
             catch (OperationCanceledException cancelex)
             {
@@ -276,7 +276,7 @@ namespace ExecutionLogic.Logic
                     m_ProcessSynchronization.FatalExceptionOnProducer = m_FatalExceptionOrCanceled;
                 }
                 TerminateBlockSynchronization(threadBlockSynchronization);
-                IThreadProcessResult = new FileProcessFailure(fileInfo.FullName, bytesReadFile, cancelex.Message, cancelex);
+                result = new FileProcessFailure(fileInfo.FullName, bytesReadFile, cancelex.Message, cancelex);
             }
             catch (Exception ex)
             {
@@ -328,7 +328,7 @@ namespace ExecutionLogic.Logic
                     m_ProcessSynchronization.FatalExceptionOnProducer = m_FatalExceptionOrCanceled;
                 }
                 m_Logger.Debug($"Exception occured in ReadSinglefile, Fatal = {m_FatalExceptionOrCanceled}");
-                IThreadProcessResult = new FileProcessFailure(fileInfo.FullName, bytesReadFile, ex.Message, ex);
+                result = new FileProcessFailure(fileInfo.FullName, bytesReadFile, ex.Message, ex);
             }
             finally
             {
@@ -341,7 +341,7 @@ namespace ExecutionLogic.Logic
                 }
                 catch { } // Try to close the filestream on error - if open already ignore...
             }
-            return IThreadProcessResult;
+            return result;
         }
         /// <summary>
         /// Report progress to external thread
