@@ -228,7 +228,7 @@ namespace ExecutionLogic.Logic
                 {
                     ProcessFile processFile = process as ProcessFile;
 
-                    m_ProcessSynchronization.ThreadProcessResults[ResultIndex] = WriteSingleFile(((ProcessFile)process).FileInformation, processFile.Index, m_CheckTransferLimit, m_CheckForFilesPaths, false);
+                    m_ProcessSynchronization.ThreadProcessResults[ResultIndex] = WriteSingleFile(processFile.FileInformation, processFile.Index, m_CheckTransferLimit, m_CheckForFilesPaths, false);
                 }
 
                 // Tells the producer that this worker is done with the current item; the producer
@@ -260,16 +260,16 @@ namespace ExecutionLogic.Logic
             long totalWritten = 0;
             long blockIndex = 0;
 
-            bool error = false;
+            bool skipped = false;
 
             string outputFileName = string.Empty;
             // An index missing from the process list means this destination should skip the file,
             // but it must still give up its place in the block exchange.
-            error = !m_ProcessList.TryGetValue(index, out outputFileName);
+            skipped = !m_ProcessList.TryGetValue(index, out outputFileName);
 
             try
             {
-                if (!error)
+                if (!skipped)
                 {
                     if (writeToTempFile)
                     {
