@@ -328,17 +328,17 @@ namespace ExecutionLogic.Logic
 
             long totalWrite = 0;
             long filePosition = 0;
-            var notOverWriteMode = false;
+            var skipped = false;
 
             fileName = string.Empty;
             // An index missing from the process list means the file is not copied to this
             // destination. The consumer counters are still advanced so the other threads are not
             // blocked.
-            notOverWriteMode = !m_ProcessList.TryGetValue(index, out fileName);
+            skipped = !m_ProcessList.TryGetValue(index, out fileName);
                         
             try
             {
-                if (!notOverWriteMode)
+                if (!skipped)
                 {
                     // prepare progress for single file
                     fileName = IOLogic.GetUniqueFileName(fileName);
