@@ -203,7 +203,7 @@ namespace ExecutionLogic.Logic
                     ProcessFile processFile = processItem as ProcessFile;
                     // The transfer limit is applied only to ordinary files; repairs and folders do
                     // not count against it.
-                    m_ProcessSynchronization.ThreadProcessResults[Index] = WriteSingleFile(((ProcessFile)processItem).FileInformation, processFile.Index, false, m_CheckTransferLimit);
+                    m_ProcessSynchronization.ThreadProcessResults[Index] = WriteSingleFile(processFile.FileInformation, processFile.Index, false, m_CheckTransferLimit);
 
                 }
 
@@ -279,7 +279,7 @@ namespace ExecutionLogic.Logic
                             // The file is pre-sized to its final length before the real stream is
                             // opened.
                             fileStreamWrite = StreamHelper.GetOutputStream(fullTargetFileName, false, true, true, 8, false, false);
-                            fileStreamWrite.SetLength((long)fileInformation.Size);
+                            fileStreamWrite.SetLength(fileInformation.Size);
                             fileStreamWrite.Close();
                             fileStreamWrite.Dispose();
                         }
@@ -305,7 +305,7 @@ namespace ExecutionLogic.Logic
                     // with a size of 10,000 and a buffer of 4,096, blocks are taken at 0 and
                     // 4,096, then 8,192 is not below 5,904, so the rest goes through the
                     // last-block call.
-                    while ((totalWrite < (long)fileInformation.Size - bufferSize && !m_ReadBlockSynchronization.ProducerFailed))
+                    while ((totalWrite < fileInformation.Size - bufferSize && !m_ReadBlockSynchronization.ProducerFailed))
                     {
                         totalWrite = WriteDataBuffer(fileStreamWrite, totalWrite, false, ref blockIndex, checkTransferLimit);
 
