@@ -108,13 +108,13 @@ namespace ExecutionLogic.Logic
 		/// </summary>
 		private void WriteProcessor_FatalExceptionOccured(object sender, int index, FileInformation fileInformation, ExecutionLogic.Process.FileProcessFailure failure)
 		{
-			string node = string.Empty;
-			int connectCode = -1;
+			string message = string.Empty;
+			int errorNumber = -1;
 
-			var f = new ExecutionLogic.Process.CopyFileResultFailure(fileInformation, failure.Target, failure.BytesProcessed, ExecutionLogic.Process.IOLogic.GetFailureReasonByException(failure.Exception, false, out node, out connectCode), false, node, connectCode);
+			var copyFailure = new ExecutionLogic.Process.CopyFileResultFailure(fileInformation, failure.Target, failure.BytesProcessed, ExecutionLogic.Process.IOLogic.GetFailureReasonByException(failure.Exception, false, out message, out errorNumber), false, message, errorNumber);
 
 
-			FatalExceptionOnProcessor?.Invoke(this, index, f);
+			FatalExceptionOnProcessor?.Invoke(this, index, copyFailure);
 		}
 
 		/// <summary>

@@ -173,12 +173,12 @@ namespace ExecutionLogic.Logic
 			// other destinations and the reader keep going.
 			m_WriteCancelTokenSources[index].Cancel();
 
-			string node = string.Empty;
-			int connectCode = -1;
+			string message = string.Empty;
+			int errorNumber = -1;
 
-			var f = new ExecutionLogic.Process.CopyFileResultFailure(fileInformation, failure.Target, failure.BytesProcessed, ExecutionLogic.Process.IOLogic.GetFailureReasonByException(failure.Exception, false, out node, out connectCode), false, node, connectCode);
+			var copyFailure = new ExecutionLogic.Process.CopyFileResultFailure(fileInformation, failure.Target, failure.BytesProcessed, ExecutionLogic.Process.IOLogic.GetFailureReasonByException(failure.Exception, false, out message, out errorNumber), false, message, errorNumber);
 
-			FatalExceptionOnProcessor?.Invoke(this, index, f);
+			FatalExceptionOnProcessor?.Invoke(this, index, copyFailure);
 		}
 
 		/// <summary>
