@@ -218,8 +218,8 @@ namespace ExecutionLogic.Logic
                 }
                 catch (Exception ex)
                 {
-                    string fileName; int ln;
-                    CopyFileFailureReason reason = IOLogic.GetFailureReasonByException(ex, true, out fileName, out ln);
+                    string message; int errorNumber;
+                    CopyFileFailureReason reason = IOLogic.GetFailureReasonByException(ex, true, out message, out errorNumber);
                     // NoError means the exception could not be classified; reopening the file is
                     // tried to obtain a meaningful exception and reason instead.
                     if (reason == CopyFileFailureReason.NoError)
@@ -233,7 +233,7 @@ namespace ExecutionLogic.Logic
                         }
                         catch (Exception exx)
                         {
-                            reason = IOLogic.GetFailureReasonByException(exx, true, out fileName, out ln);
+                            reason = IOLogic.GetFailureReasonByException(exx, true, out message, out errorNumber);
                             ex = exx;
                         }
                     }
