@@ -81,18 +81,18 @@ namespace ExecutionLogic.Logic
 		{
 			// Consumer count example: 3 destinations with write hashing gives 6, and with read
 			// hashing as well gives 7.
-			int numWriters = destinationTransferInformationList.Count;
+			int consumerCount = destinationTransferInformationList.Count;
 			if (m_FileCopyParameters.UseWriteHashing)
 			{
-				numWriters *= 2;
+				consumerCount *= 2;
 			}
 
 			if (m_FileCopyParameters.UseReadHashing)
 			{
-				numWriters++;
+				consumerCount++;
 			}
 
-			m_FastLaneConsumers = new IThreadProcessor[numWriters];
+			m_FastLaneConsumers = new IThreadProcessor[consumerCount];
 			if (m_FileCopyParameters.UseWriteHashing)
 			{
 				// There is one write-hash sync per destination; when write hashing is off an empty
@@ -104,10 +104,10 @@ namespace ExecutionLogic.Logic
 				m_WriteHashSyncs = new ThreadBlockSynchronization[0];
 			}
 
-			// The manager waits for numWriters results per process. The results keep the layout of both
+			// The manager waits for consumerCount results per process. The results keep the layout of both
 			// hashings on (reader, read hash, then a write and a write hash per destination), the slots of
 			// a hashing that is off staying empty.
-			m_FastLaneProcessSynchronization = new ThreadProcessSynchronization(2 + 2 * destinationTransferInformationList.Count, numWriters);
+			m_FastLaneProcessSynchronization = new ThreadProcessSynchronization(2 + 2 * destinationTransferInformationList.Count, consumerCount);
 			// Direct consumers of the read buffer are only the read hasher and the writers; write
 			// hashers read from their writer's own sync.
 			m_FastLaneBlockSynchronization = new ThreadBlockSynchronization(m_FileCopyParameters.UseReadHashing ? 1 : 0, destinationTransferInformationList.Count,
@@ -117,7 +117,7 @@ namespace ExecutionLogic.Logic
 
 			int i = 0;
 			// Each destination takes 1 consumer slot, or 2 when it also has a write hasher.
-			int numHashers = m_FileCopyParameters.UseWriteHashing ? 2 : 1;
+			int consumersPerDestination = m_FileCopyParameters.UseWriteHashing ? 2 : 1;
 
 			if (m_FileCopyParameters.UseReadHashing)
 			{
@@ -133,8 +133,8 @@ namespace ExecutionLogic.Logic
 				ThreadBlockSynchronization writeHashSync = new ThreadBlockSynchronization(1, 0, m_FileCopyParameters.BufferSize);
 				var hashCancel = new CancellationTokenSource();
 				// Maps the consumer slot to a destination index. Example: with read hashing on and
-				// numHashers = 2, slots 1, 3 and 5 give (1-1)/2 = 0, (3-1)/2 = 1 and (5-1)/2 = 2.
-				m_WriteCancelTokenSources[(i - (m_FileCopyParameters.UseReadHashing ? 1 : 0)) / numHashers] = hashCancel;
+				// consumersPerDestination = 2, slots 1, 3 and 5 give (1-1)/2 = 0, (3-1)/2 = 1 and (5-1)/2 = 2.
+				m_WriteCancelTokenSources[(i - (m_FileCopyParameters.UseReadHashing ? 1 : 0)) / consumersPerDestination] = hashCancel;
 
 				// Processor ids follow the full result layout (0 is the reader); the writer and its
 				// write hasher share one cancel token, so cancelling a destination stops both.
@@ -164,7 +164,7 @@ namespace ExecutionLogic.Logic
 
 			// Handle slots: index 0 for the manager loop, 1 for the reader, and the rest for the
 			// consumers in order.
-			m_WaitHandles = new ManualResetEvent[numWriters + 2];
+			m_WaitHandles = new ManualResetEvent[consumerCount + 2];
 		}
 
 		private void FileWriteProcessor_FatalExceptionOccured(object sender, int index, FileInformation fileInformation, ExecutionLogic.Process.FileProcessFailure failure)
