@@ -109,7 +109,7 @@ namespace ExecutionLogic.Logic
         private void CreateIThreadProcessors(SourceReadInformation sourceReadInformation, List<DestinationTransferInformation> destinationTransferInformationList)
         {
             //How many times will a destination block be processed?
-            int k = m_TransferType == TransferType.Verify ? 2 : (m_LegacyChecksums.Count + 3);
+            int resultsPerDestination = m_TransferType == TransferType.Verify ? 2 : (m_LegacyChecksums.Count + 3);
 
             //Create place for all processors (source + hashprocessor + destination * (fastlanewriteprocessor + hashprocessor))
             m_MultiTrackIThreadProcessors = new IThreadProcessor[3 + destinationTransferInformationList.Count * (m_TransferType == TransferType.Verify ? 2 : (2 + m_LegacyChecksums.Count))];
@@ -117,8 +117,8 @@ namespace ExecutionLogic.Logic
 
             //First create the multithread specific synchronization
             //Each destination processor need a thread result in the array.
-            m_MultiTrackProcessSynchronization = new ThreadProcessSynchronization(4 + destinationTransferInformationList.Count * k,
-                3 + destinationTransferInformationList.Count * k);
+            m_MultiTrackProcessSynchronization = new ThreadProcessSynchronization(4 + destinationTransferInformationList.Count * resultsPerDestination,
+                3 + destinationTransferInformationList.Count * resultsPerDestination);
 
             // One producer (the source reader) feeds every destination writer, so the consumer
             // count must equal the destination count. Otherwise the producer would wait on a
@@ -162,20 +162,20 @@ namespace ExecutionLogic.Logic
                     m_WriteCancelTokenSources[index] = new CancellationTokenSource();
 
                     //The fastlane write proccessor is responsible for writing single files as fast as possible.
-                    m_MultiTrackIThreadProcessors[3 + index * k] =
-                        new FastLaneWriteProcessor(4 + index * k, index, "FastLane WriteProcessor", destinationTransferInformation, ref m_MultiTrackProcessSynchronization,
+                    m_MultiTrackIThreadProcessors[3 + index * resultsPerDestination] =
+                        new FastLaneWriteProcessor(4 + index * resultsPerDestination, index, "FastLane WriteProcessor", destinationTransferInformation, ref m_MultiTrackProcessSynchronization,
                             ref m_MultiTrackCopySynchronization, ref m_DestinationHashSyncs[index], m_WriteCancelTokenSources[index].Token, m_FileCopyParameters);
-                    (m_MultiTrackIThreadProcessors[3 + index * k] as FastLaneWriteProcessor).FatalExceptionOccured += DestinationProcessor_FatalExceptionOccured;
+                    (m_MultiTrackIThreadProcessors[3 + index * resultsPerDestination] as FastLaneWriteProcessor).FatalExceptionOccured += DestinationProcessor_FatalExceptionOccured;
 
                     //Multithread hashprocessor. One per destination. It will block until both source and destination have a block ready.
-                    m_MultiTrackIThreadProcessors[4+ index * k] =
-                        new HashProcessor(index * k + 5, "FastLane Write HashProcessor",
+                    m_MultiTrackIThreadProcessors[4+ index * resultsPerDestination] =
+                        new HashProcessor(index * resultsPerDestination + 5, "FastLane Write HashProcessor",
                             ref m_MultiTrackProcessSynchronization, ref m_DestinationHashSyncs[index],
                         m_WriteCancelTokenSources[index].Token, m_FileCopyParameters.HashType, false);
                     index++;
                 }
                 //4 Source and Destination base processor wait handles and one for each destination hashprocessor.
-                m_WaitHandles = new ManualResetEvent[4 + destinationTransferInformationList.Count * k];
+                m_WaitHandles = new ManualResetEvent[4 + destinationTransferInformationList.Count * resultsPerDestination];
             }
             else
             {
@@ -189,25 +189,25 @@ namespace ExecutionLogic.Logic
                     m_WriteCancelTokenSources[index] = new CancellationTokenSource();
 
                     //The checkpoint write proccessor is responsible for writing single destination files in checkpoint order while processing mhl data.
-                    m_MultiTrackIThreadProcessors[3 + index * (k - 1)] =
-                        new CheckpointDestinationProcessor(4 + index * k, index, "Checkpoint Destination Processor", destinationTransferInformation, ref m_MultiTrackProcessSynchronization,
+                    m_MultiTrackIThreadProcessors[3 + index * (resultsPerDestination - 1)] =
+                        new CheckpointDestinationProcessor(4 + index * resultsPerDestination, index, "Checkpoint Destination Processor", destinationTransferInformation, ref m_MultiTrackProcessSynchronization,
                             ref m_MultiTrackCopySynchronization, ref m_DestinationHashSyncs[index], m_WriteCancelTokenSources[index].Token, m_FileCopyParameters);
-                    (m_MultiTrackIThreadProcessors[3 + index * (k - 1)] as CheckpointDestinationProcessor).FatalExceptionOccured += DestinationProcessor_FatalExceptionOccured;
+                    (m_MultiTrackIThreadProcessors[3 + index * (resultsPerDestination - 1)] as CheckpointDestinationProcessor).FatalExceptionOccured += DestinationProcessor_FatalExceptionOccured;
 
                     //Multithread hashprocessor. One per destination. It will block until both source and destination have a block ready.
-                    m_MultiTrackIThreadProcessors[4 + index * (k - 1)] =
-                        new HashProcessor(index * k + 6, "MultiTrack Destination Verification HashProcessor",
+                    m_MultiTrackIThreadProcessors[4 + index * (resultsPerDestination - 1)] =
+                        new HashProcessor(index * resultsPerDestination + 6, "MultiTrack Destination Verification HashProcessor",
                             ref m_MultiTrackProcessSynchronization, ref m_DestinationHashSyncs[index],
                         m_WriteCancelTokenSources[index].Token, m_FileCopyParameters.HashType, false);
                     // Legacy checksum processors are created for both checkpoint types that come
-                    // here, as k counts them.
+                    // here, as resultsPerDestination counts them.
                     if (m_TransferType.In(TransferType.Copy, TransferType.Transfer))
                     {
                         for (int i = 0; i < m_LegacyChecksums.Count; i++)
                         {
                             //Multithread hashprocessor. One per destination per legacy hash. It will block until both source and destination have a block ready.
-                            m_MultiTrackIThreadProcessors[5 + index * (k - 1) + i] =
-                            new HashProcessor(index * k + 7 + i, "MultiTrack Destination Verification HashProcessor",
+                            m_MultiTrackIThreadProcessors[5 + index * (resultsPerDestination - 1) + i] =
+                            new HashProcessor(index * resultsPerDestination + 7 + i, "MultiTrack Destination Verification HashProcessor",
                                 ref m_MultiTrackProcessSynchronization, ref m_DestinationHashSyncs[index],
                             m_WriteCancelTokenSources[index].Token, m_LegacyChecksums[i], false);
                         }
