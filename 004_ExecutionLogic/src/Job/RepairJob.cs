@@ -258,16 +258,16 @@ job.
             // This is true whenever the status was anything but InProgress, so a first run and a
             // resume after Pauze both take the execute path. Only a second call while already
             // running is ignored.
-            bool isContinuation = false;
+            bool shouldExecute = false;
             lock (m_Lock)
             {
                 if (Status != JobStatus.InProgress)
                 {
                     Status = JobStatus.InProgress;
-                    isContinuation = true;
+                    shouldExecute = true;
                 }
             }
-            if (isContinuation)
+            if (shouldExecute)
             {
                 // DetermineSourceToRepairFrom must run before Execute, because this line and
                 // ExecuteProcessQueue read m_ProcessQueue, which is only created there.
