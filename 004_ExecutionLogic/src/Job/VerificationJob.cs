@@ -244,10 +244,10 @@ namespace ExecutionLogic.Job
                     StartStopDurationMeasurement(false);
 
                     //Check if the verflowexception is not the last exception, if so remove it, as we are not finished
-                    var lastException = m_ProcessResults.LastOrDefault() as VerificationResultFailure;
+                    var lastFailure = m_ProcessResults.LastOrDefault() as VerificationResultFailure;
                     // A DriveOverflow at the end comes from the pause cutting the run short, not
                     // from a real failure, so it is dropped before the job resumes.
-                    if (lastException is VerificationResultFailure && lastException.Reason == VerificationFailureReason.DriveOverflow)
+                    if (lastFailure is VerificationResultFailure && lastFailure.Reason == VerificationFailureReason.DriveOverflow)
                         m_ProcessResults.RemoveAt(m_ProcessResults.Count - 1);
                 }
                 //Case 2: the execution was complete Cancelled by the user. Finish the execution and set a state to Cancelled
@@ -324,7 +324,7 @@ namespace ExecutionLogic.Job
                         if (resultFailure.Reason == VerificationFailureReason.NoMatch ||
                             resultFailure.Reason == VerificationFailureReason.None)
                             {
-                                InvokeVerificationFailedEvent2(resultFailure);
+                                InvokeVerificationFailedEvent(resultFailure);
                             }
                     }
                 }
@@ -352,7 +352,7 @@ namespace ExecutionLogic.Job
             ExecutionEvent?.Invoke(this, new JobExecutionEventArgs());
         }
 
-        private void InvokeVerificationFailedEvent2(IProcessResult verificationResult)
+        private void InvokeVerificationFailedEvent(IProcessResult verificationResult)
         {
             ExecutionEvent?.Invoke(this, new VerificationFailedEventArgs(verificationResult));
         }
