@@ -166,8 +166,8 @@ namespace ExecutionLogic.Job
                 m_Logger.Error("SourceLabel is empty");
             }
             
-            // q is the transfer's position in Transfers, assigned in destination order.
-            int q = 0;
+            // index is the transfer's position in Transfers, assigned in destination order.
+            int index = 0;
             foreach (DestinationNode destination in destinations)
             {
                 if(string.IsNullOrWhiteSpace(destination.CalculatedLabel))
@@ -249,8 +249,8 @@ namespace ExecutionLogic.Job
 
                 string destinationRootPath = IOLogic.GetDestinationRootFolder(destination.Path, this.SourceNode);
 
-                Transfers.Add(new Transfer(this, q, source, destination, destinationRootPath, fileCopyInformation, executionLog, sidecarProcessors, isDemo));
-                q++;
+                Transfers.Add(new Transfer(this, index, source, destination, destinationRootPath, fileCopyInformation, executionLog, sidecarProcessors, isDemo));
+                index++;
             }
 
             // Initialize the queue
