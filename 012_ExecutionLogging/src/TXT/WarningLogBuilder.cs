@@ -59,9 +59,9 @@ namespace ExecutionLogging.TXT
                         if (report.ModifiedFiles.Count > 0)
                         {
                             sw.Write(BuildHeader("Modified files:"));
-                            foreach (string skippedFile in report.ModifiedFiles)
+                            foreach (string modifiedFile in report.ModifiedFiles)
                             {
-                                sw.WriteLine("- " + skippedFile);
+                                sw.WriteLine("- " + modifiedFile);
                             }
                         }
 
@@ -80,9 +80,9 @@ namespace ExecutionLogging.TXT
                         if (missingFolders.Count > 0)
                         {
                             sw.Write(BuildHeader("Missing folders:"));
-                            foreach (string skippedDirectory in missingFolders)
+                            foreach (string missingFolder in missingFolders)
                             {
-                                sw.WriteLine("- " + skippedDirectory);
+                                sw.WriteLine("- " + missingFolder);
                             }
                         }
                     }
