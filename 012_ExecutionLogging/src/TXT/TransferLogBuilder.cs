@@ -72,15 +72,15 @@ namespace ExecutionLogging.TXT
                             break;
                         case ReportStatus.WARNINGS:
                             sw.WriteLine("Status: " + EnumHelper.GetEnumDescription(report.Status));
-                            string vfssError = BuildWarningIndexForVerificationFailures(report.Files, report.HiddenFiles);
-                            if (!string.IsNullOrEmpty(vfssError))
+                            string verificationFailures = BuildWarningIndexForVerificationFailures(report.Files, report.HiddenFiles);
+                            if (!string.IsNullOrEmpty(verificationFailures))
                             {
-                                sw.WriteLine(vfssError);
+                                sw.WriteLine(verificationFailures);
                             }
-                            string nCopied = BuildWarningIndexForNotCopiedFiles(report.Files, report.HiddenFiles, report.SkippedFiles, report.SkippedHiddenFiles);
-                            if (!string.IsNullOrEmpty(nCopied))
+                            string notCopied = BuildWarningIndexForNotCopiedFiles(report.Files, report.HiddenFiles, report.SkippedFiles, report.SkippedHiddenFiles);
+                            if (!string.IsNullOrEmpty(notCopied))
                             {
-                                sw.WriteLine(nCopied);
+                                sw.WriteLine(notCopied);
                             }
                             break;
                         default:
