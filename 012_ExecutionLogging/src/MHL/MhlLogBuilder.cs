@@ -71,7 +71,7 @@ namespace ExecutionLogging.MHL
             return result;
         }
 
-        private string CreateAscMhl(ProcessReport report, string finaldestinationRootFolder, HashSet<string> _MhlScopes)
+        private string CreateAscMhl(ProcessReport report, string finaldestinationRootFolder, HashSet<string> mhlScopes)
         {
             try
             {
@@ -81,17 +81,17 @@ namespace ExecutionLogging.MHL
                 ".*"
                 };
 
-                string errorMessage = null;
+                string fileName = null;
                 CancellationTokenSource ct = null;
                 ct = new CancellationTokenSource();
 
                 var mhlController = new MhlController(ct, finaldestinationRootFolder, BrateNix.SettingProvider.Instance.HedgeXsdFolder);
                 // Only report.Files go into the hash list; hidden files are not passed here. The
-                // controller's error message becomes the return value, and null means no error was
-                // reported.
-                mhlController.CreateMHL(finaldestinationRootFolder, m_HedgeCreatorInfo,CreateFileHashList(report,finaldestinationRootFolder), _MhlScopes, MhlProcess.COPY, ignorePatterns, report.SourceReviewFields, report.ClipReviewValues,out errorMessage);
+                // file name of the manifest written becomes the return value, and null means none
+                // was written.
+                mhlController.CreateMHL(finaldestinationRootFolder, m_HedgeCreatorInfo,CreateFileHashList(report,finaldestinationRootFolder), mhlScopes, MhlProcess.COPY, ignorePatterns, report.SourceReviewFields, report.ClipReviewValues,out fileName);
 
-                return errorMessage;
+                return fileName;
             }
             catch(Exception ex)
             {
