@@ -223,16 +223,16 @@ namespace FenleNex.Win.SharedDependencies.MHL
 			try
 			{
                 string path = pathToProcess.Item1;
-                IMhlType m = null;
+                IMhlType manifest = null;
 
                 if (pathToProcess.Item2 == FileToProcessType.LEGACY_MHL)
                 {
                     //Load manifest
-                    m = XmlUtils.Load<MediaHashList>(path);
-                    _manifests.Add(m);
+                    manifest = XmlUtils.Load<MediaHashList>(path);
+                    _manifests.Add(manifest);
 
                     //Update hash list
-                    UpdateFileInformation(path, m);
+                    UpdateFileInformation(path, manifest);
                     InvokeProgressChanged(path);
                 }
                 else if (pathToProcess.Item2 == FileToProcessType.ASC_MHL)
@@ -254,11 +254,11 @@ namespace FenleNex.Win.SharedDependencies.MHL
                     if (success)
                     {
                         //Load manifest
-                        m = XmlUtils.Load<HashListType>(path);
-                        _manifests.Add(m);
+                        manifest = XmlUtils.Load<HashListType>(path);
+                        _manifests.Add(manifest);
 
                         //Update hash list
-                        UpdateFileInformation(path, m);
+                        UpdateFileInformation(path, manifest);
                         InvokeProgressChanged(path);
                     }
                 }
