@@ -181,7 +181,7 @@ namespace ExecutionLogic.Logic
         /// <returns></returns>
         private IThreadProcessResult ReadSingleFile(IProcess process, ThreadBlockSynchronization threadBlockSynchronization, bool verification)
         {
-            IThreadProcessResult result               = null;
+            IThreadProcessResult result = null;
             FileStream           inFile               = null;
             long                 bytesReadFile        = 0;
 
