@@ -374,6 +374,15 @@ namespace Tests
 
             IProcessResult failure = Assert.Single(failures);
             Assert.Equal(copy, failure.Source);
+            byte[] altered = File.ReadAllBytes(copy);
+            IRepairJob canceled = plan.CreateRepairJob(verification, failure);
+            canceled.DetermineSourceToRepairFrom(new List<Drive> { m_Drive });
+            Assert.True(canceled.Start());
+            canceled.Cancel();
+            canceled.Execute(null);
+            Assert.Equal(JobStatus.Canceled, canceled.Status);
+            Assert.Equal(altered, File.ReadAllBytes(copy));
+
             IRepairJob repair = plan.CreateRepairJob(verification, failure);
             repair.DetermineSourceToRepairFrom(new List<Drive> { m_Drive });
             RunJob(repair, JobStatus.Finished);

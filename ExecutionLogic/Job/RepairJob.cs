@@ -234,7 +234,12 @@ job.
             {
                 Status = JobStatus.Canceling;
                 StartStopDurationMeasurement(false);
-                m_TokenSource.Cancel();
+                // Under the lock Execute swaps the token source with, so the cancel reaches the
+                // token of the run.
+                lock (m_Lock)
+                {
+                    m_TokenSource.Cancel();
+                }
             }
         }
 
@@ -263,7 +268,14 @@ job.
             {
                 if (Status != JobStatus.InProgress)
                 {
-                    Status = JobStatus.InProgress;
+                    // A fresh token source is needed on every run because Pauze cancels the current
+                    // one. Reusing it would make a resumed copy stop at once. A job canceled before
+                    // it ran keeps its canceled token, so the run ends at once as Canceled.
+                    if (Status != JobStatus.Canceling)
+                    {
+                        m_TokenSource = new CancellationTokenSource();
+                        Status = JobStatus.InProgress;
+                    }
                     shouldExecute = true;
                 }
             }
@@ -275,10 +287,6 @@ job.
                 StartStopDurationMeasurement(true);
                 InvokeExecutionEvent();
 
-                // A fresh token source is needed on every run because Pauze cancels the current
-                // one. Reusing it would make a resumed copy stop at once. Cancel and Pauze always
-                // act on whichever source is current.
-                m_TokenSource = new CancellationTokenSource();
                 ExecuteProcessQueue();
             }
             else
