@@ -495,7 +495,7 @@ namespace ExecutionLogic.Job
 
             // This runs only after the manager's Execute has returned. It finishes every running
             // transfer, including ones already finished from the result handlers.
-            Parallel.ForEach(m_RunningTransfers, async transfer => await Task.Run(() => transfer.Finish(null)));
+            Parallel.ForEach(m_RunningTransfers, transfer => transfer.Finish(null));
 
             // Transfers that became Transferring while this pass ran (for example queued ones that
             // were released) get another pass. Start can succeed here because the state was just
